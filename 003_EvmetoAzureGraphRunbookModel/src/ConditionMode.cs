@@ -1,0 +1,11 @@
+namespace Evmeto.Azure.GraphRunbook.Model
+{
+    /// <summary>
+    /// Whether a condition is applied or ignored.
+    /// </summary>
+    public enum ConditionMode
+    {
+        Enabled,
+        Disabled
+    }
+}

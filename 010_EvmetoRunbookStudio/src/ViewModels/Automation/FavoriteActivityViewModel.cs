@@ -1,0 +1,62 @@
+using System.Reactive;
+using System.Windows;
+using System.Windows.Input;
+using DynamicData.Kernel;
+using Evmeto.RunbookStudio.Common.Exceptions;
+using Evmeto.RunbookStudio.Common.Extensions;
+using Evmeto.RunbookStudio.Models;
+using Evmeto.RunbookStudio.Services;
+using Evmeto.RunbookStudio.Interfaces;
+using Evmeto.RunbookStudio.Logging;
+using Evmeto.RunbookStudio.ViewModels.Base;
+using Evmeto.RunbookStudio.ViewModels.Runbook;
+using ReactiveUI;
+
+namespace Evmeto.RunbookStudio.ViewModels.Automation
+{
+    /// <summary>
+    /// Favourite entry that can add itself as a new activity to the open runbook.
+    /// </summary>
+    public class FavoriteActivityViewModel : ResourceViewModel, IFavoriteActivityViewModel, IRunbookActivityFactory
+    {
+        private readonly IDiscoveryService _discoveryService;
+        private readonly IDocumentManager _documentManager;
+
+        public string ModuleName { get; }
+        public ReactiveCommand<Point?, Unit> AddToRunbook { get; }
+        public ICommand RemoveFromFavorites { get; }
+
+        private void OnAddToRunbook(Point? position)
+        {
+            // Nothing happens when the active document is not a runbook.
+            if (!(_documentManager.ActiveDocument is IRunbookViewModel runbook))
+                return;
+
+            var activity = CreateActivity(position);
+            runbook.AddNewActivity(activity);
+        }
+
+        public Activity CreateActivity(Point? position = null)
+        {
+            // Throws when the module is no longer discovered, so a favourite from a removed module
+            // cannot be added.
+            var module = _discoveryService.Modules.LookupModule(ModuleName)
+                                          .ValueOrThrow(() => ExceptionFactory.PowerShellModuleNotFoundException(ModuleName));
+            
+            // Modules with a discovery type yield smart activities; all others yield plain command
+            // activities.
+            if (module.DiscoveryType != null)
+            {
+                return new SmartActivity(new SmartActivityType(ModuleName, Name))
+                {
+                    Position = position,
+                };
+            }
+
+            return new CommandActivity(new CommandActivityType(ModuleName, Name))
+            {
+                Position = position,
+            };
+        }
+    }
+}

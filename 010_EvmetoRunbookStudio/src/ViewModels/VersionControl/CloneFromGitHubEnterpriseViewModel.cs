@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using DynamicData;
+using MoreLinq;
+using ReactiveUI;
+using FluentValidation;
+using FluentValidation.Results;
+using Evmeto.RunbookStudio.Models.Team;
+using Evmeto.RunbookStudio.VersionControl;
+
+namespace Evmeto.RunbookStudio.ViewModels.VersionControl
+{
+    /// <summary>
+    /// Clone screen for GitHub Enterprise; the user picks an organization, then a repository, plus
+    /// a local destination folder.
+    /// </summary>
+    public sealed class CloneFromGitHubEnterpriseViewModel : CloneRepositoryBaseViewModel
+    {
+        private static readonly CloneFromGitHubEnterpriseValidator Validator = new CloneFromGitHubEnterpriseValidator();
+        private readonly ReadOnlyObservableCollection<GitRemoteRepository> _repositories;
+        private readonly ReadOnlyObservableCollection<GitHubOrganization> _organizations;
+        private readonly IDisposable _cleanUp;
+
+        private GitHubOrganization _organization;
+        private GitRemoteRepository _repository;
+
+        public IEnumerable<GitRemoteRepository> Repositories => _repositories;
+
+        public IEnumerable<GitHubOrganization> Organizations => _organizations;
+
+        public GitHubOrganization Organization
+        {
+            get => _organization;
+            set => this.RaiseAndSetIfChanged(ref _organization, value);
+        }
+
+        public GitRemoteRepository Repository
+        {
+            get => _repository;
+            set => this.RaiseAndSetIfChanged(ref _repository, value);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+
+            // Disposes the subscription held in _cleanUp after the base class has released its own
+            // resources.
+            _cleanUp.Dispose();
+        }
+
+        protected override async Task<ValidationResult> ValidateAsync()
+        {
+            return await Validator.ValidateAsync(this);
+        }
+
+        /// <summary>
+        /// Builds a predicate that keeps repositories whose owner matches the organization login.
+        /// </summary>
+        private static Func<GitRemoteRepository, bool> BuildRepositoryFilter(GitHubOrganization orgainization)
+        {
+            // With no organization selected, every repository is rejected; the comparison is
+            // case-sensitive, so "Acme" and "acme" do not match.
+            return repository => orgainization?.Login.Equals(repository.Owner, StringComparison.Ordinal) ?? false;
+        }
+
+        private sealed class CloneFromGitHubEnterpriseValidator : AbstractValidator<CloneFromGitHubEnterpriseViewModel>
+        {
+            public CloneFromGitHubEnterpriseValidator()
+            {
+                RuleFor(x => x.Destination).NotEmpty().WithMessage("You must specify a location to clone the repository into.");
+                // An organization is required because repositories are filtered by its login.
+                RuleFor(x => x.Organization).NotEmpty().WithMessage("You must select an organization.");
+                RuleFor(x => x.Repository).NotEmpty().WithMessage("You must select a respository to clone.");
+            }
+        }
+    }
+}
