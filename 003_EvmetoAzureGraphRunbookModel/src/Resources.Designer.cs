@@ -210,7 +210,7 @@ namespace Evmeto.Azure.GraphRunbook.Model
         }
 
         /// <summary>
-        /// Looks up a localized string similar to Evmeto.Azure.GraphRunbook.
+        /// Looks up a localized string similar to Orchestrator.GraphRunbook.Model.
         /// </summary>
         internal static string NamespaceOverride
         {
