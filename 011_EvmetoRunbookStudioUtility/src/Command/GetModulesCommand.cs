@@ -103,7 +103,7 @@ namespace Evmeto.RunbookStudio.Utility.Command
 				CompanyName = "Microsoft Corporation"
 			};
 
-			var commands = _powerShell.Runspace.RunspaceConfiguration.Cmdlets
+			var commands = _powerShell.Runspace.InitialSessionState.Commands.OfType<SessionStateCmdletEntry>()
 				.Where(x => x.PSSnapIn.Name.Equals("Microsoft.PowerShell.Core", StringComparison.Ordinal))
 				.Select(x => x.Name);
 			module.Commands.AddRange(commands);
