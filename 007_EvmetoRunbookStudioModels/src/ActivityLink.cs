@@ -34,6 +34,7 @@ namespace Evmeto.RunbookStudio.Models
             ParentActivityPoint = other.ParentActivityPoint;
             LinkType = other.LinkType;
             LinkStreamType = other.LinkStreamType;
+            LinkStyle = other.LinkStyle;
             IsDynamic = other.IsDynamic;
             // The condition is deep-copied so editing one link's condition leaves the other
             // unchanged.

@@ -83,7 +83,12 @@ namespace Evmeto.RunbookStudio.Models
         Unknown,
         New,
         Edit,
-        Published
+        Published,
+
+        /// <summary>
+        /// Runbooks the service itself keeps in the account; they are not copied between accounts.
+        /// </summary>
+        System
     }
 
     /// <summary>
@@ -165,6 +170,11 @@ namespace Evmeto.RunbookStudio.Models
         /// Any stream
         /// </summary>
         Any = 6,
+
+        /// <summary>
+        /// Notes the program itself writes among a job's streams, such as the test job's status
+        /// </summary>
+        Information
     }
 
     public enum ScheduleFrequency
@@ -258,5 +268,8 @@ namespace Evmeto.RunbookStudio.Models
 
         [Description("Failed to download resource from Azure")]
         DownloadError,
+
+        [Description("Synchronizing with Azure")]
+        Synchronizing,
     }
 }

@@ -37,6 +37,12 @@ namespace Evmeto.RunbookStudio.Models
             _links.AddRange(other.Links.Select(x => new ActivityLink(x)));
             _parameters.AddRange(other.Parameters.Select(x => new RunbookParameter(x)));
             _outputTypes.AddRange(other.OutputTypes.Select(x => new RunbookOutput(x)));
+
+            // The copies belong to this runbook, as AddOrUpdate would attach them.
+            _activities.ForEach(x => x.Runbook = this);
+            _links.ForEach(x => x.Runbook = this);
+            _parameters.ForEach(x => x.Runbook = this);
+            _outputTypes.ForEach(x => x.Runbook = this);
         }
 
         public void Accept(IActivityVisitor visitor)
