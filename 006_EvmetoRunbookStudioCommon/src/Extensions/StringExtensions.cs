@@ -260,6 +260,14 @@ namespace Evmeto.RunbookStudio.Common.Extensions
         }
 
         /// <summary>
+        /// Every match of the pattern in the value; none for null.
+        /// </summary>
+        public static MatchCollection Matches(this string value, string pattern)
+        {
+            return Regex.Matches(value ?? string.Empty, pattern);
+        }
+
+        /// <summary>
         /// Text search as the search boxes offer it: substring, case-insensitive unless MatchCase,
         /// whole words only with WholeWord, and the search text read as a regular expression with
         /// UseRegularExpressions. An invalid expression matches nothing.

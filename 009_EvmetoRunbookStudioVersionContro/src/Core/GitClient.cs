@@ -7,7 +7,6 @@ using System.Threading;
 using DynamicData.Kernel;
 using EnsureThat;
 using Evmeto.RunbookStudio.Common.Extensions;
-using Evmeto.RunbookStudio.Common.Globalization;
 using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.Services;
 using LibGit2Sharp;
@@ -299,7 +298,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
             {
                 // Without credentials, CredentialsProvider stays null and the clone runs
                 // anonymously.
-                var cloneOptions = new CloneOptions { CredentialsProvider = credentials?.CreateCredentialsHandler() };
+                var cloneOptions = new CloneOptions { FetchOptions = { CredentialsProvider = credentials?.CreateCredentialsHandler() } };
                 Repository.Clone(sourceUri.AbsoluteUri, destination, cloneOptions);
                 // The repository name is the last path segment: "C:\work\flows" gives "flows".
                 return new GitRepository(Path.GetFileName(destination), destination) { LastOpened = DateTimeOffset.Now };

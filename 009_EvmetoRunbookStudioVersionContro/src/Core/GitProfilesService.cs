@@ -44,9 +44,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
         {
             Ensure.String.IsNotNullOrEmpty(profileName, nameof(profileName));
 
-            // The key is upper-cased here while the cache keys by ProfileName as stored, so this
-            // matches only profiles whose names are stored upper-case.
-            return _cache.Watch(profileName.ToUpperInvariant());
+            return _cache.Watch(profileName);
         }
 
         public IObservable<IChangeSet<GitProfile, string>> Connect(Func<GitProfile, bool> predicate = null)

@@ -503,9 +503,9 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
         {
             return provider switch
             {
-                GitProvider.AzureDevops => new AzureDevopsClient(profile),
-                GitProvider.BitBucket => new BitBucketClient(profile),
-                GitProvider.BitBucketSelfManaged => new BitBucketClient(profile),
+                GitProvider.AzureDevOps => new AzureDevopsClient(profile),
+                GitProvider.Bitbucket => new BitBucketClient(profile),
+                GitProvider.BitbucketServer => new BitBucketClient(profile),
                 GitProvider.GitHub => new GitHubClient(profile),
                 GitProvider.GitHubEnterprise => new GitHubClient(profile),
                 GitProvider.GitLab => new GitLabClient(profile),
