@@ -74,6 +74,14 @@ namespace Evmeto.RunbookStudio.Models
     }
 
     /// <summary>
+    /// Initializes a new instance of the <see cref="Subscription"/> class.
+    /// </summary>
+    public Subscription(System.Guid id, string name, System.Guid parentId)
+      : base(id, name, parentId)
+    {
+    }
+
+    /// <summary>
     /// Gets the subscription equality comparer.
     /// </summary>
     public static IEqualityComparer<Subscription> EqualityComparer { get; } = new SubscriptionEqualityComparer();

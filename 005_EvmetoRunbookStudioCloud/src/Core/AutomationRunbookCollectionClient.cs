@@ -12,7 +12,7 @@ using NLog;
 
 namespace Evmeto.RunbookStudio.Cloud.Core
 {
-    public sealed class AutomationRunbookCollectionClient : AutomationCollectionClientBase<RunbookAsset>, IAutomationRunboolCollectionClient
+    public sealed class AutomationRunbookCollectionClient : AutomationCollectionClientBase<RunbookAsset>, IAutomationRunbookCollectionClient
     {
         private readonly AutomationRunbookCollection _collection;
         public AutomationRunbookCollectionClient(CloudResource parent, AutomationRunbookCollection collection, ICloudResourceStore cloudResourceStore) : base(parent, cloudResourceStore)
@@ -228,7 +228,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
 
             cloudCopy.Draft = dataValue;
 
-            cloudCopy.SyncStatus = SyncStatus.Modified;
+            cloudCopy.SyncStatus = SyncStatus.ModifiedInCloud;
 
             return cloudCopy;
         }

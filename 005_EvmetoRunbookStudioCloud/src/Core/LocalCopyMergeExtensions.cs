@@ -6,7 +6,6 @@ using Azure.ResourceManager.Automation.Models;
 using Azure.ResourceManager.Models;
 using Evmeto.RunbookStudio.Common.Extensions;
 using Evmeto.RunbookStudio.Models;
-using Evmeto.RunbookStudio.Models.Utils;
 using EnsureThat;
 
 namespace Evmeto.RunbookStudio.Cloud.Core
@@ -95,7 +94,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             source.ParentId = Ensure.String.IsGuid(other.Id.SubscriptionId);
             source.Location = other.Location;
             source.ResourceGroupName = otherId.ResourceGroupName;
-            source.SyncStatus = SyncStatus.InSync;
+            source.SyncStatus = SyncStatus.Synchronized;
 
             return source;
         }
@@ -131,7 +130,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             source.CloudCreationTime = other.CreatedOn?.ToUniversalTimeWithoutMilliseconds();
             source.CloudModifiedTime = other.LastModifiedOn?.ToUniversalTimeWithoutMilliseconds();
 
-            source.SyncStatus = SyncStatus.InSync;
+            source.SyncStatus = SyncStatus.Synchronized;
             source.Description = other.Description;
 
             // A different connection type means the stored field names may no longer apply, so old
@@ -186,7 +185,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             source.CloudCreationTime = other.CreatedOn?.ToUniversalTimeWithoutMilliseconds();
             source.CloudModifiedTime = other.LastModifiedOn?.ToUniversalTimeWithoutMilliseconds();
 
-            source.SyncStatus = SyncStatus.InSync;
+            source.SyncStatus = SyncStatus.Synchronized;
             source.IsGlobal = other.IsGlobal.GetValueOrDefault();
 
             // Field definitions are rebuilt from scratch on each merge; missing encryption or
@@ -235,7 +234,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             source.CloudCreationTime = other.CreatedOn?.ToUniversalTimeWithoutMilliseconds();
             source.CloudModifiedTime = other.LastModifiedOn?.ToUniversalTimeWithoutMilliseconds();
 
-            source.SyncStatus = SyncStatus.InSync;
+            source.SyncStatus = SyncStatus.Synchronized;
             source.Description = other.Description;
 
             source.ExpiryTime = other.ExpireOn?.ToUniversalTimeWithoutMilliseconds();
@@ -278,7 +277,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             source.CloudCreationTime = other.CreatedOn?.ToUniversalTimeWithoutMilliseconds();
             source.CloudModifiedTime = other.LastModifiedOn?.ToUniversalTimeWithoutMilliseconds();
 
-            source.SyncStatus = SyncStatus.InSync;
+            source.SyncStatus = SyncStatus.Synchronized;
             source.Description = other.Description;
             source.UserName = other.UserName;
 
@@ -328,7 +327,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             Ensure.Any.IsNotNull(source, nameof(source));
             Ensure.Any.IsNotNull(other, nameof(other));
 
-            source.SyncStatus = SyncStatus.InSync;
+            source.SyncStatus = SyncStatus.Synchronized;
             source.RunbookName = other.RunbookName;
             source.ScheduleName = other.ScheduleName;
             source.RunOn = other.RunOn;
@@ -357,7 +356,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             source.CloudCreationTime = other.CreatedOn?.ToUniversalTimeWithoutMilliseconds();
             source.CloudModifiedTime = other.LastModifiedOn?.ToUniversalTimeWithoutMilliseconds();
 
-            source.SyncStatus = SyncStatus.InSync;
+            source.SyncStatus = SyncStatus.Synchronized;
             source.AdvancedSchedule = other.AdvancedSchedule.ToLocal();
             source.Description = other.Description;
             source.ExpiryTime = ConvertExpiryTime(other.ExpireOn);
@@ -420,7 +419,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             source.CloudCreationTime = other.CreatedOn?.ToUniversalTimeWithoutMilliseconds();
             source.CloudModifiedTime = other.LastModifiedOn?.ToUniversalTimeWithoutMilliseconds();
 
-            source.SyncStatus = SyncStatus.InSync;
+            source.SyncStatus = SyncStatus.Synchronized;
             source.Description = other.Description;
             source.IsEncrypted = other.IsEncrypted.GetValueOrDefault();
             source.Value = other.Value;
@@ -459,7 +458,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             source.CloudCreationTime = other.CreatedOn?.ToUniversalTimeWithoutMilliseconds();
             source.CloudModifiedTime = other.LastModifiedOn?.ToUniversalTimeWithoutMilliseconds();
 
-            source.SyncStatus = SyncStatus.InSync;
+            source.SyncStatus = SyncStatus.Synchronized;
             source.RunbookName = other.RunbookName;
             source.ExpiryTime = other.ExpireOn?.ToUniversalTimeWithoutMilliseconds();
             source.IsEnabled = other.IsEnabled.GetValueOrDefault();
@@ -500,7 +499,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             source.CloudCreationTime = other.CreatedOn?.ToUniversalTimeWithoutMilliseconds();
             source.CloudModifiedTime = other.LastModifiedOn?.ToUniversalTimeWithoutMilliseconds();
 
-            source.SyncStatus = SyncStatus.InSync;
+            source.SyncStatus = SyncStatus.Synchronized;
             // A missing runbook type or state throws instead of falling back to a default. The
             // sync status was already set above, so a throw here leaves the object marked InSync
             // with only its times updated.
@@ -607,7 +606,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             // Unlike the other typed merges, this one does not check its arguments, so a null
             // argument shows up as a NullReferenceException.
             source.Credential = other.CredentialName;
-            source.SyncStatus = SyncStatus.InSync;
+            source.SyncStatus = SyncStatus.Synchronized;
 
             return source;
         }
@@ -639,7 +638,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             if (source?.MonthDays?.Any() == true)
             {
                 local.MonthDays.AddRange(source.MonthDays);
-                local.ScheduleType = AdvancedScheduleType.Monthly;
+                local.ScheduleType = AdvancedScheduleType.DaysOfMonth;
 
                 return local;
             }
@@ -657,7 +656,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
                     }));
             // Monthly occurrences are recorded under the OneTime schedule type; the remaining
             // steps follow that mapping as it stands.
-            local.ScheduleType = AdvancedScheduleType.OneTime;
+            local.ScheduleType = AdvancedScheduleType.DaysOfWeek;
 
             return local;
         }

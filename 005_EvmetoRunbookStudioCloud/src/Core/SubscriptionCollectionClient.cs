@@ -40,7 +40,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
                 return new Subscription(Ensure.String.IsGuid(cloudVersion.SubscriptionId), name, TenantId)
                 {
                     State = state,
-                    SyncStatus = SyncStatus.OnLocalStoreOnly
+                    SyncStatus = SyncStatus.ModifiedInCloud
                 };
             }
 
@@ -57,7 +57,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
 
             // Any difference in name, tenant or state marks the stored copy as out of sync and
             // overwrites those three fields with the cloud values.
-            localOnlyCopy.SyncStatus = SyncStatus.OnLocalStoreOnly;
+            localOnlyCopy.SyncStatus = SyncStatus.ModifiedInCloud;
             localOnlyCopy.ParentId = TenantId;
             localOnlyCopy.State = state;
             localOnlyCopy.Name = name;

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Globalization;
+using System.Reflection;
 using EnsureThat;
 
 namespace Evmeto.RunbookStudio.Common.Extensions
@@ -99,6 +100,15 @@ namespace Evmeto.RunbookStudio.Common.Extensions
             }
 
             return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The value of the named public instance property, or null when the object is null or has no
+        /// such property: for types that carry a value under the same name without a common base type.
+        /// </summary>
+        public static object GetPropertyValue(this object source, string propertyName)
+        {
+            return source?.GetType().GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance)?.GetValue(source);
         }
     }
 }
