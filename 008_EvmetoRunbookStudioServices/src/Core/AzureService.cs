@@ -9,6 +9,7 @@ using Evmeto.RunbookStudio.Database;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Models.Extensions;
+using Evmeto.RunbookStudio.Services.Extensions;
 using NLog;
 using ReactiveUI;
 using ReactiveUI.Legacy;
@@ -264,7 +265,7 @@ namespace Evmeto.RunbookStudio.Services.Core
 			}
 			catch (CloudOperationException exception)
 			{
-				resource.SyncStatus = SyncStatus.DownloadFailed;
+				resource.SyncStatus = SyncStatus.DownloadError;
 				StoreObjectInDatabase(resource);
 
 				_messageService.ShowError(Resources.DownloadAutomationResourceError.FormatWith(exception.Message));
@@ -408,7 +409,7 @@ namespace Evmeto.RunbookStudio.Services.Core
 			{
 				// Created or Purged resources are removed only from the local store, with no cloud
 				// call, even when signed in.
-				if (resource.SyncStatus == SyncStatus.Created || resource.SyncStatus == SyncStatus.Purged)
+				if (resource.SyncStatus == SyncStatus.CreatedOnPrem || resource.SyncStatus == SyncStatus.DeletedInCloudConflict)
 				{
 					RemoveResourceFromDatabase(resource);
 					return;
@@ -559,7 +560,7 @@ namespace Evmeto.RunbookStudio.Services.Core
 				var automationAccount = LookupAutomationAccount(resource.ParentId);
 
 				Logger.Error(Resources.UploadAutomationResourceError.FormatWith(resource, automationAccount, exception.Message));
-				resource.SyncStatus = SyncStatus.Failed;
+				resource.SyncStatus = SyncStatus.UploadError;
 				resource.StatusMessage = exception.Message;
 				StoreObjectInDatabase(resource);
 			}
@@ -675,7 +676,7 @@ namespace Evmeto.RunbookStudio.Services.Core
 			{
 				var automationAccount = LookupAutomationAccount(resource.ParentId);
 				Logger.Error($"Failed to delete '{resource}' from {automationAccount} . {exception.Message}");
-				resource.SyncStatus = SyncStatus.Failed;
+				resource.SyncStatus = SyncStatus.UploadError;
 				resource.StatusMessage = exception.Message;
 				StoreObjectInDatabase(resource);
 			}
@@ -1059,19 +1060,19 @@ namespace Evmeto.RunbookStudio.Services.Core
 						StoreObjectInDatabase(cloudVersion);
 						break;
 
-					case SyncStatus.Removed:
+					case SyncStatus.DeletedOnPrem:
 						onPremVersion.CloudModifiedTime = cloudVersion.CloudModifiedTime;
-						cloudVersion.SyncStatus = SyncStatus.Republish;
+						cloudVersion.SyncStatus = SyncStatus.DeletedOnPremConflict;
 						StoreObjectInDatabase(cloudVersion);
 						break;
 
 					// Taking the cloud times keeps the later upload on the Update path once the
 					// conflict is resolved.
-					case SyncStatus.Pending:
-					case SyncStatus.Created:
+					case SyncStatus.ModifiedOnPrem:
+					case SyncStatus.CreatedOnPrem:
 						onPremVersion.CloudCreationTime = cloudVersion.CloudCreationTime;
 						onPremVersion.CloudModifiedTime = cloudVersion.CloudModifiedTime;
-						onPremVersion.SyncStatus = SyncStatus.Conflicted;
+						onPremVersion.SyncStatus = SyncStatus.UpdateConflict;
 						StoreObjectInDatabase(onPremVersion);
 						break;
 				}
@@ -1094,12 +1095,12 @@ namespace Evmeto.RunbookStudio.Services.Core
 			{
 				switch (onPremVersion.SyncStatus)
 				{
-					case SyncStatus.Pending:
-					case SyncStatus.Created:
+					case SyncStatus.ModifiedOnPrem:
+					case SyncStatus.CreatedOnPrem:
 						await CreateOrUpdateAutomationResourceSilently(onPremVersion);
 						break;
 
-					case SyncStatus.Removed:
+					case SyncStatus.DeletedOnPrem:
 						if (cloudVersion is null)
 						{
 							RemoveResourceFromDatabase(onPremVersion);
@@ -1110,7 +1111,7 @@ namespace Evmeto.RunbookStudio.Services.Core
 						}
 						break;
 
-					case SyncStatus.Republish:
+					case SyncStatus.DeletedOnPremConflict:
 					case SyncStatus.Synchronized:
 						if (cloudVersion is null)
 						{
@@ -1120,8 +1121,8 @@ namespace Evmeto.RunbookStudio.Services.Core
 
 					// Nothing to do after the update:
 					case SyncStatus.Synchronizing:
-					case SyncStatus.Conflicted:
-					case SyncStatus.Purged:
+					case SyncStatus.UpdateConflict:
+					case SyncStatus.DeletedInCloudConflict:
 						break;
 				}
 			}

@@ -398,7 +398,7 @@ namespace Evmeto.RunbookStudio.Services.Core
             {
                 // Replaces the relations derived by WithDataType, so call this after WithDataType
                 // when both are used.
-                _filter.Relations = value;
+                _filter.Relations = (Relations)value;
                 return this;
             }
 

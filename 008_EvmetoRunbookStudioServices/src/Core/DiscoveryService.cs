@@ -20,10 +20,6 @@ using static Evmeto.RunbookStudio.Common.Extensions.JsonExtensions;
 using static Evmeto.RunbookStudio.Common.Extensions.StringExtensions;
 using static Evmeto.RunbookStudio.Common.Exceptions.ExceptionFactory;
 using Evmeto.RunbookStudio.Interfaces;
-using Evmeto.RunbookStudio.Services.Extensions;
-using Evmeto.RunbookStudio.Cloud.Models;
-using Evmeto.RunbookStudio.Cloud.Models.Design;
-using Evmeto.RunbookStudio.Cloud.Models.Internal;
 
 namespace Evmeto.RunbookStudio.Services.Core
 {
@@ -246,7 +242,7 @@ namespace Evmeto.RunbookStudio.Services.Core
         /// Adds activity to the list of most recently used activities.
         /// </summary>
         /// <param name="activity">The activity.</param>
-        public void UpdateRecentlyUsed(Activity activity)
+        public void UpdateRecentlyUsed(Models.Activity activity)
         {
             string moduleName;
             string commandName;

@@ -10,7 +10,6 @@ using System.Windows.Media.Imaging;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using Evmeto.RunbookStudio.Common.Extensions;
-using Evmeto.RunbookStudio.Common.Interfaces;
 using Evmeto.RunbookStudio.Interfaces;
  using Evmeto.RunbookStudio.Models;
  using Microsoft.Win32;

@@ -12,7 +12,6 @@ using DynamicData;
 using DynamicData.Kernel;
 using EnsureThat;
 using Flurl;
-using Evmeto.IntegrationModule.Discovery.Model;
 using Evmeto.Management.Common.Exception;
 using Evmeto.Management.Common.Helper;
 using Evmeto.Management.Common.Licensing.Model;
@@ -75,7 +74,7 @@ namespace Evmeto.RunbookStudio.Services.Core
 
                 // The new license is valid. Overwrite the existing license
                 var licensePath = Path.Combine(LicenseFolder, fileName);
-                _fileService.CopyFile(licenseFile, licensePath, overwrite: true);
+                _fileService.CopyFile(licenseFile, licensePath, overWrite: true);
                 _appLicense = license;
                 AppLicenseStatus = status;
             }
@@ -105,7 +104,7 @@ namespace Evmeto.RunbookStudio.Services.Core
                 var licensePath = Path.Combine(LicenseFolder, filename);
                 // The new file is written before validation, so it stays in LicenseFolder even if
                 // validation then fails.
-                _fileService.CopyFile(licenseFile, licensePath, overwrite: true);
+                _fileService.CopyFile(licenseFile, licensePath, overWrite: true);
 
                 // Validate all license files
                 ValidateModuleLicensesImpl();

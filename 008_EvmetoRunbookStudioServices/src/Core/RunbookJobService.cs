@@ -166,7 +166,7 @@ namespace Evmeto.RunbookStudio.Services.Core
                 {
                     // Cancelling first keeps the repeat from scheduling another poll while the
                     // streams load.
-                    _cancellationToken.Cancel();
+                    _cancellationToken?.Cancel();
                     await RefreshJobStreams();
                 }
             }

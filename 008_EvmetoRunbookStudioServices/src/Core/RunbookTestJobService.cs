@@ -50,7 +50,7 @@ namespace Evmeto.RunbookStudio.Services.Core
             _resourceClient = Ensure.Any.IsNotNull(runbookResourceClient, nameof(runbookResourceClient));
             _azureService = Ensure.Any.IsNotNull(azureService, nameof(azureService));
 
-            Runbook = Ensure.EnsureArg.IsNotNull(runbookAsset, nameof(runbookAsset));
+            Runbook = EnsureArg.IsNotNull(runbookAsset, nameof(runbookAsset));
             _streams = new SourceCache<RunbookJobStream, string>(x => x.JobStreamId);
             Streams = _streams.AsObservableCache();
             // The worker group lookup is deferred until RunOnSources is first read, then cached

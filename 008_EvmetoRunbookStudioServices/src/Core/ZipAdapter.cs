@@ -40,7 +40,7 @@ namespace Evmeto.RunbookStudio.Services.Core
 
         public void AddContent(string entryName, string content)
         {
-            _zipFile.AddEntry(entryName, content);
+            _zipFile.AddEntry(entryName, content, new UTF8Encoding(false));
         }
 
         public string ExtractWithPassword(string entryName, SecureString password)
