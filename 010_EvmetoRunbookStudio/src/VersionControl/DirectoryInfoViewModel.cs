@@ -13,11 +13,9 @@ using Evmeto.RunbookStudio.Factories;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;
-using Lib.Git.Wrapper;
 using ReactiveUI;
 using Evmeto.RunbookStudio.ViewModels;
 using Evmeto.RunbookStudio.ViewModels.VersionControl;
-using ITeamService = Evmeto.RunbookStudio.Services.ITeamService;
 
 namespace Evmeto.RunbookStudio.VersionControl
 {
@@ -52,8 +50,8 @@ namespace Evmeto.RunbookStudio.VersionControl
 
             Ensure.That(fileService, nameof(fileService)).IsNotNull();
             Ensure.That(viewModelFactory, nameof(viewModelFactory)).IsNotNull();
-            _dialogService = Ensure.That(dialogService, nameof(dialogService)).IsNotNull();
-            _teamService = Ensure.That(teamService, nameof(teamService)).IsNotNull();
+            _dialogService = Ensure.That(dialogService, nameof(dialogService)).IsNotNull().Value;
+            _teamService = Ensure.That(teamService, nameof(teamService)).IsNotNull().Value;
             IsDirectory = true;
             IsDropTarget = true;
             IsDraggable = true;

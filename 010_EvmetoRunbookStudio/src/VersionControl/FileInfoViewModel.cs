@@ -7,7 +7,6 @@ using Evmeto.RunbookStudio.Common.Extensions;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;
-using Lib.Git.Wrapper;
 using ReactiveUI;
 using Splat;
 using Evmeto.RunbookStudio.ViewModels;
@@ -33,7 +32,7 @@ namespace Evmeto.RunbookStudio.VersionControl
                 node,
                 parent, fileService, messageService)
         {
-            _documentManager = Ensure.That(documentManger, nameof(documentManger)).IsNotNull();
+            _documentManager = Ensure.That(documentManger, nameof(documentManger)).IsNotNull().Value;
             Ensure.That(changeService, nameof(changeService)).IsNotNull();
 
             IsDropTarget = false;

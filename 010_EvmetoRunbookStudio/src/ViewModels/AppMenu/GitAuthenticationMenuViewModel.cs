@@ -25,12 +25,12 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 
             Hosts = new List<IGitAuthenticationViewModel>
             {
-                viewModelFactory.CreateGitHostProfileViewModel(Evmeto.RunbookStudio.Models.Team.GitProvider.BitBucket),
+                viewModelFactory.CreateGitHostProfileViewModel(Evmeto.RunbookStudio.Models.Team.GitProvider.Bitbucket),
                 viewModelFactory.CreateGitHostProfileViewModel(Evmeto.RunbookStudio.Models.Team.GitProvider.AzureDevOps),
                 viewModelFactory.CreateGitHostProfileViewModel(Evmeto.RunbookStudio.Models.Team.GitProvider.GitHub),
-                viewModelFactory.CreateGitHostProfileViewModel(Evmeto.RunbookStudio.Models.Team.GitProvider.Generic),
-                viewModelFactory.CreateGitHostProfileViewModel(Evmeto.RunbookStudio.Models.Team.GitProvider.Gitlab),
-                viewModelFactory.CreateGitHostProfileViewModel(Evmeto.RunbookStudio.Models.Team.GitProvider.GitCustom)
+                viewModelFactory.CreateGitHostProfileViewModel(Evmeto.RunbookStudio.Models.Team.GitProvider.GitHubEnterprise),
+                viewModelFactory.CreateGitHostProfileViewModel(Evmeto.RunbookStudio.Models.Team.GitProvider.GitLab),
+                viewModelFactory.CreateGitHostProfileViewModel(Evmeto.RunbookStudio.Models.Team.GitProvider.GitLabSelfManaged)
             };
             // The profiles are disposed together with this menu, because the menu created them
             // through the factory.

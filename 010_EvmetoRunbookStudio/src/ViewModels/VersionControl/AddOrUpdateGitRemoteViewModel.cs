@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using JetBrains.Annotations;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -102,7 +103,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
     {
       // Ordinal comparison means any change in characters, including case, takes the
       // add-then-rename path.
-      if (Remote != null && Remote.Name.NotEquals(Name, StringComparison.Ordinal))
+      if (Remote != null && !Remote.Name.Equals(Name, StringComparison.Ordinal))
       {
         // Url has already passed the absolute-URI rule, so this constructor is not expected to
         // throw for validated input.
@@ -159,7 +160,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         // Reject renames that only change the case of the name
         RuleFor(x => x)
           .Must(x => x.Remote.Name.NotEqualsIgnoreCase(x.Name))
-          .When(x => x.Remote.Name.NotEquals(x.Name, StringComparison.CurrentCulture), ApplyConditionTo.AllValidators)
+          .When(x => !x.Remote.Name.Equals(x.Name, StringComparison.CurrentCulture), ApplyConditionTo.AllValidators)
           .OverridePropertyName("Name")
           .When(x => x.Remote != null, ApplyConditionTo.AllValidators)
           .WithMessage("You must provide a unique name for the remote.");

@@ -10,6 +10,10 @@ using FluentValidation;
 using FluentValidation.Results;
 using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.VersionControl;
+using System.Reactive.Disposables;
+using DynamicData.Binding;
+using Evmeto.RunbookStudio.Interfaces;
+using Evmeto.RunbookStudio.Services;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 {
@@ -26,6 +30,45 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
         private GitHubOrganization _organization;
         private GitRemoteRepository _repository;
+
+        public CloneFromGitHubEnterpriseViewModel(
+            IDialogService dialogService,
+            IFileService fileService,
+            IMessageService messageService,
+            ITeamService teamService)
+            : base(dialogService, fileService, messageService, teamService)
+        {
+            var cleanUp = new CompositeDisposable();
+
+            GetGitHubOrganizations()
+                .ToObservableChangeSet()
+                .Sort(SortExpressionComparer<GitHubOrganization>.Ascending(x => x.Name))
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Bind(out _organizations)
+                .Subscribe()
+                .DisposeWith(cleanUp);
+
+            // Only the repositories of the selected organization are listed.
+            var filter = this.WhenAnyValue(x => x.Organization).Select(BuildRepositoryFilter);
+
+            // The host's repositories are loaded once, when the dialog opens.
+            LoadRespositories(GitProvider.GitHubEnterprise)
+                .ToObservableChangeSet()
+                .Filter(filter)
+                .Sort(SortExpressionComparer<GitRemoteRepository>.Ascending(x => x.Name))
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Bind(out _repositories)
+                .Subscribe()
+                .DisposeWith(cleanUp);
+
+            // The selected repository is cloned from its HTTPS address.
+            this.WhenAnyValue(x => x.Repository)
+                .Select(x => x?.HttpsUri)
+                .BindTo(this, x => x.SourceUri)
+                .DisposeWith(cleanUp);
+
+            _cleanUp = cleanUp;
+        }
 
         public IEnumerable<GitRemoteRepository> Repositories => _repositories;
 

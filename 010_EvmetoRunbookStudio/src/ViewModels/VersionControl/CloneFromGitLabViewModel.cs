@@ -9,6 +9,12 @@ using FluentValidation.Results;
 using Evmeto.RunbookStudio.Common.Extensions;
 using Evmeto.RunbookStudio.Models.Team;
 using ReactiveUI;
+using System.Reactive.Disposables;
+using DynamicData;
+using DynamicData.Binding;
+using Evmeto.RunbookStudio.Interfaces;
+using Evmeto.RunbookStudio.Services;
+using Evmeto.RunbookStudio.VersionControl;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 {
@@ -26,6 +32,33 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         private readonly ReadOnlyObservableCollection<GitRemoteRepository> _repositories;
         private readonly IDisposable _cleanUp;
         private GitRemoteRepository _repository;
+
+        public CloneFromGitLabViewModel(
+            IDialogService dialogService,
+            IFileService fileService,
+            IMessageService messageService,
+            ITeamService teamService)
+            : base(dialogService, fileService, messageService, teamService)
+        {
+            var cleanUp = new CompositeDisposable();
+
+            // The host's repositories are loaded once, when the dialog opens.
+            LoadRespositories(GitProvider.GitLab)
+                .ToObservableChangeSet()
+                .Sort(SortExpressionComparer<GitRemoteRepository>.Ascending(x => x.Name))
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Bind(out _repositories)
+                .Subscribe()
+                .DisposeWith(cleanUp);
+
+            // The selected repository is cloned from its HTTPS address.
+            this.WhenAnyValue(x => x.Repository)
+                .Select(x => x?.HttpsUri)
+                .BindTo(this, x => x.SourceUri)
+                .DisposeWith(cleanUp);
+
+            _cleanUp = cleanUp;
+        }
 
         public IEnumerable<GitRemoteRepository> Repositories => _repositories;
 

@@ -39,9 +39,9 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             ITeamService teamService)
             : base(messageService)
         {
-            _dialogService = Ensure.That(dialogService, nameof(dialogService)).IsNotNull();
-            _fileService = Ensure.That(fileService, nameof(fileService)).IsNotNull();
-            _teamService = Ensure.That(teamService, nameof(teamService)).IsNotNull();
+            _dialogService = Ensure.That(dialogService, nameof(dialogService)).IsNotNull().Value;
+            _fileService = Ensure.That(fileService, nameof(fileService)).IsNotNull().Value;
+            _teamService = Ensure.That(teamService, nameof(teamService)).IsNotNull().Value;
 
             Browse = ReactiveCommand.Create(OnBrowse);
 

@@ -159,7 +159,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 .AppendLine(sanitized)
                 .AppendLine();
 
-            if (Description.IsNullOrWhiteSpace())
+            if (string.IsNullOrWhiteSpace(Description))
             {
                 return builder.ToString();
             }

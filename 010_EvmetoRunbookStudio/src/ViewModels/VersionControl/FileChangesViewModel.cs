@@ -82,13 +82,13 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             // nothing flows until Connect is called below.
             IConnectableObservable<IChangeSet<FileStatusEntry, string>> sharedChanges = _teamService
                 .Changes
-                .Connect(x => x.Status != GitFileStatus.None)
+                .Connect(x => x.Status != GitFileStatus.Unaltered)
                 .Publish();
 
             // Conflicted entries are left out of the list but still counted by ChangeCount, which
             // aggregates the unfiltered shared stream.
             sharedChanges
-                .Filter(x => !x.IsConflict())
+                .Filter(x => x.Status != GitFileStatus.Conflicted)
                 .Transform<IFileChangeViewModel, FileStatusEntry, string>(viewModelFactory.CreateFileStatusViewModel)
                 .Sort(SortExpressionComparer<IFileChangeViewModel>.Ascending(x => x.RelativePath), SortOptimisations.None, 100)
                 .ObserveOn(RxApp.MainThreadScheduler)

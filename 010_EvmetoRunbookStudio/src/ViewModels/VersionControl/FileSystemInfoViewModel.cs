@@ -1,5 +1,6 @@
 using System;
 using System.Reactive;
+using System.Reactive.Linq;
 using EnsureThat;
 using Evmeto.RunbookStudio.Common.Exceptions;
 using Evmeto.RunbookStudio.Services;
@@ -14,22 +15,29 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
     /// </summary>
     public abstract class FileSystemInfoViewModel : TreeNodeViewModel, IFileSystemInfoViewModel
     {
-        protected FileSystemInfoViewModel(GitFileSystemInfo systemInfo, IWorkingDirectoryViewModel parent, IFileService fileService)
+        protected FileSystemInfoViewModel(DynamicData.Node<GitFileSystemInfo, string> node, IWorkingDirectoryViewModel parent, IFileService fileService, Interfaces.IMessageService messageService)
+            : base(node?.Item.Name, messageService)
         {
-            FileSysteminfo = Ensure.That(systemInfo, nameof(systemInfo)).IsNotNull();
-            FileService = Ensure.That(fileService, nameof(fileService)).IsNotNull();
-            Parent = Ensure.That(parent, nameof(parent)).IsNotNull();
+            FileSysteminfo = Ensure.That(node, nameof(node)).IsNotNull().Value.Item;
+            FileService = Ensure.That(fileService, nameof(fileService)).IsNotNull().Value;
+            Parent = Ensure.That(parent, nameof(parent)).IsNotNull().Value;
 
             // Rename only asks the parent to start editing this node; the rename itself is
             // finished elsewhere.
             Rename = ReactiveCommand.Create(() => parent.Edit(this));
             CopyPathToClipboard = ReactiveCommand.Create(() => fileService.CopyTextToClipboard(FullPath));
             ShowInFolder = ReactiveCommand.Create(OnOpenFolderLocation);
+            Delete = ReactiveCommand.Create(OnDelete);
 
             // Subclasses react to a completed rename through OnRenamed, which runs from the base
             // constructor's subscription.
             Renamed.Subscribe(_ => OnRenamed());
         }
+
+        /// <summary>
+        /// Emits each name the node is given after it was created (an in-place edit in the tree).
+        /// </summary>
+        private IObservable<string> Renamed => this.WhenAnyValue(x => x.Name).Skip(1);
 
         public abstract void Copy(string destination);
 

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 
 using EnsureThat;
+using DynamicData.Kernel;
 
 using Infragistics.Controls.Menus;
 
@@ -300,7 +301,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 {
                     // Conflicts leave documents untouched here and send the user to the conflicts
                     // pane instead of reloading.
-                    case GitMergeStatus.Conflict:
+                    case GitMergeStatus.Conflicts:
                         {
                             ShowWarning($"There were conflicts merging {Name} into {head} that must be resolved manually.");
                             MessageService.ActivateMergeConflictsPane();
@@ -316,7 +317,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                     // Both fast-forward and true merges change files on disk, so both share the
                     // reload below.
                     case GitMergeStatus.FastForward:
-                    case GitMergeStatus.Merged:
+                    case GitMergeStatus.NonFastForward:
                         {
                             ShowStatusMessage("Merged successfully");
 
@@ -359,7 +360,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 var pullResult = await _teamService.PullAsync(MergeStrategy.NoFastForward);
                 switch (pullResult.Status)
                 {
-                    case GitMergeStatus.Conflict:
+                    case GitMergeStatus.Conflicts:
                         {
                             // Pull conflicts only warn. Unlike OnMerge, the conflicts pane is not
                             // activated.
@@ -374,7 +375,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                         }
 
                     case GitMergeStatus.FastForward:
-                    case GitMergeStatus.Merged:
+                    case GitMergeStatus.NonFastForward:
                         {
                             ShowStatusMessage("Pulled successfully");
 

@@ -39,15 +39,15 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             IRunbookSerializer runbookSerializer,
             IViewModelFactory viewModelFactory)
         {
-            _commit = Ensure.That(commit).IsNotNull();
+            _commit = Ensure.That(commit).IsNotNull().Value;
             Ensure.That(changeEntry, nameof(changeEntry)).IsNotNull();
             Ensure.That(dialogService, nameof(dialogService)).IsNotNull();
-            _discoveryService = Ensure.That(discoveryService, nameof(discoveryService)).IsNotNull();
-            _documentManager = Ensure.That(documentManager, nameof(documentManager)).IsNotNull();
-            _fileService = Ensure.That(fileService, nameof(fileService)).IsNotNull();
-            _teamService = Ensure.That(teamService, nameof(teamService)).IsNotNull();
-            _runbookSerializer = Ensure.That(runbookSerializer, nameof(runbookSerializer)).IsNotNull();   
-            _viewModelFactory = Ensure.That(viewModelFactory, nameof(viewModelFactory)).IsNotNull();
+            _discoveryService = Ensure.That(discoveryService, nameof(discoveryService)).IsNotNull().Value;
+            _documentManager = Ensure.That(documentManager, nameof(documentManager)).IsNotNull().Value;
+            _fileService = Ensure.That(fileService, nameof(fileService)).IsNotNull().Value;
+            _teamService = Ensure.That(teamService, nameof(teamService)).IsNotNull().Value;
+            _runbookSerializer = Ensure.That(runbookSerializer, nameof(runbookSerializer)).IsNotNull().Value;   
+            _viewModelFactory = Ensure.That(viewModelFactory, nameof(viewModelFactory)).IsNotNull().Value;
 
             Path = changeEntry.Path;
             // FullPath is fixed to the repository that is active at construction time. Switching

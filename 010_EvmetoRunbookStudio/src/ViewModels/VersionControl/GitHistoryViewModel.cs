@@ -35,7 +35,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             ITeamService teamService, IViewModelFactory viewModelFactory) : base(messageService)
         {
             _allCommits = new SourceList<GitCommit>();
-            _teamService = Ensure.That(teamService, nameof(teamService)).IsNotNull();
+            _teamService = Ensure.That(teamService, nameof(teamService)).IsNotNull().Value;
             Ensure.That(viewModelFactory, nameof(viewModelFactory)).IsNotNull();
 
             // Detached heads are left out; on each branch change the head branch is selected, else

@@ -176,7 +176,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 // merged into.
                 var currentLocalBranch = _teamService.Branches.Head;
                 var conflict = _teamService.Merge(_gitBranch);
-                if (conflict == GitMergeStatus.Conflict)
+                if (conflict == GitMergeStatus.Conflicts)
                 {
                     ShowWarning($"There were conflicts merging {Name} into {currentLocalBranch} that must be resolved manually.");
                 }

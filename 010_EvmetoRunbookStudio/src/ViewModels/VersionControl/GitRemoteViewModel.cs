@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using EnsureThat;
 using JetBrains.Annotations;
@@ -12,7 +13,6 @@ using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;
 using ReactiveUI;
-using ReactiveUI.Extender;
 using FluentValidation.Validators;
 using Infragistics.Controls.Menus;
 using Splat;
@@ -32,6 +32,41 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         private readonly CompositeDisposable _cleanUp;
         private readonly Models.Team.GitRemote _remote;
         private readonly ITeamService _teamService;
+
+        public GitRemoteViewModel(
+            Models.Team.GitRemote remote,
+            IDialogService dialogService,
+            IMessageService messageService,
+            ITeamService teamService,
+            IViewModelFactory viewModelFactory)
+            : base(Ensure.Any.IsNotNull(remote, nameof(remote)).Name, messageService)
+        {
+            _ = Ensure.Any.IsNotNull(dialogService, nameof(dialogService));
+            _ = Ensure.Any.IsNotNull(viewModelFactory, nameof(viewModelFactory));
+            _teamService = Ensure.Any.IsNotNull(teamService, nameof(teamService));
+            _remote = remote;
+            _cleanUp = new CompositeDisposable();
+
+            HostImage = GetRemoteImage();
+
+            Fetch = ReactiveCommand.CreateFromTask(OnFetch).DisposeWith(_cleanUp);
+            Update = ReactiveCommand.Create(() => dialogService.ShowAddOrUpdateRemoteDialog(_remote)).DisposeWith(_cleanUp);
+            Remove = ReactiveCommand.Create(OnRemove).DisposeWith(_cleanUp);
+
+            Fetch.ThrownExceptions.Subscribe(ShowError).DisposeWith(_cleanUp);
+            Remove.ThrownExceptions.Subscribe(ShowError).DisposeWith(_cleanUp);
+
+            // The children are the remote-tracking branches of this remote.
+            _teamService.Branches.Remote
+                .Connect(branch => branch.RemoteName == _remote.Name)
+                .Transform(viewModelFactory.CreateGitBranchViewModel)
+                .Sort(SortExpressionComparer<ITreeNodeViewModel>.Ascending(x => x.Name))
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Bind(out _children)
+                .DisposeMany()
+                .Subscribe()
+                .DisposeWith(_cleanUp);
+        }
 
         /// <summary>
         /// A profile name on the stored credentials decides the icon first; without credentials or

@@ -15,7 +15,6 @@ using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;
 using ReactiveUI;
-using ReactiveUI.Extender;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 {

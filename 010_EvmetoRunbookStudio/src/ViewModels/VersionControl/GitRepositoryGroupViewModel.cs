@@ -5,6 +5,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
     using System.Reactive.Disposables;
     using System.Reactive.Linq;
     using Common.Helpers;
+    using Common.Extensions;
     using DynamicData;
     using EnsureThat;
     using Factories;

@@ -2,6 +2,7 @@
 
 using System;
 using System.Reactive;
+using JetBrains.Annotations;
 using ReactiveUI;
 using Evmeto.RunbookStudio.Common;
 using Evmeto.RunbookStudio.Common.Extensions;
@@ -26,8 +27,8 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
     /// <summary>Initializes a new instance of the <see cref="GitRepositoryViewModel" /> class.</summary>
     public GitRepositoryViewModel([NotNull] GitRepository gitRepository,
-                                   [NotNull] IFileService fileService,
                                    [NotNull] IDialogService dialogService,
+                                   [NotNull] IFileService fileService,
                                    [NotNull] ITeamService teamService)
     {
       // The guarded locals are captured by the command lambdas below.

@@ -16,7 +16,6 @@ using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;
 using Evmeto.RunbookStudio.ViewModels.Automation;
 using ReactiveUI;
-using ReactiveUI.Extender;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 {
@@ -71,7 +70,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             // Changes with Unmodified status are filtered out, so HasChanges is true only when at
             // least one file differs.
-            _hasChanges = teamService.Changes.Connect(x => x.Status != ChangeStatus.Unmodified)
+            _hasChanges = teamService.Changes.Connect(x => x.Status != GitFileStatus.Unaltered)
                 .ForAggregation()
                 .Count()
                 .Select(x => x > 0)
@@ -106,7 +105,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             // The command is enabled only while modified changes exist, and the value is delivered
             // on the UI thread, where CanExecute is consumed.
             var canAdd = _teamService.Changes
-                .Connect(x => x.Status != ChangeStatus.Unmodified)
+                .Connect(x => x.Status != GitFileStatus.Unaltered)
                 .ForAggregation()
                 .Count()
                 .Select(x => x > 0)

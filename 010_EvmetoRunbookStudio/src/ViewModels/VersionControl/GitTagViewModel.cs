@@ -28,6 +28,30 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
         #endregion Fields
 
+        #region Constructors
+
+        public GitTagViewModel(
+            GitTag tag,
+            IDialogService dialogService,
+            IMessageService messageService,
+            ITeamService teamService)
+            : base(tag?.FriendlyName, messageService)
+        {
+            _tag = Ensure.Any.IsNotNull(tag, nameof(tag));
+            _dialogService = Ensure.Any.IsNotNull(dialogService, nameof(dialogService));
+            _teamService = Ensure.Any.IsNotNull(teamService, nameof(teamService));
+
+            Branch = ReactiveCommand.Create(OnBranch);
+            CopyToClipboard = ReactiveCommand.Create(() => messageService.CopyTextToClipboard(Name));
+            DeleteFromAllRemotes = ReactiveCommand.CreateFromTask(OnDeleteFromAllRemotes);
+            DeleteFromRemote = ReactiveCommand.CreateFromTask<GitRemote>(OnDeleteFromRemote);
+            DeleteLocal = ReactiveCommand.CreateFromTask(OnDeleteLocally);
+            PushToAllRemotes = ReactiveCommand.CreateFromTask(OnPushToAllRemotes);
+            PushToRemote = ReactiveCommand.CreateFromTask<GitRemote>(OnPushToRemote);
+        }
+
+        #endregion Constructors
+
         #region Properties
 
         public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> Branch { get; }

@@ -44,7 +44,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             // Each tag becomes a node, sorted by name and bound on the UI thread; DisposeMany
             // disposes nodes whose tag is removed.
             model
-                .Transform(x => viewModelFactory.CreateGitTagViewModel(x))
+                .Transform(x => (ITreeNodeViewModel)viewModelFactory.CreateGitTagViewModel(x))
                 .Sort(SortExpressionComparer<ITreeNodeViewModel>.Ascending(x => x.Name))
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Bind(out _children)

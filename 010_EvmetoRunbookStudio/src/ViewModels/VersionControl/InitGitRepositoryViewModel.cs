@@ -44,8 +44,8 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             Interfaces.IMessageService messagService,
             ITeamService teamService) : base(messagService)
         {
-            _fileService = Ensure.That(fileService, nameof(fileService)).IsNotNull();
-            _teamService = Ensure.That(teamService, nameof(teamService)).IsNotNull();
+            _fileService = Ensure.That(fileService, nameof(fileService)).IsNotNull().Value;
+            _teamService = Ensure.That(teamService, nameof(teamService)).IsNotNull().Value;
             Ensure.That(dialogService, nameof(dialogService)).IsNotNull();
 
             // Every profile change resets the selection to the service's active profile.

@@ -14,8 +14,8 @@ using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.Serialization;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;
-using Evmeto.Windows.Mvvm.Extensions;
 using static Evmeto.RunbookStudio.Common.Extensions.StringExtensions;
+using Evmeto.RunbookStudio.Common.Extensions;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 {
@@ -60,7 +60,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             // A resolved file is shown as added, an open one as conflicted.
             this.WhenAnyValue(x => x.IsResolved)
-                .Select(resolved => resolved? GitFileStatus.Added : GitFileStatus.Conflicted)
+                .Select(resolved => resolved? GitFileStatus.ModifiedInIndex : GitFileStatus.Conflicted)
                 .BindTo(this, x => x.FileStatus);
 
             // The file's existence is checked once, here, so the enabled state of these commands

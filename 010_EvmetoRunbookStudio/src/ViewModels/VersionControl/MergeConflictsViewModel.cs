@@ -7,7 +7,6 @@ using System.Reactive.Subjects;
 using DynamicData;
 using DynamicData.Aggregation;
 using DynamicData.Binding;
-using Evmeto.RunbookStudio.Chrome;
 using Evmeto.RunbookStudio.Common.Exceptions;
 using Evmeto.RunbookStudio.Common.Extensions;
 using Evmeto.RunbookStudio.Factories;
@@ -18,7 +17,6 @@ using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Services.Core;
 using Evmeto.RunbookStudio.VersionControl;
-using Evmeto.Windows.Mvvm.Extensions;
 using ReactiveUI;
 
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl
@@ -54,7 +52,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             // The change set is published so the list and the count share one subscription to the
             // conflicts; nothing flows until Connect is called below.
-            var changeSet = _teamService.Changes.Connect(x => x.IsConflict())
+            var changeSet = _teamService.Changes.Connect(x => x.Status == GitFileStatus.Conflicted)
                 .Publish();
 
             changeSet

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using JetBrains.Annotations;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;

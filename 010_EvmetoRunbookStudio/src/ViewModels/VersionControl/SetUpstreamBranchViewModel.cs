@@ -1,6 +1,7 @@
 #region Imports
 
 using System.Collections.ObjectModel;
+using JetBrains.Annotations;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;

@@ -50,15 +50,13 @@ namespace Evmeto.RunbookStudio.Views.VersionControl
             // text.
             return value switch
             {
-                RunbookType.GraphPowerShellRunbook => CommonStrings.GraphPowerShellRunbookDescription,
-                RunbookType.GraphPowerShellWorkflowRunbook => CommonStrings.GraphPowerShellWorkflowRunbookDescription,
-                RunbookType.GraphPowerShell => CommonStrings.GraphPowerShellWorkflowRunbookDescription,
-                RunbookType.PowerShellRunbook => CommonStrings.PowerShellRunbookDescription,
-                RunbookType.PowerShell => CommonStrings.PowerShellWorkflowRunbookDescription,
-                RunbookType.PowerShellWorkflowRunbook => CommonStrings.PowerShellWorkflowRunbookDescription,
-                RunbookType.Python => CommonStrings.PythonRunbookDescription,
+                RunbookType.GraphPowerShell => CommonStrings.GraphPowerShellRunbookDescription,
+                RunbookType.GraphPowerShellWorkflow => CommonStrings.GraphPowerShellWorkflowRunbookDescription,
+                RunbookType.PowerShell => CommonStrings.PowerShellRunbookDescription,
+                RunbookType.PowerShellWorkflow => CommonStrings.PowerShellWorkflowRunbookDescription,
+                RunbookType.Python2 => CommonStrings.PythonRunbookDescription,
                 RunbookType.Python3 => CommonStrings.Python3RunbookDescription,
-                RunbookType.PowerShell7Runbook => CommonStrings.PowerShell7RunbookDescription,
+                RunbookType.PowerShell7 => CommonStrings.PowerShell7RunbookDescription,
                 _ => string.Empty,
             };
         }

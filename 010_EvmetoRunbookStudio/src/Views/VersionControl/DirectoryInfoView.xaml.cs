@@ -1,4 +1,3 @@
-using Evmeto.RunbookStudio.Core;
 using Evmeto.RunbookStudio.VersionControl;
 using Evmeto.RunbookStudio.Common.Extensions;
 using System.IO;

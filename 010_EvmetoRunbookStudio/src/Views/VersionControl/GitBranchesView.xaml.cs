@@ -3,15 +3,11 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows.Controls;
 
-using Evmeto.RunbookStudio.Core;
 using Evmeto.RunbookStudio.ViewModels.VersionControl;
 using Evmeto.RunbookStudio.VersionControl;
 
-using Evmeto.Windows.Extensions;
 using System.Windows;
-using Evmeto.RunbookStudio.Dialogs;
 using Infragistics.Controls.Menus;
-using Evmeto.RunbookStudio.Shared;
 
 namespace Evmeto.RunbookStudio.Views.VersionControl
 {

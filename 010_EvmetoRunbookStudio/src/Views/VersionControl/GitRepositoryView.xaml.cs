@@ -6,11 +6,9 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-using Evmeto.RunbookStudio.Core;
 using Evmeto.RunbookStudio.ViewModels.VersionControl;
 using Evmeto.RunbookStudio.VersionControl;
 
-using Evmeto.Windows.Extensions;
 
 using Infragistics.Controls.Menus;
 

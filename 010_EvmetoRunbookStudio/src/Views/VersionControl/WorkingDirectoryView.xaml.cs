@@ -108,6 +108,7 @@ namespace Evmeto.RunbookStudio.Views.VersionControl
            var activeNode = e.NewActiveTreeNode;
             if(activeNode != null)
                 activeNode.IsSelected = true;
+            ViewModel.ActiveItem = activeNode?.Data as ViewModels.VersionControl.IFileSystemInfoViewModel;
         }
 
 

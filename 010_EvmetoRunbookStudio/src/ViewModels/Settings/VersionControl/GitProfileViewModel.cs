@@ -8,7 +8,7 @@ using Evmeto.RunbookStudio.Models.Team;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;
 
-namespace Evmeto.RunbookStudio.ViewModels.Settings.VersionControl
+namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 {
     /// <summary>
     /// Details for one profile; tracks whether it is the active one so deletion can be blocked.

@@ -15,7 +15,7 @@ using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;
 using Evmeto.RunbookStudio.ViewModels.VersionControl;
 
-namespace Evmeto.RunbookStudio.ViewModels.Settings.VersionControl
+namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 {
     public sealed class GitRepositoryListViewModel
         : ReactiveObject,

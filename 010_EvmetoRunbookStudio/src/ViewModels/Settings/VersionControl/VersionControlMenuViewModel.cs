@@ -6,7 +6,7 @@ using Evmeto.RunbookStudio.Factories;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;
 
-namespace Evmeto.RunbookStudio.ViewModels.Settings.VersionControl
+namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 {
     /// <summary>
     /// Switches the settings panel between profiles and host sign-ins; both panels are created once
