@@ -18,6 +18,7 @@ namespace ReactiveUI.Wpf
                 throw new ArgumentNullException(nameof(registerFunction));
 
             registerFunction(() => new FrameworkElementActivationFetcher(), typeof(IActivationForViewFetcher));
+            registerFunction(() => new BooleanToVisibilityTypeConverter(), typeof(IBindingTypeConverter));
 
             if (!ModeDetector.InUnitTestRunner())
                 RxApp.MainThreadScheduler = new DispatcherScheduler(Dispatcher.CurrentDispatcher);

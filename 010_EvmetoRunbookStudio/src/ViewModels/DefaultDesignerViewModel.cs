@@ -1,4 +1,3 @@
-using Evmeto.RunbookStudio.Common.Constants;
 using Evmeto.RunbookStudio.Interfaces;
 
 namespace Evmeto.RunbookStudio.ViewModels

@@ -159,4 +159,8 @@ namespace Evmeto.RunbookStudio.Views
             };
         }
     }
+
+    public abstract class StatusBarViewBase : ReactiveUserControl<StatusBarViewModel>
+    {
+    }
 }
