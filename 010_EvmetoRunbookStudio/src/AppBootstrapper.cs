@@ -135,7 +135,7 @@ namespace Evmeto.RunbookStudio
             try
             {
                 if (filePath.IsNullOrEmpty())
-                    _documentManager.NewRunbook();
+                    _documentManager.NewGraphPowerShellRunbook();
                 else
                     _documentManager.OpenRunbook(filePath);
             }
@@ -236,7 +236,7 @@ namespace Evmeto.RunbookStudio
         {
             UpdateSplashScreenStatus("Loading Azure Resources...");
 
-            _automationClientFactory = new AutomationClientFactory(_cloudResourceStore).DisposeWith(_cleanUp);
+            _automationClientFactory = new AutomationClientFactory(_cloudResourceStore);
             RegisterConstant(_automationClientFactory, typeof(IAutomationClientFactory));
 
             _azureService = new AzureService(_automationClientFactory, _cloudResourceStore, _licenseService, _messageService, _tenantsService, _userOptions)

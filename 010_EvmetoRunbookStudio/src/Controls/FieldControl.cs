@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using Evmeto.RunbookStudio.Validators;
 
 namespace Evmeto.RunbookStudio.Controls

@@ -10,6 +10,7 @@ using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Serialization;
 using Evmeto.RunbookStudio.Services;
 using Activity = Evmeto.RunbookStudio.Models.Activity;
+using IActivityVisitor = Evmeto.Azure.GraphRunbook.Model.ExecutableView.IActivityVisitor;
 using ActivityLink = Evmeto.RunbookStudio.Models.ActivityLink;
 using CommandActivity = Evmeto.RunbookStudio.Models.CommandActivity;
 using CommandActivityType = Evmeto.RunbookStudio.Models.CommandActivityType;

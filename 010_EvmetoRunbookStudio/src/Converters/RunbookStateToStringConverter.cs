@@ -40,7 +40,7 @@ namespace Evmeto.RunbookStudio.Converters
 
             switch (typedvalue)
             {
-                case RunbookState.InEdit:
+                case RunbookState.Edit:
                     return "In Edit";
                 case RunbookState.New:
                     return "New";

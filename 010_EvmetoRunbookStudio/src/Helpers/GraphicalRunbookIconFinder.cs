@@ -65,8 +65,6 @@ namespace Evmeto.RunbookStudio.Helpers
             switch (runbookType)
             {
                 case RunbookType.PowerShellWorkflow:
-                case RunbookType.AttestationPowerShellWorkflow:
-                case RunbookType.PowerShellWorkflowAgentless:
                     return new Uri(Icons.PowerShellWorkflow.Icon32, UriKind.Relative);
                 default:
                     return new Uri(Icons.PowerShell.Icon32, UriKind.Relative);

@@ -19,7 +19,7 @@ namespace Evmeto.RunbookStudio.Helpers
 		/// The window needs a native handle first. Returns false when the style call reports zero,
 		/// and then the icons are left alone.
 		/// </summary>
-		public static bool RemoveIcon(Window window)
+		public static bool RemoveIcon(this Window window)
 		{
 			// Get this window's handle
 			var hwnd = new WindowInteropHelper(window).Handle;

@@ -72,13 +72,9 @@ namespace Evmeto.RunbookStudio.Helpers
             {
                 // These types use the graphical layout, whose keywords carry no leading dot.
                 case RunbookType.PowerShell:
-                case RunbookType.DevOpsVariableGroup:
-                case RunbookType.SMA:
                     return GetGraphicalRunbookComment();
 
                 // These types use PowerShell comment-based help keywords, which start with a dot.
-                case RunbookType.AzureAutomation:
-                case RunbookType.SMAPowerShell:
                 case RunbookType.PowerShellWorkflow:
                     return GetPowerShellComment();                    
 

@@ -179,25 +179,25 @@ namespace Evmeto.RunbookStudio.Services
         /// <inheritdoc />
         public void NewGraphPowerShellRunbook()
         {
-            NewRunbook(RunbookType.GraphPowershell);
+            NewRunbook(RunbookType.GraphPowerShell);
         }
 
         /// <inheritdoc />
         public void NewGraphPowerShellWorkflowRunbook()
         {
-            NewRunbook(RunbookType.GraphPowershellWorkflow);
+            NewRunbook(RunbookType.GraphPowerShellWorkflow);
         }
 
         /// <inheritdoc />
         public void NewPowerShellRunbook()
         {
-            NewRunbook(RunbookType.Powershell);
+            NewRunbook(RunbookType.PowerShell);
         }
 
         /// <inheritdoc />
         public void NewPowerShellWorkflowRunbook()
         {
-            NewRunbook(RunbookType.PowershellWorkflow);
+            NewRunbook(RunbookType.PowerShellWorkflow);
         }
 
         /// <inheritdoc />

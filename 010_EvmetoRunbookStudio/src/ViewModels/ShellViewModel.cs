@@ -819,6 +819,19 @@ namespace Evmeto.RunbookStudio.ViewModels
             }, isSignedIn).DisposeWith(_cleanUp);
         }
 
+        /// <summary>
+        /// Signs in to Azure; enabled only while signed out. A failed sign-in is shown as an
+        /// error.
+        /// </summary>
+        private ReactiveCommand<Unit, Unit> CreateSignInCommand()
+        {
+            var isSignedOut = this.WhenAnyValue(x => x.AzureService.IsSignedIn).Select(x => !x);
+
+            var command = ReactiveCommand.CreateFromTask(() => AzureService.ConnectToAzure(), isSignedOut).DisposeWith(_cleanUp);
+            command.ThrownExceptions.Subscribe(SignOutError).DisposeWith(_cleanUp);
+            return command;
+        }
+
         private ReactiveCommand<Unit, Unit> CreateStashCommand()
         {
             var profileSelected = this.WhenAnyValue(x => x.ActiveProfile)
@@ -947,16 +960,16 @@ namespace Evmeto.RunbookStudio.ViewModels
                 // Other merge statuses fall through without a message.
                 switch (pullResult.Status)
                 {
-                    case GitMergeStatus.Conflicted:
+                    case GitMergeStatus.Conflicts:
                         ShowWarning($"There were conflicts merging {branch.TrackedBranchFriendlyName} into {branch} that must be resolved manually.");
                         return;
 
-                    case GitMergeStatus.AlreadyUpToDate:
+                    case GitMergeStatus.UpToDate:
                         ShowStatusMessage("Already up to date.");
                         return;
 
                     case GitMergeStatus.FastForward:
-                    case GitMergeStatus.Merged:
+                    case GitMergeStatus.NonFastForward:
                         ShowStatusMessage("Pulled successfully");
                         // Only pulls that changed files reload tracked documents. A conflicted
                         // pull leaves the editors as they are, for manual resolution.

@@ -18,19 +18,19 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
             // Each command captures the document manager directly; no field keeps it, and none of
             // the commands has a can-execute condition, so all are always enabled.
             NewGraphPowerShellWorkflowRunbook = ReactiveCommand.Create(() =>
-                documentManager.NewRunbook(RunbookType.AzureAutomationGraphPowerShellWorkflow));
+                documentManager.NewRunbook(RunbookType.GraphPowerShellWorkflow));
 
             NewPowerShellWorkflowRunbook = ReactiveCommand.Create(() =>
-                documentManager.NewRunbook(RunbookType.AzureAutomationPowerShellWorkflow));
+                documentManager.NewRunbook(RunbookType.PowerShellWorkflow));
 
             NewGraphPowerShellRunbook = ReactiveCommand.Create(() =>
-                documentManager.NewRunbook(RunbookType.AzureAutomationGraphPowerShell));
+                documentManager.NewRunbook(RunbookType.GraphPowerShell));
 
             NewPowerShellRunbook = ReactiveCommand.Create(() =>
-                documentManager.NewRunbook(RunbookType.AzureAutomationPowerShell));
+                documentManager.NewRunbook(RunbookType.PowerShell));
 
             NewPythonRunbook = ReactiveCommand.Create(() =>
-                documentManager.NewRunbook(RunbookType.AzureAutomationPython));
+                documentManager.NewRunbook(RunbookType.Python2));
         }
 
         public ICommand NewGraphPowerShellRunbook { get; }

@@ -1,7 +1,7 @@
 using System.Reactive.Disposables;
 using System.Windows;
 using ReactiveUI;
-using Evmeto.RunbookStudio.ViewModels.AppMenu;
+using Evmeto.RunbookStudio.ViewModels.BackstageView.AccountSettings;
 using System.Windows.Interop;
 
 namespace Evmeto.RunbookStudio.Views.AppMenu

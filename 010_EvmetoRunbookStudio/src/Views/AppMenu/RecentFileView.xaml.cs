@@ -88,16 +88,14 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
 				case RunbookType.GraphPowerShell:
 					return new Uri("/RunbookStudio;component/Images/GraphPowerShell_32x32.png", UriKind.Relative);
 				case RunbookType.PowerShell:
-				case RunbookType.HybridPowerShell:
+				case RunbookType.PowerShell7:
 					return new Uri("/RunbookStudio;component/Images/PowerShell_32x32.png", UriKind.Relative);
 				case RunbookType.PowerShellWorkflow:
-				case RunbookType.HybridPowerShellWorkflow:
 					return new Uri("/RunbookStudio;component/Images/PowerShellWorkflow_32x32.png", UriKind.Relative);
 				case RunbookType.GraphPowerShellWorkflow:
-				case RunbookType.HybridGraphPowerShellWorkflow:
 					return new Uri("/RunbookStudio;component/Images/GraphPowerShellWorkflow_32x32.png", UriKind.Relative);
 				case RunbookType.Python3:
-				case RunbookType.OtherNonGraphical:
+				case RunbookType.Python2:
 					return new Uri("/RunbookStudio;component/Images/Python2_32x32.png", UriKind.Relative);
 				default:
 					return null;

@@ -43,8 +43,8 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
 
 				// Only the panel matching the licence type is shown. Both panels share one grid
 				// cell, and any other type hides both.
-				d(this.OneWayBind(ViewModel, x => x.LicenceType, v => v.SubscriptionsPanel.Visibility, x => x == SmartModuleLicenseType.Subscriptions ? Visibility.Visible : Visibility.Collapsed));
-				d(this.OneWayBind(ViewModel, x => x.LicenceType, v => v.TenantsPanel.Visibility, x => x == SmartModuleLicenseType.Tenants ? Visibility.Visible : Visibility.Collapsed));
+				d(this.OneWayBind(ViewModel, x => x.LicenceType, v => v.SubscriptionsPanel.Visibility, x => x == SmartModuleLicenseType.Subscription ? Visibility.Visible : Visibility.Collapsed));
+				d(this.OneWayBind(ViewModel, x => x.LicenceType, v => v.TenantsPanel.Visibility, x => x == SmartModuleLicenseType.Tenant ? Visibility.Visible : Visibility.Collapsed));
 
 				d(this.BindCommand(ViewModel, x => x.Close, v => v.OkButton));
 				// Two-way binding: when the view model sets a result, the window's DialogResult

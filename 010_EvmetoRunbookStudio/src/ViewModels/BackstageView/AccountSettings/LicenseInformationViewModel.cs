@@ -1,11 +1,9 @@
 using System;
 using System.Windows;
 using EnsureThat;
-using RunbookStudio.Telemetry.AI;
-using Evmeto.RunbookStudio.Common.CustomExceptions;
 using Evmeto.RunbookStudio.Common.Extensions;
 using Evmeto.RunbookStudio.Interfaces;
-using Evmeto.RunbookStudio.IntegrationModules;
+using Evmeto.RunbookStudio.ViewModels.AppMenu;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;
 
