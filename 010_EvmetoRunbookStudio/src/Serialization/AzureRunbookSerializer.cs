@@ -10,6 +10,8 @@ using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;
 
 using EnsureThat;
+using IRunbook = Evmeto.RunbookStudio.Models.IRunbook;
+using WorkflowScriptActivity = Evmeto.Azure.GraphRunbook.Model.WorkflowScriptActivity;
 
 namespace Evmeto.RunbookStudio.Serialization
 {
@@ -123,7 +125,7 @@ namespace Evmeto.RunbookStudio.Serialization
         /// <returns>A <see cref="RunbookContainer"/> representation of the workflow definition.</returns>
         private static RunbookContainer DeserializeRunbookContainer(string content)
         {
-            return RunbookSerializer.DeserializeRunbookContainer(content);
+            return Azure.GraphRunbook.Model.Serialization.RunbookSerializer.DeserializeRunbookContainer(content);
         }
 
         /// <summary>
@@ -133,7 +135,7 @@ namespace Evmeto.RunbookStudio.Serialization
         /// <returns>An <see cref="Evmeto.Azure.GraphRunbook.Model.GraphRunbook"/> representation of the workflow definition</returns>
         private static Azure.GraphRunbook.Model.GraphRunbook DeserializeRunbookDefinition(string content)
         {
-            return RunbookSerializer.Deserialize(content);
+            return Azure.GraphRunbook.Model.Serialization.RunbookSerializer.Deserialize(content);
         }
 
         /// <summary>
@@ -147,12 +149,12 @@ namespace Evmeto.RunbookStudio.Serialization
             {
                 // All graphical variants are written as GraphPowerShellWorkflow; only
                 // PowerShellModule maps to PowerShellWorkflow.
-                case RunbookStudio.Models.RunbookType.PowerShellWorkflow:
+                case RunbookStudio.Models.RunbookType.GraphPowerShellWorkflow:
                 case RunbookStudio.Models.RunbookType.Graph:
                 case RunbookStudio.Models.RunbookType.PowerShell:
                     return Azure.GraphRunbook.Model.Serialization.RunbookType.GraphPowerShellWorkflow;
-                case RunbookStudio.Models.RunbookType.PowerShellModule:
-                    return Azure.GraphRunbook.Model.Serialization.RunbookType.PowerShellWorkflow;
+                case RunbookStudio.Models.RunbookType.GraphPowerShell:
+                    return Azure.GraphRunbook.Model.Serialization.RunbookType.GraphPowerShell;
                 default:
                     throw new InvalidOperationException("Expected a graphical runbook type.");
             }
@@ -182,7 +184,7 @@ namespace Evmeto.RunbookStudio.Serialization
 
         private static string Serialize(Azure.GraphRunbook.Model.GraphRunbook runbook, Azure.GraphRunbook.Model.Serialization.RunbookType runbookType)
         {
-            var result = RunbookSerializer.Serialize(runbook, runbookType);
+            var result = Azure.GraphRunbook.Model.Serialization.RunbookSerializer.Serialize(runbook, runbookType);
             return result;
         }
 

@@ -22,18 +22,18 @@ namespace Evmeto.RunbookStudio.Serialization
 
         public static LinkType Convert(this Azure.GraphRunbook.Model.ExecutableView.LinkType source)
         {
-            // Completed maps to Success; every other cloud link type becomes Error.
-            return source == Azure.GraphRunbook.Model.ExecutableView.LinkType.Completed
-                ? LinkType.Success
-                : LinkType.Error;
+            // Pipeline maps to Pipeline; every other cloud link type becomes Sequence.
+            return source == Azure.GraphRunbook.Model.ExecutableView.LinkType.Pipeline
+                ? LinkType.Pipeline
+                : LinkType.Sequence;
         }
 
         public static LinkStreamType Convert(this Azure.GraphRunbook.Model.ExecutableView.LinkStreamType value)
         {
-            // Only Data maps to Data; every other stream type becomes Validation.
-            return value == Azure.GraphRunbook.Model.ExecutableView.LinkStreamType.Data
-                ? LinkStreamType.Data
-                : LinkStreamType.Validation;
+            // Output maps to Output; every other stream type becomes Error.
+            return value == Azure.GraphRunbook.Model.ExecutableView.LinkStreamType.Output
+                ? LinkStreamType.Output
+                : LinkStreamType.Error;
         }
 
         public static InvokeRunbookActivityType Convert(this Azure.GraphRunbook.Model.InvokeRunbookActivityType source)
@@ -109,7 +109,7 @@ namespace Evmeto.RunbookStudio.Serialization
             EnsureArg.IsNotNull(source, nameof(source));
 
             // The constructor gets null and Name is then set from the initializer.
-            var parameter = new Models.RunbookParameter(null)
+            var parameter = new Models.RunbookParameter((string)null)
             {
                 Name = source.Name.ToString(),
                 DefaultValue = source.DefaultValue,

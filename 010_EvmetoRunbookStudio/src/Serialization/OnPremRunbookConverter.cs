@@ -13,6 +13,8 @@ using Evmeto.RunbookStudio.Resources;
 using Evmeto.RunbookStudio.Services;
 using LinkStreamType = Evmeto.Azure.GraphRunbook.Model.ExecutableView.LinkStreamType;
 using LinkType = Evmeto.Azure.GraphRunbook.Model.ExecutableView.LinkType;
+using Condition = Evmeto.Azure.GraphRunbook.Model.Condition;
+using WorkflowScriptActivity = Evmeto.Azure.GraphRunbook.Model.WorkflowScriptActivity;
 using Parameter = Evmeto.Azure.GraphRunbook.Model.Parameter;
 
 /// <summary>
@@ -92,7 +94,7 @@ public class OnPremRunbookConverter
 
             if (firstRootActivity != null)
             {
-                var alertLink = new Link(workflowScriptActivity, firstRootActivity, LinkType.Sequence, LinkStreamType.Standard);
+                var alertLink = new Link(workflowScriptActivity, firstRootActivity, LinkType.Sequence, LinkStreamType.Output);
 
                 _azureRunbook.AddActivity(workflowScriptActivity);
                 _azureRunbook.AddLink(alertLink);
@@ -119,7 +121,7 @@ public class OnPremRunbookConverter
     {
         return value switch
         {
-            Models.LinkStreamType.Standard => LinkStreamType.Standard,
+            Models.LinkStreamType.Output => LinkStreamType.Output,
             _ => LinkStreamType.Error
         };
     }
@@ -129,7 +131,7 @@ public class OnPremRunbookConverter
     {
         // The standard stream passed here is overwritten just below by the converted stream type
         // of the source link.
-        return new Link(source.ParentActivity, source.ChildActivity, Convert(source.LinkType), LinkStreamType.Standard)
+        return new Link(source.ParentActivity, source.ChildActivity, Convert(source.LinkType), LinkStreamType.Output)
         {
             Condition = Convert(source.Condition),
             Description = source.Description,

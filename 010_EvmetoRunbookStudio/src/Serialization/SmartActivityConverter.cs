@@ -3,6 +3,7 @@ using System.Linq;
 using EnsureThat;
 using Evmeto.RunbookStudio.Common.Extensions;
 using Evmeto.RunbookStudio.Models;
+using MoreLinq;
 using Newtonsoft.Json;
 
 namespace Evmeto.RunbookStudio.Serialization

@@ -7,7 +7,6 @@ using EnsureThat;
 using Infragistics.Controls.Menus;
 using Evmeto.IntegrationModule.Common.Extensions;
 using Evmeto.RunbookStudio.Common.Extensions;
-using Evmeto.RunbookStudio.Common.PubSub;
 using Evmeto.RunbookStudio.Helpers;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Models;

@@ -54,7 +54,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 LinkType = model.LinkType;
                 LinkStreamType = model.LinkStreamType;
                 Condition = model.Condition;
-                ConnectionType = (model.LinkStyle == LinkStyle.StraightLine)
+                ConnectionType = (model.LinkStyle == LinkStyle.Straight)
                     ? DiagramConnectionType.Straight
                     : DiagramConnectionType.Normal;
 
@@ -106,8 +106,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             this.WhenAnyValue(x => x.ConnectionType)
                 .Skip(1)
                 .Select(x => x == DiagramConnectionType.Straight
-                        ? LinkStyle.StraightLine
-                        : LinkStyle.CurvedLine)
+                        ? LinkStyle.Straight
+                        : LinkStyle.RightAngle)
                 .BindTo(Model, x => x.LinkStyle);
 
             // No Skip here: IsConditionEnabled must be filled from the initial condition too, not

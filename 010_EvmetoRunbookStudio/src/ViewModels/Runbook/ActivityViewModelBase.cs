@@ -9,6 +9,7 @@ using Splat;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Windows;
 
 namespace Evmeto.RunbookStudio.ViewModels.Runbook
@@ -94,7 +95,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
         public virtual LinkType GetDefaultLinkType()
         {
-            return LinkType.Success;
+            return LinkType.Pipeline;
         }
 
         public IEnumerable<IActivityLinkViewModel> GetIncomingLinks()

@@ -59,7 +59,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         {
             // Only the first selected file is used. The current value is used as the starting
             // path.
-            var path = _dialogService.ShowOpenFileDialog(filter: Filter, initialPath: Value?.ToString()).FirstOrDefault();
+            var path = _dialogService.ShowOpenFileDialog(filter: Filter, initialDirectory: Value?.ToString()).FirstOrDefault();
 
             // A cancelled or empty choice leaves the value as it is.
             if (path.IsNotNullOrEmpty())

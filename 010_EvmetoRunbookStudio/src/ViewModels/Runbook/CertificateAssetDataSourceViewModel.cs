@@ -3,7 +3,6 @@ using DynamicData.Binding;
 using EnsureThat;
 using FluentValidation;
 using FluentValidation.Results;
-using Evmeto.IntegrationModule.Common.Extensions;
 using Evmeto.RunbookStudio.Common.Extensions;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Models;

@@ -2,7 +2,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using EnsureThat;
 using Evmeto.RunbookStudio.Common.Extensions;
-using Evmeto.RunbookStudio.Common.PubSub;
 using Evmeto.RunbookStudio.Factories;
 using Evmeto.RunbookStudio.Helpers;
 using Evmeto.RunbookStudio.Interfaces;
@@ -51,12 +50,12 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         }
 
         /// <summary>
-        /// With no declared output type the default link is an error link; any non-empty type name
-        /// gives a standard link.
+        /// With no declared output type the default link is a sequence link; any non-empty type name
+        /// gives a pipeline link.
         /// </summary>
         public override LinkType GetDefaultLinkType()
         {
-            return string.IsNullOrEmpty(OutputTypeName) ? LinkType.Error : LinkType.Standard;
+            return string.IsNullOrEmpty(OutputTypeName) ? LinkType.Sequence : LinkType.Pipeline;
         }
 
         public override string Name { get; }

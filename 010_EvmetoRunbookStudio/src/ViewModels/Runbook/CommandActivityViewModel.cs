@@ -86,10 +86,10 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         {
             if (Model.ActivityType.OutputTypes.Any())
             {
-                return LinkType.OnSuccess;
+                return LinkType.Pipeline;
             }
 
-            return LinkType.OnCompletion;
+            return LinkType.Sequence;
         }
 
         /// <summary>

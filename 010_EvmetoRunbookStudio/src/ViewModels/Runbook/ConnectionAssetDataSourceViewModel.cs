@@ -114,7 +114,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                     return false;
                 }
 
-                return ConnectionType.IsNullOrWhiteSpace() || ConnectionType.Equals(connection.ConnectionType, StringComparison.OrdinalIgnoreCase);
+                return string.IsNullOrWhiteSpace(ConnectionType) || ConnectionType.Equals(connection.ConnectionType, StringComparison.OrdinalIgnoreCase);
             };
         }
     }

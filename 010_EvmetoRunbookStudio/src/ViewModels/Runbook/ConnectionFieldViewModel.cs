@@ -7,6 +7,7 @@ using System.Windows;
 using Evmeto.RunbookStudio.Common.Extensions;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Models;
+using Evmeto.RunbookStudio.ViewModels.Automation;
 using Evmeto.RunbookStudio.Services;
 using ReactiveUI;
 using EnsureThat;

@@ -31,12 +31,12 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
         public override LinkType GetDefaultLinkType()
         {
-            // A junction defaults to verified links as soon as any incoming link is verified;
-            // otherwise, including when it has no incoming links, it uses the unverified process
+            // A junction defaults to pipeline links as soon as any incoming link is a pipeline;
+            // otherwise, including when it has no incoming links, it uses a sequence
             // link.
-            var hasVerifiedLink = GetIncomingLinks().Any(link => link.LinkType == LinkType.Verified);
+            var hasVerifiedLink = GetIncomingLinks().Any(link => link.LinkType == LinkType.Pipeline);
 
-            return hasVerifiedLink ? LinkType.Verified : LinkType.UnverifiedProcess;
+            return hasVerifiedLink ? LinkType.Pipeline : LinkType.Sequence;
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using DynamicData;
 using DynamicData.Kernel;
-using Evmeto.RunbookStudio.DataModels;
 using Evmeto.RunbookStudio.Helpers;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Models;
@@ -28,7 +27,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         {
             // A missing schedule or one of type None is replaced by an empty MonthDays schedule,
             // so Schedule is never null after construction.
-            Schedule = schedule != null && schedule.ScheduleType != AdvancedScheduleType.None ? schedule : new AdvancedSchedule() { ScheduleType = AdvancedScheduleType.MonthDays };
+            Schedule = schedule != null && schedule.ScheduleType != AdvancedScheduleType.None ? schedule : new AdvancedSchedule() { ScheduleType = AdvancedScheduleType.DaysOfMonth };
 
             ScheduleType = Schedule.ScheduleType;
             MonthDays = Schedule.MonthDays.ToArray();
@@ -77,7 +76,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 ScheduleType = ScheduleType
             };
 
-            if (ScheduleType == AdvancedScheduleType.MonthDays)
+            if (ScheduleType == AdvancedScheduleType.DaysOfMonth)
             {
                 if (LastDayOfMonth)
                 {

@@ -7,8 +7,6 @@ using ReactiveUI;
 using EnsureThat;
 using Evmeto.RunbookStudio.Helpers;
 using Evmeto.RunbookStudio.Interfaces;
-using Evmeto.RunbookStudio.Prism;
-using Evmeto.RunbookStudio.ViewModels.Settings;
 using Evmeto.IntegrationModule.Common.Extensions;
 using Evmeto.RunbookStudio.Factories;
 using Evmeto.RunbookStudio.Models;

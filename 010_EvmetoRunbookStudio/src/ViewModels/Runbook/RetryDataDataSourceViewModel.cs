@@ -34,12 +34,12 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             // interval is a TimeSpan, both counts are int.
             switch (retryType)
             {
-                case RetryDataType.RetryInterval:
+                case RetryDataType.TotalDuration:
                     DataSource = new RetryDataDataSource(retryType, typeof(TimeSpan).FullName!);
                     break;
 
-                case RetryDataType.RetryCount:
-                case RetryDataType.CurrentRetryCount:
+                case RetryDataType.NumberOfAttempts:
+                case RetryDataType.OutputCount:
                     DataSource = new RetryDataDataSource(retryType, typeof(int).FullName!);
                     break;
 

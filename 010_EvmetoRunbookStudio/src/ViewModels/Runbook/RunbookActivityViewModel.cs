@@ -42,12 +42,12 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         }
 
         /// <summary>
-        /// A called runbook with no output types gets an error link by default; one or more output
-        /// types give a standard link.
+        /// A called runbook with no output types gets a sequence link by default; one or more output
+        /// types give a pipeline link.
         /// </summary>
         public override LinkType GetDefaultLinkType()
         {
-            return Model.ActivityType.OutputTypes.Any() ? LinkType.Standard : LinkType.Error;
+            return Model.ActivityType.OutputTypes.Any() ? LinkType.Pipeline : LinkType.Sequence;
         }
 
         protected override void Dispose(bool isDisposing)

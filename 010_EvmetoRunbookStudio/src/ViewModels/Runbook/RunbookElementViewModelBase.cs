@@ -100,7 +100,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             // Reads as valid while no result has arrived yet, and also when the result is null.
             _isValid = this.WhenAnyValue(x => x.ValidationResult)
                 .Select(x => x == null || x.IsValid)
-                .ToProperty(this, x => x.IsValid, true)
+                .ToProperty(this, x => x.IsValid, initialValue: true)
                 .DisposeWith(_cleanUp);
         }
 

@@ -16,6 +16,7 @@ using Evmeto.RunbookStudio.Common.Helpers;
 using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Models;
+using Evmeto.RunbookStudio.ViewModels.Automation;
 using Evmeto.RunbookStudio.Validators;
 using ReactiveUI;
 

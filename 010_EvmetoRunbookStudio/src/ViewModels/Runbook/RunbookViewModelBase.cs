@@ -21,7 +21,6 @@ using Evmeto.RunbookStudio.Models.Extensions;
 using Evmeto.RunbookStudio.Serialization;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Validators;
-using Evmeto.RunbookStudio.ViewModels.Screens;
 using NLog;
 using ReactiveUI;
 using Evmeto.RunbookStudio.Common.Exceptions;

@@ -329,8 +329,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         public override LinkType GetDefaultLinkType()
         {
             // Any outputs or output types mean the activity yields items, so links default to
-            // foreach. Otherwise they default to a plain workflow link.
-            return Model.Design.Outputs.Any() || Model.Design.OutputTypes.Any() ? LinkType.ForeachLink : LinkType.WorkflowLink;
+            // pipeline. Otherwise they default to a sequence link.
+            return Model.Design.Outputs.Any() || Model.Design.OutputTypes.Any() ? LinkType.Pipeline : LinkType.Sequence;
         }
 
         /// <summary>

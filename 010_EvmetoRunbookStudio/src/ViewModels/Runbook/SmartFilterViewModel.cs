@@ -13,7 +13,6 @@ using Evmeto.RunbookStudio.Factories;
 using Evmeto.RunbookStudio.Helpers;
 using Evmeto.RunbookStudio.Interfaces.Services;
 using Evmeto.RunbookStudio.Models;
-using Evmeto.RunbookStudio.Validation;
 
 using MoreLinq;
 

@@ -13,7 +13,6 @@ using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.ViewModels.Automation;
 using Evmeto.RunbookStudio.ViewModels.SharedResources;
-using Evmeto.RunbookStudio.ViewModels.Tree;
 using ReactiveUI;
 
 namespace Evmeto.RunbookStudio.ViewModels.Runbook
@@ -36,7 +35,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             // Starts as false until the parent reports its connection state.
             _isConnected = _parent.WhenAnyValue(x => x.IsConnected)
-                .ToProperty(this, x => x.IsConnected, false);
+                .ToProperty(this, x => x.IsConnected, initialValue: false);
 
             // The published state is read once here, so creating a webhook stays disabled for this
             // instance's lifetime if no published version existed at construction.

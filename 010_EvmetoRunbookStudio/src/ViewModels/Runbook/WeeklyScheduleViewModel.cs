@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using FluentValidation.Results;
-using Evmeto.RunbookStudio.DataModels;
 using Evmeto.RunbookStudio.Helpers;
 using Evmeto.RunbookStudio.Models;
-using Evmeto.RunbookStudio.ViewModels.Wizards;
 using ReactiveUI;
 
 namespace Evmeto.RunbookStudio.ViewModels.Runbook

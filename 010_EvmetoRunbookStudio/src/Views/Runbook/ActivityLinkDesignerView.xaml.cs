@@ -34,9 +34,9 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 d(this.OneWayBind(ViewModel, vm => vm.ValidationResult.IsValid, v => v.EmptyNoticesText.Visibility, BooleanToVisibilityHint.None, new BooleanToVisibilityTypeConverter()));
                 d(this.OneWayBind(ViewModel, vm => vm.ValidationFailures, v => v.NoticesList.ItemsSource));
 
-                // Checked means OnSuccess. Unchecked, or a null IsChecked, writes OnFailure.
+                // Checked means Pipeline. Unchecked, or a null IsChecked, writes Sequence.
                 d(this.Bind(ViewModel, vm => vm.LinkType, v => v.LinkTypeButton.IsChecked,
-                    linkType => linkType == LinkType.OnSuccess, isChecked => isChecked == true ? LinkType.OnSuccess : LinkType.OnFailure));
+                    linkType => linkType == LinkType.Pipeline, isChecked => isChecked == true ? LinkType.Pipeline : LinkType.Sequence));
 
                 d(this.Bind(ViewModel, vm => vm.IsErrorLink, v => v.ErrorLink.IsChecked));
                 

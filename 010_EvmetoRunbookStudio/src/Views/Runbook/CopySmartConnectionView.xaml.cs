@@ -4,6 +4,7 @@ using System.Reactive.Disposables;
 using ReactiveUI;
 using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
+using Evmeto.RunbookStudio.ViewModels.Automate;
 
 namespace Evmeto.RunbookStudio.Views.Runbook
 {

@@ -1,4 +1,5 @@
 using Evmeto.RunbookStudio.ViewModels.Runbook;
+using Evmeto.RunbookStudio.ViewModels.Automation;
 using ReactiveUI;
 
 namespace Evmeto.RunbookStudio.Views.Runbook

@@ -32,8 +32,4 @@ namespace Evmeto.RunbookStudio.Views.Runbook
             });
         }
     }
-
-    public abstract class CopySmartConnectionViewBase : ReactiveUI.ReactiveWindow<CopySmartConnectionViewModel>
-    {
-    }
 }

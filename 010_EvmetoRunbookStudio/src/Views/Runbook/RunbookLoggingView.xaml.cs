@@ -40,13 +40,13 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                     this.ViewModel,
                     vm => vm.LogActivityTrace,
                     v => v.BasicTracingInfo.Visibility,
-                    x => x == Models.LogActivityTrace.FileTraceLogAllConfiguredActivities ? Visibility.Visible : Visibility.Collapsed));
+                    x => x == Models.LogActivityTrace.Basic ? Visibility.Visible : Visibility.Collapsed));
 
                 d(this.OneWayBind(
                     this.ViewModel,
                     vm => vm.LogActivityTrace,
                     v => v.DetailedTracingInfo.Visibility,
-                    x => x == Models.LogActivityTrace.FileTraceDetailed ? Visibility.Visible : Visibility.Collapsed));
+                    x => x == Models.LogActivityTrace.Detailed ? Visibility.Visible : Visibility.Collapsed));
 
                 // this also syncs selectedItem, i.e. assigning the enum value to the ViewModel's LogActivityTrace also selects
                 // the respective list item in the view
