@@ -46,4 +46,11 @@ namespace Evmeto.RunbookStudio.Views.Runbook
 			});
 		}
 	}
+
+	/// <summary>
+	/// Defines the XAML Base Class for the Add Smart Connection Window
+	/// </summary>
+	public abstract class AddSmartConnectionViewBase : ReactiveWindow<AddSmartConnectionViewModel>
+	{
+	}
 }
