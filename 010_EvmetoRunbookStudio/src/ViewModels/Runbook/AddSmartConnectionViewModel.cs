@@ -80,7 +80,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             // whenever the list changes.
             _tenantService
                 .Connect()
-                .Sort(SortExpressionComparer<Tenant>.Ascending(x => x.Name), increaseSortCapacityBy: 100)
+                .Sort(SortExpressionComparer<Tenant>.Ascending(x => x.Name))
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Bind(out _tenants)
                 .ToCollection()

@@ -121,7 +121,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
                     if (parameterSet == null)
                     {
-                        parameterSet = command.GetDefaultParameterSet();
+                        parameterSet = Model.ActivityType.GetDefaultParameterSet();
                         ParameterSet = parameterSet.Name;
                         Model.ParameterSet = ParameterSet;
                     }

@@ -55,7 +55,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         /// </summary>
         private void OnSave()
         {
-            Result = Optional.Create(_condition);
+            Result = Optional.Some(_condition);
             DialogResult = true;
         }
 

@@ -172,7 +172,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         private void OnAddOutputType()
         {
             // A new output always starts as System.String; the user renames it afterwards.
-            var output = new RunbookOutput(null) { TypeName = "System.String" };
+            var output = new RunbookOutput((string)null) { TypeName = "System.String" };
             Runbook.AddOrUpdate(output);
         }
 

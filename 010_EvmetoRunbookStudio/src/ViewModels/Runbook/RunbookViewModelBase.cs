@@ -454,7 +454,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
         public bool IsExceptionHandlingSupported
         {
-            get { return RunbookType == RunbookType.Graphical; }
+            get { return RunbookType.IsGraphical(); }
         }
 
         public LogActivityTrace LogActivityTrace

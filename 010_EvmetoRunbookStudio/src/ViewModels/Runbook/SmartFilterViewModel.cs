@@ -255,7 +255,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                     case Helpers.DataSourceType.RunbookParameter:
                         // Runbook parameters are offered only when the runbook declares at least
                         // one parameter.
-                        return _parent.Runbook.Parameters.Any();
+                        return _parent.Runbook.Parameters.Count > 0;
                     default:
                         return false;
                 }

@@ -23,7 +23,7 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
                 // Validation messages for ActivityName show on the selection field of the same
                 // name.
-                d(this.BindValidation(ViewModel, v => v.ActivityName, nameof(ViewModel.ActivityName)));
+                d(this.BindValidation(ViewModel, v => v.ActivityName, nameof(ViewModel.DataSource.ActivityName)));
                 d(this.OneWayBind(ViewModel, vm => vm.Activities, v => v.ActivityName.ItemsSource));
                 // Two-way binding: a selection made in the view model also shows in the field.
                 d(this.Bind(ViewModel, vm => vm.SelectedActivity, v => v.ActivityName.SelectedItem));
