@@ -86,10 +86,10 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         {
             if (Model.ActivityType.OutputTypes.Any())
             {
-                return LinkType.OnSuccess;
+                return LinkType.Pipeline;
             }
 
-            return LinkType.OnCompletion;
+            return LinkType.Sequence;
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
                     if (parameterSet == null)
                     {
-                        parameterSet = command.GetDefaultParameterSet();
+                        parameterSet = Model.ActivityType.GetDefaultParameterSet();
                         ParameterSet = parameterSet.Name;
                         Model.ParameterSet = ParameterSet;
                     }

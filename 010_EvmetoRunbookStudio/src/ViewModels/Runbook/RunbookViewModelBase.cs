@@ -21,7 +21,6 @@ using Evmeto.RunbookStudio.Models.Extensions;
 using Evmeto.RunbookStudio.Serialization;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Validators;
-using Evmeto.RunbookStudio.ViewModels.Screens;
 using NLog;
 using ReactiveUI;
 using Evmeto.RunbookStudio.Common.Exceptions;
@@ -455,7 +454,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
         public bool IsExceptionHandlingSupported
         {
-            get { return RunbookType == RunbookType.Graphical; }
+            get { return RunbookType.IsGraphical(); }
         }
 
         public LogActivityTrace LogActivityTrace
