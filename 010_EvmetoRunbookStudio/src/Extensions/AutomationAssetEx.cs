@@ -150,15 +150,15 @@ namespace Evmeto.RunbookStudio.Extensions
             // The checks run in severity order; moving one above another changes which status wins
             // when several are present.
             if (groups.Any(x => x.Key.IsError()))
-                return SyncStatus.Error;
+                return SyncStatus.UploadError;
 
             if (groups.Any(x => x.Key.IsConflict()))
-                return SyncStatus.ConflictDetected;
+                return SyncStatus.UpdateConflict;
 
             if (groups.Any(x => x.Key.IsChangedOnPrem()))
-                return SyncStatus.CloudChangedOnPrem;
+                return SyncStatus.ModifiedOnPrem;
 
-            return SyncStatus.Unchanged;
+            return SyncStatus.Synchronized;
         }
     }
 }

@@ -86,13 +86,13 @@ namespace Evmeto.RunbookStudio.Validators
 
             RuleFor(x => x)
               .Must(x => x.MonthlySchedule.Schedule.MonthDays.Any())
-              .When(x => x.Frequency == ScheduleFrequency.Month && x.MonthlySchedule.ScheduleType == AdvancedScheduleType.DayOfMonth)
+              .When(x => x.Frequency == ScheduleFrequency.Month && x.MonthlySchedule.ScheduleType == AdvancedScheduleType.DaysOfMonth)
               .WithName("MonthlySchedule")
               .WithMessage("You must select one or more calendar days.");
 
             RuleFor(x => x)
               .Must(x => x.MonthlySchedule.Occurrence.HasValue)
-              .When(x => x.Frequency == ScheduleFrequency.Month && x.MonthlySchedule.ScheduleType == AdvancedScheduleType.Sequence)
+              .When(x => x.Frequency == ScheduleFrequency.Month && x.MonthlySchedule.ScheduleType == AdvancedScheduleType.DaysOfWeek)
               .WithName("Occurrence")
               .WithMessage("You must specify an occurrence.");
 

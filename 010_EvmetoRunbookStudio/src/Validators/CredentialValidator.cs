@@ -32,7 +32,7 @@ namespace Evmeto.RunbookStudio.Validators
             // The comparison ignores case, so "Admin" clashes with "admin"; an asset that sits in
             // the list itself will clash with its own name.
             RuleFor(x => x.Name)
-                .Must(x => Credentials.All(y => y.Name.NotEquals(x, StringComparison.OrdinalIgnoreCase)))
+                .Must(x => Credentials.All(y => !y.Name.Equals(x, StringComparison.OrdinalIgnoreCase)))
                 .WithMessage(ErrorMessages.UniqueCredentialNameRequired);
         }
     }

@@ -21,7 +21,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using DynamicData.Kernel;
 
-namespace Evmeto.RunbookStudio.ViewModels.Automate
+namespace Evmeto.RunbookStudio.ViewModels.Runbook
 {
     public class UpdateSmartConnectionViewModel : SaveDialogWindowBase, IDialogViewModel<SmartConnection>
     {
@@ -125,7 +125,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automate
             _smartConnection.Description = Description;
             _connectionService.AddOrUpdate(_smartConnection);
 
-            Result = Optional.Create(_smartConnection);
+            Result = Optional.Some(_smartConnection);
 
             return Task.FromResult<bool?>(true);
         }

@@ -10,7 +10,6 @@ using FluentValidation.Results;
 
 using Evmeto.RunbookStudio.Cloud;
 using Evmeto.RunbookStudio.Common.Extensions;
-using Evmeto.RunbookStudio.Common.Strings;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;

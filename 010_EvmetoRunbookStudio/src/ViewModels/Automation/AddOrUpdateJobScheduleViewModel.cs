@@ -18,6 +18,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
     using Interfaces;
     using Models;
     using ReactiveUI;
+    using Runbook;
     using Services;
     using Validators;
 

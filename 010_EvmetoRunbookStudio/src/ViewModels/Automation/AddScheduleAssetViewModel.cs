@@ -58,10 +58,10 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             {
                 ScheduleName = Schedule?.Name ?? string.Empty;
                 Description = Schedule?.Description ?? string.Empty;
-                Frequency = Schedule?.Frequency ?? ScheduleFrequency.Onetime;
+                Frequency = Schedule?.Frequency ?? ScheduleFrequency.OneTime;
                 // Recurrence is derived from the loaded frequency, so a one-time schedule opens
                 // with recurrence off.
-                IsRecurring = Frequency != ScheduleFrequency.Onetime;
+                IsRecurring = Frequency != ScheduleFrequency.OneTime;
                 Interval = Schedule?.Interval ?? 1;
                 // New schedules default to half an hour after the current minute, e.g. 10:07:40
                 // rounds to 10:08 and starts at 10:38.
@@ -82,11 +82,11 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             // Turning recurrence on from a one-time schedule switches to hourly with interval 1,
             // since one-time is not a recurring frequency.
             this.WhenAnyValue(x => x.IsRecurring)
-                .Where(x => x && Frequency == ScheduleFrequency.Onetime)
+                .Where(x => x && Frequency == ScheduleFrequency.OneTime)
                 .Subscribe(_ =>
                            {
                                Interval = 1;
-                               Frequency = ScheduleFrequency.Hourly;
+                               Frequency = ScheduleFrequency.Hour;
                            });
 
             // Set expiry time when enabled
@@ -213,16 +213,16 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
                 // Expiry is kept only for recurring schedules with expiry enabled; anything else
                 // is sent as null.
                 Schedule.ExpiryTime = IsRecurring && IsExpirationSet ? ExpiryTime : null;
-                Schedule.Frequency = IsRecurring ? Frequency : ScheduleFrequency.Onetime;
+                Schedule.Frequency = IsRecurring ? Frequency : ScheduleFrequency.OneTime;
                 // One-time schedules are sent with interval 0; the double interval is cast to a
                 // byte for recurring ones.
                 Schedule.Interval = IsRecurring ? (byte?)Interval : (byte)0;
                
                 // The advanced schedule follows Frequency, not IsRecurring, and is left untouched
                 // for other frequencies.
-                if (Frequency == ScheduleFrequency.Weekly)
+                if (Frequency == ScheduleFrequency.Week)
                     Schedule.AdvancedSchedule = WeeklySchedule.Schedule;
-                else if (Frequency == ScheduleFrequency.Monthly)
+                else if (Frequency == ScheduleFrequency.Month)
                     Schedule.AdvancedSchedule = MonthlySchedule.Schedule;
 
                 await _azureService.CreateOrUpdateAutomationResource(Schedule);

@@ -19,7 +19,7 @@ using DynamicData.Binding;
 using FluentValidation.Results;
 using Tenant = Evmeto.RunbookStudio.Models.Tenant;
 
-namespace Evmeto.RunbookStudio.ViewModels.Automation
+namespace Evmeto.RunbookStudio.ViewModels.Runbook
 {
     /// <summary>
     /// Save dialog that exports connections to a password-protected zip, either for one tenant or

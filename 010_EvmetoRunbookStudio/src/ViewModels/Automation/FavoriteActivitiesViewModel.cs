@@ -38,7 +38,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             // Publish shares one transformed stream between the cache and any other subscriber;
             // nothing flows until Connect is called below.
             var resourceCache = discoveryService.Favorites.Connect()
-                .Transform(x => viewModelFactory.CreateFavoriteViewModel(x))
+                .Transform(x => (IResourceViewModel)viewModelFactory.CreateFavoriteViewModel(x))
                 .Publish();
 
             // DisposeMany disposes each favourite view model when it is removed from the cache.

@@ -1,14 +1,14 @@
+using System;
 using System.Reactive;
 using System.Windows;
 using System.Windows.Input;
 using DynamicData.Kernel;
+using EnsureThat;
 using Evmeto.RunbookStudio.Common.Exceptions;
 using Evmeto.RunbookStudio.Common.Extensions;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Interfaces;
-using Evmeto.RunbookStudio.Logging;
-using Evmeto.RunbookStudio.ViewModels.Base;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
 using ReactiveUI;
 
@@ -21,6 +21,25 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
     {
         private readonly IDiscoveryService _discoveryService;
         private readonly IDocumentManager _documentManager;
+
+        public FavoriteActivityViewModel(FavoriteActivity favorite,
+            IDocumentManager documentManager,
+            IDiscoveryService discoveryService,
+            IMessageService messageService)
+            : base(favorite?.CommandName, messageService)
+        {
+            EnsureArg.IsNotNull(favorite, nameof(favorite));
+            _documentManager = Ensure.Any.IsNotNull(documentManager, nameof(documentManager));
+            _discoveryService = Ensure.Any.IsNotNull(discoveryService, nameof(discoveryService));
+
+            ModuleName = favorite.ModuleName;
+
+            AddToRunbook = ReactiveCommand.Create<Point?>(OnAddToRunbook);
+            // A favourite whose module is gone throws from CreateActivity; the error is shown.
+            AddToRunbook.ThrownExceptions.Subscribe(messageService.ShowError);
+
+            RemoveFromFavorites = ReactiveCommand.Create(() => _discoveryService.Favorites.Remove(favorite.CommandName));
+        }
 
         public string ModuleName { get; }
         public ReactiveCommand<Point?, Unit> AddToRunbook { get; }

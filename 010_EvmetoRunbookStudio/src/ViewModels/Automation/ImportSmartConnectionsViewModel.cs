@@ -13,7 +13,7 @@ using System.Security;
 using System.Threading.Tasks;
 using FluentValidation.Results;
 
-namespace Evmeto.RunbookStudio.ViewModels.Automation
+namespace Evmeto.RunbookStudio.ViewModels.Runbook
 {
     /// <summary>
     /// Save dialog that imports connections from a password-protected zip, resolving name clashes

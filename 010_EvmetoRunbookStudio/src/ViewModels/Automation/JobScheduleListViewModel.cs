@@ -5,6 +5,7 @@ using EnsureThat;
 using Evmeto.RunbookStudio.Helpers;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Models;
+using Evmeto.RunbookStudio.ViewModels.Runbook;
 using ReactiveUI;
 using System;
 using System.Collections.ObjectModel;

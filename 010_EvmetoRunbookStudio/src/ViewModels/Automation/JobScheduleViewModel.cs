@@ -53,7 +53,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
                 // Links that are new or failed to sync are re-created against the runbook;
                 // otherwise only the schedule itself is pushed and then re-read by name so the
                 // view shows the stored copy.
-                if ((jobSchedule.SyncStatus == SyncStatus.Added) || (jobSchedule.SyncStatus == SyncStatus.Failed))
+                if ((jobSchedule.SyncStatus == SyncStatus.CreatedOnPrem) || (jobSchedule.SyncStatus == SyncStatus.UploadError))
                 {
                     RunbookAsset runbook = parent.FindAssetByName<RunbookAsset>(JobSchedule.RunbookName);
                     parent.CreateOrUpdateJobSchedule(runbook, jobSchedule);

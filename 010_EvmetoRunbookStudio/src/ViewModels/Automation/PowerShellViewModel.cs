@@ -5,6 +5,7 @@ using Evmeto.IntegrationModule.Common.Extensions;
 using Evmeto.RunbookStudio.Factories;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Services;
+using MoreLinq;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;

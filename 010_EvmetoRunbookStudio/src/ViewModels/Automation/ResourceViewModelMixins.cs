@@ -55,20 +55,20 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             var resourceGroups = resources.GroupBy(x => x.SyncStatus).ToList();
             if (resourceGroups.Any(x => x.Key.IsError()))
             {
-                return SyncStatus.Error;
+                return SyncStatus.UploadError;
             }
 
             if (resourceGroups.Any(x => x.Key.IsConflict()))
             {
-                return SyncStatus.Conflict;
+                return SyncStatus.UpdateConflict;
             }
 
             if (resourceGroups.Any(x => x.Key.IsChangedOnPrem()))
             {
-                return SyncStatus.ChangedOnPrem;
+                return SyncStatus.ModifiedOnPrem;
             }
 
-            return SyncStatus.UpToDate;
+            return SyncStatus.Synchronized;
         }
     }
 }

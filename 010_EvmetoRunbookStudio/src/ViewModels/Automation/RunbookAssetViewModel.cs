@@ -164,7 +164,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
         private ReactiveCommand<Point?, Unit> CreateAddInvokeRunbookCommand()
         {
             // don't allow invoke workflow as an activity
-            IObservable<bool> isValid = RunbookType == RunbookType.Workflow
+            IObservable<bool> isValid = RunbookType.SupportsWorkflow()
                 ? Observable.Return(false)
                 : this.WhenAnyValue(x => x._documentManager.ActiveDocument)
                       .Select(x => x is IRunbookViewModel runbook &&

@@ -16,7 +16,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
     /// Renders each job stream as a coloured run of text in one rich text document, appending on
     /// add and clearing the whole document on any removal.
     /// </summary>
-    public sealed class RunbookJobOutputViewModel : ReactiveObject, IRunbookJobOutputViewModel
+    public sealed class RunbookJobOutputViewModel : ReactiveObject, IRunbookJobOutputViewModel, IDisposable
     {
         private readonly IDisposable _cleanUp;
         private RichTextDocument _jobOutput;

@@ -58,7 +58,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             // Resume is offered only while the job is waiting inactive, and setting Resuming after
             // a successful call disables it again.
             var canResume = this.WhenAnyValue(x => x.JobStatus)
-                .Select(x => x == JobStatus.InactiveWaiting);
+                .Select(x => x == JobStatus.Suspended);
             
             Resume = ReactiveCommand.CreateFromTask(OnResume, canResume);
 

@@ -61,9 +61,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             // Existing view models are updated in place when a key is re-added (for example by
             // UpdateTag), so row bindings and selection survive an edit.
             _transformedCache =
-                _sourceCache
-                    .Connect()
-                    .TransformWithInlineUpdate(
+                DynamicDataEx.TransformWithInlineUpdate(
+                        _sourceCache.Connect(),
                         x => new RunbookTagViewModel(this, x.Key, x.Value), null)
                     .AsObservableCache();
 

@@ -198,7 +198,7 @@ public sealed class RunbookTestJobViewModel : DialogWindowBase
             // the last job's values; otherwise the current Parameters are sent unchanged.
             if (_testJobService.Runbook.Draft.Parameters.Any())
             {
-                var testJobValues = ShowTestJobParametersDialog(runbookTestJob?.Parameters);
+                var testJobValues = ShowTestJobParametersDialog(runbookTestJob?.Parameters?.ToDictionary(x => x.Key, x => x.Value));
                 // Null means the user cancelled the dialog, so nothing is started.
                 if (testJobValues is null)
                 {
@@ -260,7 +260,7 @@ public sealed class RunbookTestJobViewModel : DialogWindowBase
                 var testJob = await _testJobService.ViewLastTest();
                 // With no previous job the parameters fall back to an empty dictionary rather than
                 // null, keeping Parameters non-null.
-                Parameters = testJob?.Parameters ?? new Dictionary<string, string>();
+                Parameters = testJob?.Parameters?.ToDictionary(x => x.Key, x => x.Value) ?? new Dictionary<string, string>();
             }
         }
         catch (CloudOperationException ex)

@@ -15,6 +15,7 @@ using Evmeto.RunbookStudio.Factories;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;
+using MoreLinq;
 using ReactiveUI;
 
 namespace Evmeto.RunbookStudio.ViewModels.Automation

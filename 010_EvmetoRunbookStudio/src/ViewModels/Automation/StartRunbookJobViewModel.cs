@@ -1,6 +1,8 @@
+using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.Validators;
+using Evmeto.RunbookStudio.ViewModels.Runbook;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -16,6 +18,19 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
         private static readonly StartRunbookJobValidator Validator = new StartRunbookJobValidator();
         private readonly IAzureService _azureService;
         private string _runOn;
+
+        /// <summary>
+        /// The published runbook's parameters are offered; the job runs in Azure unless a hybrid
+        /// worker group is chosen.
+        /// </summary>
+        public StartRunbookJobViewModel(RunbookAsset runbookAsset, IAzureService azureService, IMessageService messageService)
+            : base(runbookAsset, runbookAsset?.Parameters ?? new List<Parameter>(), messageService)
+        {
+            _azureService = Ensure.Any.IsNotNull(azureService, nameof(azureService));
+
+            RunOnOptions = ListRunOnOptions().ToList();
+            RunOn = RunOnOptions.First();
+        }
 
         protected override async Task<ValidationResult> DoValidate()
         {

@@ -12,8 +12,11 @@ using DynamicData.Binding;
 using EnsureThat;
 using Evmeto.RunbookStudio.Cloud;
 using Evmeto.RunbookStudio.Common;
+using Evmeto.RunbookStudio.Factories;
+using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;
+using Evmeto.RunbookStudio.ViewModels.Automation;
 using ReactiveUI;
 
 namespace Evmeto.RunbookStudio.ViewModels.Organization
@@ -30,6 +33,61 @@ namespace Evmeto.RunbookStudio.ViewModels.Organization
         private readonly ILicenseService _licenseService;
         private readonly IDialogService _dialogService;
         public string ToolTip { get; }
+
+        /// <summary>
+        /// The subscription's automation accounts become its children, sorted by name.
+        /// </summary>
+        public SubscriptionViewModel(
+            Subscription subscription,
+            IAzureService azureService,
+            IDialogService dialogService,
+            ILicenseService licenseService,
+            IMessageService messageService,
+            IViewModelFactory viewModelFactory)
+            : base(subscription?.Name, messageService)
+        {
+            Subscription = Ensure.Any.IsNotNull(subscription, nameof(subscription));
+            AzureService = Ensure.Any.IsNotNull(azureService, nameof(azureService));
+            _dialogService = Ensure.Any.IsNotNull(dialogService, nameof(dialogService));
+            _licenseService = Ensure.Any.IsNotNull(licenseService, nameof(licenseService));
+            Ensure.Any.IsNotNull(viewModelFactory, nameof(viewModelFactory));
+            _cleanUp = new CompositeDisposable();
+
+            IsEnabled = !subscription.IsExcludedFromSynchronization;
+            ToolTip = IsEnabled ? null : DisabledToolTip;
+
+            CopySubscriptionId = ReactiveCommand.Create(OnCopySubscriptionId);
+            CollapseAll = ReactiveCommand.Create(Collapse);
+            UpdateLicenseKeys = ReactiveCommand.CreateFromTask(UpdateLicenseKeysAsync);
+            Enable = ReactiveCommand.Create(() => AzureService.EnableSynchronization(Subscription), Observable.Return(!IsEnabled));
+            Disable = ReactiveCommand.Create(() => AzureService.DisableSynchronization(Subscription), Observable.Return(IsEnabled));
+
+            // Accounts are keyed by their id, as two accounts in different resource groups may
+            // share a name. DisposeMany disposes each account view model when it leaves.
+            AllResources = AzureService.AutomationAccounts
+                                       .Connect(x => x.ParentId == subscription.Id)
+                                       .Transform(viewModelFactory.CreateAutomationAccountViewModel)
+                                       .ChangeKey((id, _) => id.ToString())
+                                       .DisposeMany()
+                                       .AsObservableCache()
+                                       .DisposeWith(_cleanUp);
+
+            // The subscription shows the most severe status of its accounts.
+            AllResources.Connect()
+                        .AutoRefresh(x => x.SyncStatus)
+                        .Throttle(TimeSpan.FromMilliseconds(500), RxApp.MainThreadScheduler)
+                        .Subscribe(_ => SyncStatus = AllResources.Items.ResourceStatus())
+                        .DisposeWith(_cleanUp);
+
+            AllResources.Connect()
+                        .AutoRefresh(x => x.IsVisible, TimeSpan.FromMilliseconds(250))
+                        .Filter(x => x.IsVisible)
+                        .Sort(SortExpressionComparer<IResourceViewModel>.Ascending(x => x.Name))
+                        .ObserveOn(RxApp.MainThreadScheduler)
+                        .Bind(out _visibleResources)
+                        .Subscribe()
+                        .DisposeWith(_cleanUp);
+        }
 
         public override IEnumerable<IResourceViewModel> Children => _visibleResources;
         public IAzureService AzureService { get; }

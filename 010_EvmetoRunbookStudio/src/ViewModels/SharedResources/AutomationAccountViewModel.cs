@@ -1,4 +1,4 @@
-using Ensure.That;
+using EnsureThat;
 using Evmeto.RunbookStudio.Cloud;
 using Evmeto.RunbookStudio.Common.Exceptions;
 using Evmeto.RunbookStudio.Common.Extensions;
@@ -12,7 +12,6 @@ using Evmeto.RunbookStudio.Serialization;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.ViewModels.Automation;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
-using Evmeto.RunbookStudio.ViewModels.Status;
 using Evmeto.RunbookStudio.VersionControl;
 using MoreLinq;
 using System;
@@ -27,6 +26,7 @@ using System.Threading.Tasks;
 using ReactiveUI;
 using System.Windows;
 using DynamicData;
+using DynamicData.Binding;
 using DynamicData.Kernel;
 using System.Reactive.Concurrency;
 
@@ -43,6 +43,90 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
 
         private readonly ObservableAsPropertyHelper<bool> _isConnected;
         private bool _isActive;
+
+        /// <summary>
+        /// Creates the account's asset collections (runbooks, variables, credentials, connections,
+        /// certificates and schedules) as its children.
+        /// </summary>
+        public AutomationAccountViewModel(
+            AutomationAccount automationAccount,
+            IAzureService azureService,
+            IDialogService dialogService,
+            IDocumentManager documentManager,
+            IFileService fileService,
+            ILicenseService licenseService,
+            IMessageService messageService,
+            IRunbookSerializer runbookSerializer,
+            IViewModelFactory viewModelFactory)
+            : base(automationAccount?.Name, messageService)
+        {
+            AutomationAccount = Ensure.Any.IsNotNull(automationAccount, nameof(automationAccount));
+            AzureService = Ensure.Any.IsNotNull(azureService, nameof(azureService));
+            DialogService = Ensure.Any.IsNotNull(dialogService, nameof(dialogService));
+            DocumentManager = Ensure.Any.IsNotNull(documentManager, nameof(documentManager));
+            FileService = Ensure.Any.IsNotNull(fileService, nameof(fileService));
+            LicenseService = Ensure.Any.IsNotNull(licenseService, nameof(licenseService));
+            _runbookSerializer = Ensure.Any.IsNotNull(runbookSerializer, nameof(runbookSerializer));
+            _viewModelFactory = Ensure.Any.IsNotNull(viewModelFactory, nameof(viewModelFactory));
+            _cleanUp = new CompositeDisposable();
+
+            Subscription = AzureService.Subscriptions.Lookup(automationAccount.ParentId).ValueOrDefault();
+            IsEnabled = !automationAccount.IsExcludedFromSynchronization;
+            ToolTip = IsEnabled ? null : DisabledToolTip;
+
+            // A disabled account is not synchronized, so it counts as offline even when signed in.
+            Connected = AzureService.WhenConnected.Select(x => x && IsEnabled);
+            _isConnected = Connected.ToProperty(this, x => x.IsConnected).DisposeWith(_cleanUp);
+
+            // The account is marked active while it is the one chosen in the Azure service.
+            AzureService.WhenAnyValue(x => x.ActiveAutomationAccount)
+                        .Select(x => x != null && ((CloudResource) x).Id == ((CloudResource) AutomationAccount).Id)
+                        .Subscribe(x => IsActive = x)
+                        .DisposeWith(_cleanUp);
+
+            CollapseAll = ReactiveCommand.Create(Collapse);
+            UpdateLicenseKeys = ReactiveCommand.CreateFromTask(UpdateLicenseKeysAsync);
+            Enable = ReactiveCommand.Create(() => AzureService.EnableSynchronization(AutomationAccount), Observable.Return(!IsEnabled));
+            Disable = ReactiveCommand.Create(() => AzureService.DisableSynchronization(AutomationAccount), Observable.Return(IsEnabled));
+
+            // Order fixes the position of each collection under the account.
+            var all = new[]
+            {
+                viewModelFactory.CreateRunbookAssetsViewModel(this),
+                viewModelFactory.CreateVariableAssetsViewModel(this),
+                viewModelFactory.CreateCredentialAssetsViewModel(this),
+                viewModelFactory.CreateConnectionAssetsViewModel(this),
+                viewModelFactory.CreateCertificateAssetsViewModel(this),
+                viewModelFactory.CreateScheduleAssetsViewModel(this)
+            };
+            for (var i = 0; i < all.Length; i++)
+                all[i].Order = i;
+
+            // DisposeMany disposes each collection with the cache.
+            AllResources = all
+                .AsObservableChangeSet(x => x.Name)
+                .DisposeMany()
+                .AsObservableCache()
+                .DisposeWith(_cleanUp);
+
+            // The account shows the most severe status of its collections.
+            AllResources
+                .Connect()
+                .AutoRefresh(x => x.SyncStatus)
+                .Throttle(TimeSpan.FromMilliseconds(500), RxApp.MainThreadScheduler)
+                .Subscribe(_ => SyncStatus = AllResources.Items.ResourceStatus())
+                .DisposeWith(_cleanUp);
+
+            AllResources
+                .Connect()
+                .AutoRefresh(x => x.IsVisible, TimeSpan.FromMilliseconds(250))
+                .Filter(x => x.IsVisible)
+                .Sort(SortExpressionComparer<IResourceViewModel>.Ascending(x => x.Order))
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Bind(out _visableResources)
+                .Subscribe()
+                .DisposeWith(_cleanUp);
+        }
 
         public override void Collapse()
         {
@@ -140,7 +224,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
                 var existingAsset = this.FindAssetByName<ConnectionAsset>(connectionAsset.Name);
                 // An asset marked Deleted is already on its way out, so replacing it needs no
                 // confirmation.
-                if (existingAsset != null && existingAsset.SyncStatus != SyncStatus.Deleted)
+                if (existingAsset != null && existingAsset.SyncStatus != SyncStatus.DeletedOnPrem)
                 {
                     var message = $"The automation account already has a connection named '{connectionAsset.Name}'. Do you want to replace it?";
                     if (ShowYesNo(message) == MessageBoxResult.No)
@@ -221,7 +305,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
 
                 // If we are overwriting an asset, prompt the user
                 var existingAsset = this.FindAssetByName<CredentialAsset>(credentialAsset.Name);
-                if (existingAsset != null && existingAsset.SyncStatus != SyncStatus.Deleted)
+                if (existingAsset != null && existingAsset.SyncStatus != SyncStatus.DeletedOnPrem)
                 {
                     var message = $"The automation account already has a credential named '{credentialAsset}'. Do you want to replace it?";
                     if (ShowYesNo(message) == MessageBoxResult.No)
@@ -272,7 +356,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
 
                 // If we are overwriting an asset, prompt the user
                 var existingAsset = this.FindAssetByName<ScheduleAsset>(scheduleAsset.Name);
-                if (existingAsset != null && existingAsset.SyncStatus != SyncStatus.Deleted)
+                if (existingAsset != null && existingAsset.SyncStatus != SyncStatus.DeletedOnPrem)
                 {
                     var message = $"The automation account already has a variable named '{scheduleAsset}'. Do you want to replace it?";
                     if (ShowYesNo(message) == MessageBoxResult.No)
@@ -310,7 +394,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
             copy.Id = existing.Id;
             copy.CloudCreationTime = existing.CloudCreationTime;
             copy.CloudModifiedTime = existing.CloudModifiedTime;
-            copy.SyncStatus = SyncStatus.Modified;
+            copy.SyncStatus = SyncStatus.ModifiedOnPrem;
         }
 
         public async Task CopyAssetAsync(VariableAsset variableAsset)
@@ -325,7 +409,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
             {
                 // If we are overwriting an asset, prompt the user
                 var existingAsset = this.FindAssetByName<VariableAsset>(variableAsset.Name);
-                if (existingAsset != null && existingAsset.SyncStatus != SyncStatus.Deleted)
+                if (existingAsset != null && existingAsset.SyncStatus != SyncStatus.DeletedOnPrem)
                 {
                     var message = $"The automation account already has a variable named '{variableAsset.Name}'. Do you want to replace it?";
                     if (ShowYesNo(message) == MessageBoxResult.No)
@@ -756,7 +840,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
                 // Check to see if a runbook by the same name already exists in the destination account
                 var existingAsset = this.FindAssetByName<RunbookAsset>(runbookAsset.Name);
                 // A runbook marked Deleted is replaced without asking.
-                if (existingAsset != null && existingAsset.SyncStatus != SyncStatus.Deleted)
+                if (existingAsset != null && existingAsset.SyncStatus != SyncStatus.DeletedOnPrem)
                 {
                     // Prompt the user if they really want to copy over it
                     var message = $"The automation account already has a runbook named '{runbookAsset}'. Do you want to replace it?";
@@ -773,7 +857,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
                     // We are overwriting - preserve the existing asset properties as needed
                     copiedAsset.OID = existingAsset.OID;
                     copiedAsset.Id = existingAsset.Id;
-                    copiedAsset.SyncStatus = SyncStatus.Modified;
+                    copiedAsset.SyncStatus = SyncStatus.ModifiedOnPrem;
                 }
 
                 await AzureService.CreateOrUpdateAutomationResource(copiedAsset);

@@ -36,10 +36,8 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
             // the current culture's short "g" pattern, not the invariant culture.
             LastModified = !runbookAsset.CloudModifiedTime.HasValue ? string.Empty : $"{runbookAsset.CloudModifiedTime.Value.ToLocalTime():g}";
             Icon = Helpers.Glyphs.RunbookLarge;
-            // Select throws right away if Tags is null. The query is deferred, so each
-            // enumeration, including every HasTags read, creates new RunbookTag objects and
-            // reflects the current tags.
-            Tags = RunbookAsset.Tags.Select(x => new RunbookTag(x.Key, x.Value));
+            // The asset's own tag pairs are shown, so every HasTags read reflects the current tags.
+            Tags = RunbookAsset.Tags;
             _automationAccount = parent.AutomationAccount;
         }
 
@@ -91,7 +89,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
         /// <summary>
         /// Gets the runbooks tags.
         /// </summary>
-        public System.Collections.Generic.IEnumerable<RunbookTag> Tags { get; }
+        public System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<string, string>> Tags { get; }
         
         /// <summary>
         /// Gets a value indicating whether the runbook has tags.
