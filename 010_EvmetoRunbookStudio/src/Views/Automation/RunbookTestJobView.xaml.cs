@@ -103,21 +103,18 @@ namespace Evmeto.RunbookStudio.Views.Automation
         {
             switch (jobStatus)
             {
-                // Stopped counts as a normal end here; only StoppedFailed is shown red.
+                // Stopped counts as a normal end here; only Failed is shown red.
                 case JobStatus.Completed:
-                case JobStatus.CompletedSuccess:
                 case JobStatus.New:
                 case JobStatus.Activating:
                 case JobStatus.Running:
                 case JobStatus.Stopped:
-                case JobStatus.WaitingForHost:
-                case JobStatus.WaitingForInfrastructure:
+                case JobStatus.Submitted:
+                case JobStatus.Blocked:
                     return Brushes.Green;
 
 
-                case JobStatus.CompletedInvalid:
                 case JobStatus.Failed:
-                case JobStatus.StoppedFailed:
                     return Brushes.Red;
 
                 default:
