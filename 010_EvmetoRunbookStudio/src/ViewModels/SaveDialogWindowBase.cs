@@ -24,7 +24,7 @@ namespace Evmeto.RunbookStudio.ViewModels
     /// of them once Save is pressed, so an untouched form does not open full of errors.
     /// </summary>
     public abstract class SaveDialogWindowBase
-        : ViewModelBase, ISaveDialogViewModel
+        : ViewModelBase, ISaveDialogViewModel, IHasValidationResult
     {
         private readonly Dictionary<string, bool> _validatedProperties;
 

@@ -50,13 +50,13 @@ namespace Evmeto.RunbookStudio.Views.Automation
                 // collapses both hosts when recurrence is off.
                 d(
                     this.OneWayBind(this.ViewModel, vm => vm.Frequency, v => v.WeeklyScheduleOptions.Visibility,
-                        x => this.ViewModel.IsRecurring && x == ScheduleFrequency.Weekly
+                        x => this.ViewModel.IsRecurring && x == ScheduleFrequency.Week
                             ? Visibility.Visible
                             : Visibility.Collapsed));
                 d(
                     this.OneWayBind(this.ViewModel, vm => vm.Frequency, v => v.MonthlyScheduleOptions.Visibility,
                         x =>
-                            this.ViewModel.IsRecurring && x == ScheduleFrequency.Monthly
+                            this.ViewModel.IsRecurring && x == ScheduleFrequency.Month
                                 ? Visibility.Visible
                                 : Visibility.Collapsed));
 
