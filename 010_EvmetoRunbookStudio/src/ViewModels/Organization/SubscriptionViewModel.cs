@@ -16,10 +16,9 @@ using Evmeto.RunbookStudio.Factories;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;
-using Evmeto.RunbookStudio.ViewModels.Automation;
 using ReactiveUI;
 
-namespace Evmeto.RunbookStudio.ViewModels.Organization
+namespace Evmeto.RunbookStudio.ViewModels.Automation
 {
     /// <summary>
     /// Tree node for a subscription, exposing its visible child resources and commands for ids,
