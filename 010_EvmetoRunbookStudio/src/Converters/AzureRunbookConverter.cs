@@ -210,6 +210,38 @@ namespace Evmeto.RunbookStudio.Converters
             }
         }
 
+        /// <summary>
+        /// Every link of the source becomes an activity link; the activities it joins are added
+        /// afterwards by ConvertActivities.
+        /// </summary>
+        private void ConvertLinks()
+        {
+            foreach (var link in _sourceRunbook.Links.OfType<Link>())
+            {
+                Runbook.AddOrUpdate(ConvertLink(link));
+            }
+        }
+
+        /// <summary>
+        /// The input parameters keep their source order as their position.
+        /// </summary>
+        private void ConvertParameters()
+        {
+            var position = 0;
+            foreach (var parameter in _sourceRunbook.Parameters.OfType<Azure.GraphRunbook.Model.Parameter>())
+            {
+                Runbook.AddOrUpdate(new RunbookParameter
+                {
+                    Name = parameter.Name.ToString(),
+                    DefaultValue = parameter.DefaultValue,
+                    Description = parameter.Description,
+                    IsRequired = !parameter.Optional,
+                    TypeName = parameter.TypeName,
+                    Position = position++
+                });
+            }
+        }
+
         private static TimeSpan ConvertLoopDelay(IValueDescriptor value)
         {
             // Only a constant descriptor holding a TimeSpan is used. An expression or any other

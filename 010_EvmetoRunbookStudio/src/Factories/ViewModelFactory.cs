@@ -24,6 +24,7 @@ using Evmeto.RunbookStudio.Services.Core;
 using Evmeto.RunbookStudio.ViewModels;
 using Evmeto.RunbookStudio.ViewModels.Automation;
 using Evmeto.RunbookStudio.ViewModels.AppMenu;
+using Evmeto.RunbookStudio.ViewModels.BackstageView.AccountSettings;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
 using Evmeto.RunbookStudio.ViewModels.SharedResources;
 using Evmeto.RunbookStudio.ViewModels.VersionControl;
@@ -139,7 +140,7 @@ namespace Evmeto.RunbookStudio.Factories
             // When several match, dictionary enumeration order decides, which is not a defined
             // order. The deconstruction yields a null validator when nothing matches, and the null
             // check then moves on to the default.
-            if (_validators.FirstOrDefault(x => x.Key.IsAssignableFrom(targetType)) is var (_, baseValidator) && baseValidator != null)
+            if (_validators.FirstOrDefault(x => x.Key.IsAssignableFrom(targetType)) .Value is var baseValidator && baseValidator != null)
                 return baseValidator;
 
             // Nothing matched, so a fresh DefaultValidator<targetType> is built on every call. It
@@ -859,7 +860,7 @@ namespace Evmeto.RunbookStudio.Factories
                 case GitProvider.GitLab:
                     return new AdvancedGitAuthenticationViewModel(provider, DialogService, MessageService,
                         TeamService);
-                case GitProvider.GenericGitHost:
+                case GitProvider.GitLabSelfManaged:
                 case GitProvider.GitHubEnterprise:
                     return new BasicGitAuthenticationViewModel(provider, DialogService, MessageService, TeamService);
                 case GitProvider.Bitbucket:
@@ -1255,8 +1256,8 @@ namespace Evmeto.RunbookStudio.Factories
         {
             switch (runbookType)
             {
-                case RunbookType.Graphical:
-                case RunbookType.GraphicalPowerShellWorkflow:
+                case RunbookType.GraphPowerShell:
+                case RunbookType.GraphPowerShellWorkflow:
                 {
                     var graphicalRunbook = new GraphicalRunbook
                     {
@@ -1266,9 +1267,9 @@ namespace Evmeto.RunbookStudio.Factories
 
                     return CreateRunbookViewModel(graphicalRunbook);
                 }
-                case RunbookType.PowerShellWorkflow:
                 case RunbookType.Script:
-                case RunbookType.DesiredStateConfiguration:
+                case RunbookType.PowerShell:
+                case RunbookType.Python2:
                 case RunbookType.Python3:
                 {
                     var scriptedRunbook = new ScriptedRunbook
@@ -1282,7 +1283,7 @@ namespace Evmeto.RunbookStudio.Factories
                 // Workflow runbooks get a skeleton script of three lines: the workflow header, an
                 // opening brace and a closing brace. The header keeps the placeholder name, not
                 // the name argument.
-                case RunbookType.Workflow:
+                case RunbookType.PowerShellWorkflow:
                 {
                     var sampleWorkflow = String.Join(Environment.NewLine,
                         "workflow <Runbook Name>",

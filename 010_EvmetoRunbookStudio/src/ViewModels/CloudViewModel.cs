@@ -49,7 +49,7 @@ namespace Evmeto.RunbookStudio.ViewModels
 
             // Clearing the text triggers the throttled search below, which makes everything
             // visible again.
-            ClearSearchText = ReactiveCommand.Create(() => SearchText = string.Empty);
+            ClearSearchText = ReactiveCommand.Create(() => { SearchText = string.Empty; });
 
             // Track subscriptions
             AllSubscriptions = AzureService.Subscriptions

@@ -1,6 +1,7 @@
 using DynamicData;
 using DynamicData.Aggregation;
 using DynamicData.Binding;
+using DynamicData.Kernel;
 using EnsureThat;
 using Evmeto.RunbookStudio.Common.Exceptions;
 using Evmeto.RunbookStudio.Common.Extensions;

@@ -42,7 +42,7 @@ namespace Evmeto.RunbookStudio.ViewModels
             // yet because the subscriptions are created below.
             DisplayName = "Toolbox";
             Icon = Glyphs.ToolboxLarge;
-            ClearSearchText = ReactiveCommand.Create(() => SearchText = string.Empty);
+            ClearSearchText = ReactiveCommand.Create(() => { SearchText = string.Empty; });
 
             // Order fixes panel position: favourites, workflow resources, smart cmdlets, then
             // PowerShell.

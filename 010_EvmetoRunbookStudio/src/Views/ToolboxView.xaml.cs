@@ -61,7 +61,7 @@ namespace Evmeto.RunbookStudio.Views
             // Only the diagram's drop position matters; it is shifted up-left by 10 units on each
             // axis so the new activity lands slightly above and left of the pointer, then
             // converted from viewport to diagram world coordinates.
-            var point = ((DragDropMoveEventArgs)e).GetPosition(xamDiagram);
+            var point = e.GetPosition(xamDiagram);
             point.Offset(-10, -10);
 
             Observable.Return(xamDiagram.ViewportToWorld(point))
