@@ -29,6 +29,7 @@ using DynamicData.Binding;
 using ReactiveUI;
 using DynamicData.Kernel;
 using static MoreLinq.Extensions.ForEachExtension;
+using static MoreLinq.Extensions.DistinctByExtension;
 using Evmeto.RunbookStudio.Common.Extensions;
 using Evmeto.RunbookStudio.Controls;
 

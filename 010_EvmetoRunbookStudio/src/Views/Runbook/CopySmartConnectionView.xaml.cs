@@ -4,7 +4,6 @@ using System.Reactive.Disposables;
 using ReactiveUI;
 using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
-using Evmeto.RunbookStudio.ViewModels.Automate;
 
 namespace Evmeto.RunbookStudio.Views.Runbook
 {

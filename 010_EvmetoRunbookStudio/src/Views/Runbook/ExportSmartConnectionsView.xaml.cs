@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
-using Evmeto.RunbookStudio.ViewModels.Automation;
 using ReactiveUI;
 
 namespace Evmeto.RunbookStudio.Views.Runbook
