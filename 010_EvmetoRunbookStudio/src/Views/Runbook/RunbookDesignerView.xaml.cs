@@ -21,7 +21,7 @@ namespace Evmeto.RunbookStudio.Views.Runbook
             // RunbookDesignerViewModel clears ViewModel to null.
             DataContextChanged += (s, e) => ViewModel = e.NewValue as RunbookDesignerViewModel;
 
-            this.WhenActivated((Action<Action<IDisposable>> d) =>
+            this.WhenActivated((Action<IDisposable> d) =>
             {
                 // Pushes ViewModel back into DataContext so XAML bindings see the same object; the
                 // DataContextChanged handler then reassigns the same value.
