@@ -10,9 +10,8 @@ namespace Evmeto.RunbookStudio.ViewModels
     /// with a display name and an activation life cycle that forwards user messages and busy
     /// indicators to the injected message service.
     /// </summary>
-    public abstract class RunbookStudioScreen : ReactiveObject, IRunbookStudioScreen
+    public abstract class RunbookStudioScreen : ViewModelBase, IRunbookStudioScreen
     {
-        private readonly IMessageService _messageService;
         private string _displayName;
         private bool _isActive;
         private bool _isInitialized;
@@ -21,8 +20,8 @@ namespace Evmeto.RunbookStudio.ViewModels
         /// Without a display name the screen is named after its type.
         /// </summary>
         protected RunbookStudioScreen(IMessageService messageService, string displayName = null)
+            : base(messageService)
         {
-            _messageService = messageService;
             _displayName = displayName ?? GetType().Name;
         }
 
@@ -130,58 +129,6 @@ namespace Evmeto.RunbookStudio.ViewModels
 
         protected virtual void OnDeactivate(bool close)
         {
-        }
-
-        /// <summary>
-        /// Dispose the returned handle to restore the cursor.
-        /// </summary>
-        protected IDisposable ShowBusyCursor()
-        {
-            return _messageService.ShowBusyCursor();
-        }
-
-        /// <summary>
-        /// Overlay stays until the returned handle is disposed.
-        /// </summary>
-        protected IBusyStatus ShowBusyOverlay(string message)
-        {
-            return _messageService.ActivateBusyOverlay(message);
-        }
-
-        protected void ShowError(Exception e)
-        {
-            EnsureThat.Ensure.Any.IsNotNull(e, nameof(e));
-            _messageService.ShowError(e.Message);
-        }
-
-        protected void ShowError(string message)
-        {
-            _messageService.ShowError(message);
-        }
-
-        protected void ShowInfo(string message)
-        {
-            _messageService.ShowInfo(message);
-        }
-
-        protected void ShowStatusMessage(string message)
-        {
-            _messageService.ShowStatusMessage(message);
-        }
-
-        protected void ShowWarning(string message)
-        {
-            _messageService.ShowWarning(message);
-        }
-
-        protected MessageBoxResult ShowYesOrNo(string message)
-        {
-            return _messageService.ShowYesOrNo(message);
-        }
-
-        protected MessageBoxResult ShowYesNoCancel(string message)
-        {
-            return _messageService.ShowYesNoCancel(message);
         }
     }
 }
