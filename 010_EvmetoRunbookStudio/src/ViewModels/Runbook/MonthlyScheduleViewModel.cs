@@ -30,10 +30,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             Schedule = schedule != null && schedule.ScheduleType != AdvancedScheduleType.None ? schedule : new AdvancedSchedule() { ScheduleType = AdvancedScheduleType.DaysOfMonth };
 
             ScheduleType = Schedule.ScheduleType;
-            MonthDays = Schedule.MonthDays.ToArray();
-            // -1 in MonthDays marks the last day of the month; it is copied into MonthDays as
-            // well, so a round trip can add it a second time when CreateSchedule appends MonthDays
-            // after it.
+            // -1 in MonthDays marks the last day of the month; it is held by LastDayOfMonth only.
+            MonthDays = Schedule.MonthDays.Where(x => x != -1).ToArray();
             LastDayOfMonth = Schedule.MonthDays.Contains(-1);
             var schedules = Schedule.MonthlyOccurrences.FirstOrDefault();
             Day = schedules?.Day ?? DayOfWeek.Sunday;
