@@ -62,6 +62,13 @@ namespace Evmeto.RunbookStudio.Views
                 d(this.Bind(ViewModel, vm => vm.AzureService.ActiveSubscription, v => v.Subscription.Value));
                 d(this.Bind(ViewModel, vm => vm.AzureService.ActiveAutomationAccount, v => v.AutomationAccount.Value));
                 d(this.BindCommand(ViewModel, vm => vm.SmartConnections, v => v.SmartConnectionsMenuItem));
+                d(this.BindCommand(ViewModel, vm => vm.ConnectAzure, v => v.ConnectAzure));
+                d(this.BindCommand(ViewModel, vm => vm.DisconnectAzure, v => v.DisconnectAzure));
+                d(this.BindCommand(ViewModel, vm => vm.NewVariable, v => v.NewVariableButton));
+                d(this.BindCommand(ViewModel, vm => vm.NewCredential, v => v.NewCredentialButton));
+                d(this.BindCommand(ViewModel, vm => vm.NewConnection, v => v.NewConnectionButton));
+                d(this.BindCommand(ViewModel, vm => vm.NewCertificate, v => v.NewCertificateButton));
+                d(this.BindCommand(ViewModel, vm => vm.NewSchedule, v => v.NewScheduleButton));
 
                 d(this.OneWayBind(ViewModel, vm => vm.NewRunbookMenu, v => v.NewRunbookMenu.ViewModel));
 
@@ -72,6 +79,8 @@ namespace Evmeto.RunbookStudio.Views
                 d(this.BindCommand(ViewModel, vm => vm.SaveAs, v => v.SaveAsMenuItem));
                 d(this.BindCommand(ViewModel, vm => vm.Close, v => v.CloseMenuItem));
                 d(this.BindCommand(ViewModel, vm => vm.Save, v => v.SaveMenuItem));
+                d(this.BindCommand(ViewModel, vm => vm.Save, v => v.SaveRunbookButton));
+                d(this.BindCommand(ViewModel, vm => vm.Exit, v => v.ExitMenuItem));
 
                 // The null argument means no conversion hint. The converter maps the bool to
                 // Visible or Collapsed.
