@@ -71,6 +71,8 @@ namespace Evmeto.RunbookStudio.Views
                 d(this.BindCommand(ViewModel, vm => vm.NewSchedule, v => v.NewScheduleButton));
 
                 d(this.OneWayBind(ViewModel, vm => vm.NewRunbookMenu, v => v.NewRunbookMenu.ViewModel));
+                d(this.OneWayBind(ViewModel, vm => vm.OpenMenu, v => v.OpenMenu.ViewModel));
+                d(this.OneWayBind(ViewModel, vm => vm.TeamMenu, v => v.TeamMenu.ViewModel));
 
                 d(this.BindCommand(ViewModel, vm => vm.CloseAll, v => v.CloseAllMenuItem));
                 d(this.BindCommand(ViewModel, vm => vm.Options, v => v.OptionsMenuItem));

@@ -32,6 +32,7 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
                 // Details is a view model host, so the pane shown is whatever view resolves for
                 // the Details value and changes whenever it does.
                 d(this.OneWayBind(ViewModel, v => v.Details, v => v.Details.ViewModel));
+                d(this.BindCommand(ViewModel, vm => vm.Browse, v => v.BrowseButton));
             });
         }
 
