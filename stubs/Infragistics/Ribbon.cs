@@ -155,4 +155,18 @@ namespace Infragistics.Windows.Ribbon
     {
         public object Tag { get; set; }
     }
+
+    /// <summary>A gallery of items (GalleryItem in XAML); clicking one raises ItemClicked.</summary>
+    public class GalleryTool : ItemsControl
+    {
+        public event EventHandler<Events.GalleryItemEventArgs> ItemClicked;
+
+        protected override void OnMouseLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonUp(e);
+            if (ContainerFromElement((DependencyObject)e.OriginalSource) is DependencyObject container &&
+                ItemContainerGenerator.ItemFromContainer(container) is GalleryItem item)
+                ItemClicked?.Invoke(this, new Events.GalleryItemEventArgs(item));
+        }
+    }
 }
