@@ -60,6 +60,10 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
 				d(this.OneWayBind(ViewModel, vm => vm.LastOpened, v => v.LastOpenedText.Text, x => x?.ToString("yyyy-MM-dd h:mm tt", CultureInfo.InvariantCulture)));
 
 				d(this.BindCommand(ViewModel, vm => vm.Open, v => v.MenuButton));
+				d(this.BindCommand(ViewModel, vm => vm.CopyPathToClipboard, v => v.CopyPathMenuItem));
+				d(this.BindCommand(ViewModel, vm => vm.OpenFileLocation, v => v.OpenLocationMenuItem));
+				d(this.BindCommand(ViewModel, vm => vm.RemoveFromList, v => v.RemoveMenuItem));
+				d(this.BindCommand(ViewModel, vm => vm.ClearUnpinned, v => v.ClearUnpinnedMenuItem));
 				d(this.Bind(ViewModel, vm => vm.IsPinned, v => v.PinButton.IsChecked));
 			});
 		}
