@@ -145,6 +145,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 contextMenu.AddSeparator();
                 contextMenu.AddMenuItem("Create branch here", Branch);
                 contextMenu.AddMenuItem("Discard changes", Discard);
+                contextMenu.AddMenuItem("Hard reset", HardReset);
                 contextMenu.AddMenuItem("Revert", Revert);
             }
             else

@@ -48,9 +48,8 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
       OpenFileLocation = ReactiveCommand.Create(() => workingFileService.OpenFolderLocation(Path));
       Remove = ReactiveCommand.Create(() => workingTeamService.Repository.Remove(repository));
       Remove.ThrownExceptions.Subscribe(e => workingDialogService.ShowError(e.Message));
-      // RemoveUnpinned is the same command instance as Remove, so both share execution state and
-      // error handling.
-      RemoveUnpinned = Remove;
+      RemoveUnpinned = ReactiveCommand.Create(() => workingTeamService.Repository.RemoveUnpinnedRepositories());
+      RemoveUnpinned.ThrownExceptions.Subscribe(e => workingDialogService.ShowError(e.Message));
       Pin = ReactiveCommand.Create(() =>
       {
         // Pin and Unpin change the model and persist it through AddOrUpdate; the view model's

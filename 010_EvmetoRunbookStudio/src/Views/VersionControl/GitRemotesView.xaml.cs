@@ -28,6 +28,11 @@ namespace Evmeto.RunbookStudio.Views.VersionControl
                                                    v => v.RemotesCount.Text,
                                                    x => string.Format("({0})", x))
                                        .DisposeWith(cleanUp);
+
+                                   this.BindCommand(ViewModel,
+                                                    vm => vm.AddRemote,
+                                                    v => v.AddRemoteMenuItem)
+                                       .DisposeWith(cleanUp);
                                });
         }
     }

@@ -28,6 +28,11 @@ namespace Evmeto.RunbookStudio.Views.VersionControl
                                                    v => v.StashCount.Text,
                                                    x => string.Format("({0})", x))
                                        .DisposeWith(cleanUp);
+
+                                   this.BindCommand(ViewModel,
+                                                    vm => vm.AddStash,
+                                                    v => v.AddStashMenuItem)
+                                       .DisposeWith(cleanUp);
                                });
         }
     }
