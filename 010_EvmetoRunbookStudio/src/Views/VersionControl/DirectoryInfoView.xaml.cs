@@ -29,6 +29,24 @@ namespace Evmeto.RunbookStudio.Views.VersionControl
 
                 this.OneWayBind(ViewModel, vm => vm.Name, v => v.NameText.Text)
                     .DisposeWith(cleanup);
+
+                this.BindCommand(ViewModel, vm => vm.AddRunbook, v => v.AddRunbookMenuItem)
+                    .DisposeWith(cleanup);
+
+                this.BindCommand(ViewModel, vm => vm.AddFolder, v => v.AddFolderMenuItem)
+                    .DisposeWith(cleanup);
+
+                this.BindCommand(ViewModel, vm => vm.Rename, v => v.RenameMenuItem)
+                    .DisposeWith(cleanup);
+
+                this.BindCommand(ViewModel, vm => vm.Delete, v => v.DeleteMenuItem)
+                    .DisposeWith(cleanup);
+
+                this.BindCommand(ViewModel, vm => vm.CopyPathToClipboard, v => v.CopyPathToClipboardMenuItem)
+                    .DisposeWith(cleanup);
+
+                this.BindCommand(ViewModel, vm => vm.ShowInFolder, v => v.ShowInFolderMenuItem)
+                    .DisposeWith(cleanup);
             });
         }
 

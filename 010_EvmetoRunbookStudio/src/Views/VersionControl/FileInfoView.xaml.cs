@@ -30,6 +30,21 @@ namespace Evmeto.RunbookStudio.Views.VersionControl
 
                 this.OneWayBind(ViewModel, vm => vm.Name, v => v.NameText.Text)
                     .DisposeWith(cleanUp);
+
+                this.BindCommand(ViewModel, vm => vm.Open, v => v.OpenMenuItem)
+                    .DisposeWith(cleanUp);
+
+                this.BindCommand(ViewModel, vm => vm.Rename, v => v.RenameMenuItem)
+                    .DisposeWith(cleanUp);
+
+                this.BindCommand(ViewModel, vm => vm.Delete, v => v.DeleteMenuItem)
+                    .DisposeWith(cleanUp);
+
+                this.BindCommand(ViewModel, vm => vm.CopyPathToClipboard, v => v.CopyPathToClipboardMenuItem)
+                    .DisposeWith(cleanUp);
+
+                this.BindCommand(ViewModel, vm => vm.ShowInFolder, v => v.ShowInFolderMenuItem)
+                    .DisposeWith(cleanUp);
             });
         }
 

@@ -24,6 +24,15 @@ namespace Evmeto.RunbookStudio.Views.VersionControl
                 // Shows the stash message, not a name, despite the target's name.
                 this.OneWayBind(ViewModel, vm => vm.Message, v => v.NameText.Text)
                     .DisposeWith(cleanup);
+
+                this.BindCommand(ViewModel, vm => vm.Apply, v => v.ApplyMenuItem)
+                    .DisposeWith(cleanup);
+
+                this.BindCommand(ViewModel, vm => vm.Pop, v => v.PopMenuItem)
+                    .DisposeWith(cleanup);
+
+                this.BindCommand(ViewModel, vm => vm.Drop, v => v.DropMenuItem)
+                    .DisposeWith(cleanup);
             });
         }
     }
