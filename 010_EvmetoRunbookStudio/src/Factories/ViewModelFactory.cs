@@ -847,9 +847,9 @@ namespace Evmeto.RunbookStudio.Factories
         }
 
         /// <summary>
-        /// AzureDevOps, GitHub and GitLab share the advanced authentication view model. The generic
-        /// host and GitHub Enterprise use the basic one. Bitbucket has its own, and it is not given
-        /// the provider.
+        /// AzureDevOps, GitHub, GitLab and GitLab self-managed share the advanced authentication view
+        /// model, which holds the host domain. GitHub Enterprise uses the basic one. Bitbucket has its
+        /// own, and it is not given the provider.
         /// </summary>
         public IGitAuthenticationViewModel CreateGitHostProfileViewModel(GitProvider provider)
         {
@@ -858,9 +858,9 @@ namespace Evmeto.RunbookStudio.Factories
                 case GitProvider.AzureDevOps:
                 case GitProvider.GitHub:
                 case GitProvider.GitLab:
+                case GitProvider.GitLabSelfManaged:
                     return new AdvancedGitAuthenticationViewModel(provider, DialogService, MessageService,
                         TeamService);
-                case GitProvider.GitLabSelfManaged:
                 case GitProvider.GitHubEnterprise:
                     return new BasicGitAuthenticationViewModel(provider, DialogService, MessageService, TeamService);
                 case GitProvider.Bitbucket:
