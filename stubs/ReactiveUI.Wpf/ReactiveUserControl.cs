@@ -17,9 +17,6 @@ namespace ReactiveUI
             DataContextChanged += (sender, e) => ViewModelSync.OnDataContextChanged(this, e.NewValue);
         }
 
-        /// <summary>The object bindings of this view start from.</summary>
-        public TViewModel BindingRoot => ViewModel;
-
         public TViewModel ViewModel
         {
             get => (TViewModel)GetValue(ViewModelProperty);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Sqo.Attributes;
@@ -13,10 +12,10 @@ namespace Sqo
 {
     /// <summary>
     /// An object database in a folder: a folder for each stored type, holding the type's name and
-    /// fields (type.json) and a JSON file for each of its objects, named by its OID. An object
-    /// with a writable int OID property gets its OID there; any other object is remembered by
-    /// reference. Storing an object that has an OID updates it, one without inserts it. The
-    /// maximum size is taken as given; the maximum number of types is enforced.
+    /// fields (type.json) and a JSON file for each of its objects, named by its OID, which the
+    /// object keeps in its writable int OID property. Storing an object that has an OID updates
+    /// it, one without inserts it. The maximum size is taken as given; the maximum number of
+    /// types is enforced.
     /// </summary>
     public sealed class Siaqodb : IDisposable
     {
@@ -35,7 +34,6 @@ namespace Sqo
         private const string TypeFile = "type.json";
 
         private readonly int _maxTypes;
-        private readonly ConditionalWeakTable<object, StrongBox<int>> _oids = new ConditionalWeakTable<object, StrongBox<int>>();
         private readonly string _path;
         private readonly object _sync = new object();
         private readonly Dictionary<string, MetaType> _types = new Dictionary<string, MetaType>();
@@ -76,7 +74,8 @@ namespace Sqo
                 var meta = GetOrAddType(type);
                 var oid = GetOid(obj);
                 var record = Guard(() => JObject.FromObject(obj, Objects));
-                foreach (var field in FieldContractResolver.StoredFields(type).Where(FieldContractResolver.IsMarked<UniqueConstraintAttribute>))
+                var fields = FieldContractResolver.StoredFields(type).ToList();
+                foreach (var field in fields.Where(FieldContractResolver.IsMarked<UniqueConstraintAttribute>))
                 {
                     if (meta.Objects.Any(x => x.Key != oid && JToken.DeepEquals(x.Value[field.Name], record[field.Name])))
                     {
@@ -91,7 +90,7 @@ namespace Sqo
 
                 meta.LastOid = Math.Max(meta.LastOid, oid);
                 meta.Objects[oid] = record;
-                meta.Fields = FieldContractResolver.StoredFields(type).ToDictionary(x => x.Name, x => x.FieldType.ToString());
+                meta.Fields = fields.ToDictionary(x => x.Name, x => x.FieldType.ToString());
                 Save(meta, TypeFile, meta);
                 Save(meta, $"{oid}.json", record);
                 SetOid(obj, oid);
@@ -266,28 +265,14 @@ namespace Sqo
             return meta;
         }
 
-        private int GetOid(object obj)
+        private static int GetOid(object obj)
         {
-            var property = OidProperty(obj.GetType());
-            if (property != null)
-            {
-                return (int) property.GetValue(obj);
-            }
-
-            return _oids.TryGetValue(obj, out var oid) ? oid.Value : 0;
+            return (int?) OidProperty(obj.GetType())?.GetValue(obj) ?? 0;
         }
 
-        private void SetOid(object obj, int oid)
+        private static void SetOid(object obj, int oid)
         {
-            var property = OidProperty(obj.GetType());
-            if (property != null)
-            {
-                property.SetValue(obj, oid);
-                return;
-            }
-
-            _oids.Remove(obj);
-            _oids.Add(obj, new StrongBox<int>(oid));
+            OidProperty(obj.GetType())?.SetValue(obj, oid);
         }
 
         private void Save(MetaType meta, string fileName, object content)

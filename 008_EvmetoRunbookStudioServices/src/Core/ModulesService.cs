@@ -253,7 +253,7 @@ namespace Evmeto.RunbookStudio.Services.Core
             return true;
         }
 
-        private static string InvokeRunbookUtility(string arguments)
+        internal static string InvokeRunbookUtility(string arguments)
         {
             var process = new Process()
             {

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 
 namespace Evmeto.RunbookStudio.Services.Core
 {
@@ -14,7 +13,7 @@ namespace Evmeto.RunbookStudio.Services.Core
         /// <exception cref="InvalidOperationException">The utility failed or printed no system id.</exception>
         public static Guid GetSystemId()
         {
-            var output = InvokeRunbookUtility("Get-SystemId").Trim();
+            var output = ModulesService.InvokeRunbookUtility("Get-SystemId").Trim();
 
             if (!Guid.TryParse(output, out var systemId))
             {
@@ -22,34 +21,6 @@ namespace Evmeto.RunbookStudio.Services.Core
             }
 
             return systemId;
-        }
-
-        private static string InvokeRunbookUtility(string arguments)
-        {
-            using (var process = new Process
-            {
-                StartInfo = new ProcessStartInfo("RunbookStudioUtil.exe", arguments)
-                {
-                    UseShellExecute = false,
-                    CreateNoWindow = true,
-                    RedirectStandardOutput = true,
-                    WindowStyle = ProcessWindowStyle.Hidden
-                }
-            })
-            {
-                process.Start();
-                // Standard output is read to the end before waiting, so a full pipe cannot block the utility.
-                var output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-
-                // The utility exits with -1 and prints the reason on failure.
-                if (process.ExitCode == -1)
-                {
-                    throw new InvalidOperationException(output);
-                }
-
-                return output;
-            }
         }
     }
 }

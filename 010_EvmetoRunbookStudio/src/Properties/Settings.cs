@@ -14,8 +14,7 @@ namespace Evmeto.RunbookStudio.Properties
         /// Folder of the object database when none is stored: under the user's local data folder, next to the
         /// folders ApplicationFolders names.
         /// </summary>
-        private static string DefaultDatabasePath => Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Evmeto", "Runbook Studio", "Database");
+        private static string DefaultDatabasePath => Path.Combine(Helpers.ApplicationFolders.UserDataFolder, "Database");
 
         /// <summary>True until the values of a previous version have been pulled in once (App).</summary>
         [UserScopedSetting]

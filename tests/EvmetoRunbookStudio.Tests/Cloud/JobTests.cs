@@ -92,7 +92,7 @@ Write-Output ""Total: $($total)""";
             {
                 var job = await read();
                 seen.Add(status(job));
-                if (status(job) == JobStatus.Completed || status(job) == JobStatus.Failed || status(job) == JobStatus.Stopped || DateTime.UtcNow > until)
+                if (status(job).IsStopped() || DateTime.UtcNow > until)
                     return job;
                 await Task.Delay(20);
             }

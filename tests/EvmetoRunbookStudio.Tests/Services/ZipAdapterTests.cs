@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Security;
 using Evmeto.RunbookStudio.Common.Extensions;
 using Evmeto.RunbookStudio.Models;
 using Evmeto.RunbookStudio.Services;
@@ -20,13 +19,6 @@ namespace EvmetoRunbookStudio.Tests.Services
     {
         private const string EntryName = "RunbookStudio-SmartConnections";
         private readonly string _path = Path.Combine(Path.GetTempPath(), "conn-" + Guid.NewGuid().ToString("N") + ".zip");
-
-        private static SecureString Secure(string text)
-        {
-            var result = new SecureString();
-            foreach (var c in text) result.AppendChar(c);
-            return result;
-        }
 
         private void Export(SmartConnectionExport export, string password)
         {
@@ -48,11 +40,11 @@ namespace EvmetoRunbookStudio.Tests.Services
             using (var reader = new ZipAdapter(ZipFile.Read(_path)))
             {
                 Assert.Equal(new[] { EntryName }, reader.GetEntries());
-                var imported = JsonConvert.DeserializeObject<SmartConnectionExport>(reader.ExtractWithPassword(EntryName, Secure("s3cret")).FromBase64String());
+                var imported = JsonConvert.DeserializeObject<SmartConnectionExport>(reader.ExtractWithPassword(EntryName, "s3cret".ConvertToSecureString()).FromBase64String());
 
                 Assert.Equal(export.Connections.Select(x => (x.Id, x.Name, x.ConnectionType, x.Module, x.Description, x.TenantId)),
                              imported.Connections.Select(x => (x.Id, x.Name, x.ConnectionType, x.Module, x.Description, x.TenantId)));
-                Assert.Equal(string.Empty, reader.ExtractWithPassword("missing", Secure("s3cret")));
+                Assert.Equal(string.Empty, reader.ExtractWithPassword("missing", "s3cret".ConvertToSecureString()));
                 Assert.Empty(reader.GetEntries(x => x.StartsWith("x", StringComparison.Ordinal)));
             }
         }
@@ -64,7 +56,7 @@ namespace EvmetoRunbookStudio.Tests.Services
 
             using (var reader = new ZipAdapter(ZipFile.Read(_path)))
             {
-                Assert.Throws<RunbookStudioServiceException>(() => reader.ExtractWithPassword(EntryName, Secure("wrong")));
+                Assert.Throws<RunbookStudioServiceException>(() => reader.ExtractWithPassword(EntryName, "wrong".ConvertToSecureString()));
             }
         }
 
