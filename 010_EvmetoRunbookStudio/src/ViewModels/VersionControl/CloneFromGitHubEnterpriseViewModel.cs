@@ -48,23 +48,10 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 .Subscribe()
                 .DisposeWith(cleanUp);
 
-            // Only the repositories of the selected organization are listed.
+            // Only the repositories of the selected organization are listed; they are loaded once,
+            // when the dialog opens, and the selected one is cloned from its HTTPS address.
             var filter = this.WhenAnyValue(x => x.Organization).Select(BuildRepositoryFilter);
-
-            // The host's repositories are loaded once, when the dialog opens.
-            LoadRespositories(GitProvider.GitHubEnterprise)
-                .ToObservableChangeSet()
-                .Filter(filter)
-                .Sort(SortExpressionComparer<GitRemoteRepository>.Ascending(x => x.Name))
-                .ObserveOn(RxApp.MainThreadScheduler)
-                .Bind(out _repositories)
-                .Subscribe()
-                .DisposeWith(cleanUp);
-
-            // The selected repository is cloned from its HTTPS address.
-            this.WhenAnyValue(x => x.Repository)
-                .Select(x => x?.HttpsUri)
-                .BindTo(this, x => x.SourceUri)
+            BindRepositories(GitProvider.GitHubEnterprise, this.WhenAnyValue(x => x.Repository), out _repositories, filter)
                 .DisposeWith(cleanUp);
 
             _cleanUp = cleanUp;

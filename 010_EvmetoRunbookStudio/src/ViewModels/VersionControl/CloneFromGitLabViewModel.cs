@@ -9,9 +9,6 @@ using FluentValidation.Results;
 using Evmeto.RunbookStudio.Common.Extensions;
 using Evmeto.RunbookStudio.Models.Team;
 using ReactiveUI;
-using System.Reactive.Disposables;
-using DynamicData;
-using DynamicData.Binding;
 using Evmeto.RunbookStudio.Interfaces;
 using Evmeto.RunbookStudio.Services;
 using Evmeto.RunbookStudio.VersionControl;
@@ -40,24 +37,9 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             ITeamService teamService)
             : base(dialogService, fileService, messageService, teamService)
         {
-            var cleanUp = new CompositeDisposable();
-
-            // The host's repositories are loaded once, when the dialog opens.
-            LoadRespositories(GitProvider.GitLab)
-                .ToObservableChangeSet()
-                .Sort(SortExpressionComparer<GitRemoteRepository>.Ascending(x => x.Name))
-                .ObserveOn(RxApp.MainThreadScheduler)
-                .Bind(out _repositories)
-                .Subscribe()
-                .DisposeWith(cleanUp);
-
-            // The selected repository is cloned from its HTTPS address.
-            this.WhenAnyValue(x => x.Repository)
-                .Select(x => x?.HttpsUri)
-                .BindTo(this, x => x.SourceUri)
-                .DisposeWith(cleanUp);
-
-            _cleanUp = cleanUp;
+            // The host's repositories are loaded once, when the dialog opens; the selected one is
+            // cloned from its HTTPS address.
+            _cleanUp = BindRepositories(GitProvider.GitLab, this.WhenAnyValue(x => x.Repository), out _repositories);
         }
 
         public IEnumerable<GitRemoteRepository> Repositories => _repositories;

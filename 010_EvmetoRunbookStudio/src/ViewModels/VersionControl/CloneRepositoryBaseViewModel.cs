@@ -1,11 +1,15 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using System.Windows;
+using DynamicData;
+using DynamicData.Binding;
 using EnsureThat;
 using FluentValidation;
 using FluentValidation.Results;
@@ -157,6 +161,30 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         /// Same handling as for organizations: errors are shown on the UI thread, and an empty,
         /// completed sequence is returned.
         /// </summary>
+        /// <summary>
+        /// Lists the host's repositories, loaded once when the dialog opens and sorted by name, and
+        /// clones the selected one from its HTTPS address. Disposing the result ends both.
+        /// </summary>
+        protected IDisposable BindRepositories(
+            GitProvider provider,
+            IObservable<GitRemoteRepository> selected,
+            out ReadOnlyObservableCollection<GitRemoteRepository> repositories,
+            IObservable<Func<GitRemoteRepository, bool>> filter = null)
+        {
+            var changes = LoadRespositories(provider).ToObservableChangeSet();
+            if (filter != null)
+            {
+                changes = changes.Filter(filter);
+            }
+
+            return new CompositeDisposable(
+                changes.Sort(SortExpressionComparer<GitRemoteRepository>.Ascending(x => x.Name))
+                    .ObserveOn(RxApp.MainThreadScheduler)
+                    .Bind(out repositories)
+                    .Subscribe(),
+                selected.Select(x => x?.HttpsUri).BindTo(this, x => x.SourceUri));
+        }
+
         protected IObservable<GitRemoteRepository> LoadRespositories(GitProvider provider)
         {
             return _teamService.GetRemoteRepositories(provider)
