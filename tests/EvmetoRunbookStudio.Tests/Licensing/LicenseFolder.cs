@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Text;
 
 namespace EvmetoRunbookStudio.Tests.Licensing
@@ -8,20 +7,11 @@ namespace EvmetoRunbookStudio.Tests.Licensing
     /// A temporary licence folder, deleted on dispose. It only ever holds files that are no licence or
     /// that fail verification: no key to sign a licence exists here.
     /// </summary>
-    internal sealed class LicenseFolder : IDisposable
+    internal sealed class LicenseFolder : TempFolder
     {
-        public string Path { get; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "lic-" + Guid.NewGuid().ToString("N"));
-
         public LicenseFolder()
+            : base("lic-")
         {
-            Directory.CreateDirectory(Path);
-        }
-
-        public string Write(string name, string text)
-        {
-            var file = System.IO.Path.Combine(Path, name);
-            File.WriteAllText(file, text);
-            return file;
         }
 
         /// <summary>
@@ -35,14 +25,6 @@ namespace EvmetoRunbookStudio.Tests.Licensing
                 name,
                 "<SignedLicense><Data>" + Convert.ToBase64String(Encoding.UTF8.GetBytes(licenseXml)) +
                 "</Data><Signature>" + Convert.ToBase64String(signature) + "</Signature></SignedLicense>");
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(Path))
-            {
-                Directory.Delete(Path, true);
-            }
         }
     }
 }

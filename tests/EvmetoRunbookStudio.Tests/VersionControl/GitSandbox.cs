@@ -9,20 +9,20 @@ namespace EvmetoRunbookStudio.Tests.VersionControl
     /// A bare repository serving as "origin" and a working clone of it, both in a temp folder that
     /// is deleted on dispose.
     /// </summary>
-    internal sealed class GitSandbox : IDisposable
+    internal sealed class GitSandbox : TempFolder
     {
         public GitSandbox()
+            : base("rsgit-")
         {
-            Root = Path.Combine(Path.GetTempPath(), "rsgit-" + Guid.NewGuid().ToString("N"));
-            BarePath = Path.Combine(Root, "origin.git");
-            WorkPath = Path.Combine(Root, "work");
+            BarePath = System.IO.Path.Combine(Root, "origin.git");
+            WorkPath = System.IO.Path.Combine(Root, "work");
             Repository.Init(BarePath, true);
             Repository.Clone(BarePath, WorkPath);
             Repo = new Repository(WorkPath);
             Model = new GitRepository("work", WorkPath);
         }
 
-        public string Root { get; }
+        public string Root => Path;
 
         public string BarePath { get; }
 
@@ -34,10 +34,10 @@ namespace EvmetoRunbookStudio.Tests.VersionControl
 
         public static Signature Author => new Signature("Jane Doe", "jane@contoso.com", new DateTimeOffset(2026, 1, 2, 3, 4, 5, TimeSpan.Zero));
 
-        public void Write(string relativePath, string content)
+        public new void Write(string relativePath, string content)
         {
-            var path = Path.Combine(WorkPath, relativePath);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            var path = System.IO.Path.Combine(WorkPath, relativePath);
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
             File.WriteAllText(path, content);
         }
 
@@ -55,18 +55,10 @@ namespace EvmetoRunbookStudio.Tests.VersionControl
             Repo.Branches.Update(branch, b => b.Remote = "origin", b => b.UpstreamBranch = branch.CanonicalName);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Repo.Dispose();
-            if (Directory.Exists(Root))
-            {
-                foreach (var file in Directory.GetFiles(Root, "*", SearchOption.AllDirectories))
-                {
-                    File.SetAttributes(file, FileAttributes.Normal);
-                }
-
-                Directory.Delete(Root, true);
-            }
+            base.Dispose();
         }
     }
 }
