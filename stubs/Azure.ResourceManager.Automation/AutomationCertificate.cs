@@ -87,13 +87,12 @@ namespace Azure.ResourceManager.Automation
         public virtual Task<Response<AutomationCertificateResource>> UpdateAsync(AutomationCertificatePatch patch, CancellationToken cancellationToken = default)
         {
             var account = Account;
-            lock (account.Sync)
+            var data = account.Patch(account.Certificates, "certificate", Id.Name, d =>
             {
-                var d = account.Find(account.Certificates, "certificate", Id.Name);
                 d.Description = patch.Description ?? d.Description;
                 d.LastModifiedOn = AutomationService.Now;
-                return Reply.OkAsync(new AutomationCertificateResource(Client, d));
-            }
+            });
+            return Reply.OkAsync(new AutomationCertificateResource(Client, data));
         }
     }
 }

@@ -70,17 +70,16 @@ namespace Azure.ResourceManager.Automation
         public virtual Task<Response<AutomationConnectionResource>> UpdateAsync(AutomationConnectionPatch patch, CancellationToken cancellationToken = default)
         {
             var account = Account;
-            lock (account.Sync)
+            var data = account.Patch(account.Connections, "connection", Id.Name, d =>
             {
-                var d = account.Find(account.Connections, "connection", Id.Name);
                 d.Description = patch.Description ?? d.Description;
-                var values = new Dictionary<string, string>(d.FieldDefinitionValues.ToDictionary(x => x.Key, x => x.Value));
+                var values = d.FieldDefinitionValues.ToDictionary(x => x.Key, x => x.Value);
                 foreach (var value in patch.FieldDefinitionValues)
                     values[value.Key] = value.Value;
                 d.FieldDefinitionValues = values;
                 d.LastModifiedOn = AutomationService.Now;
-                return Reply.OkAsync(new AutomationConnectionResource(Client, d));
-            }
+            });
+            return Reply.OkAsync(new AutomationConnectionResource(Client, data));
         }
     }
 }

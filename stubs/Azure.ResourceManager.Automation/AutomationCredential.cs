@@ -69,16 +69,15 @@ namespace Azure.ResourceManager.Automation
         public virtual Task<Response<AutomationCredentialResource>> UpdateAsync(AutomationCredentialPatch patch, CancellationToken cancellationToken = default)
         {
             var account = Account;
-            lock (account.Sync)
+            var data = account.Patch(account.Credentials, "credential", Id.Name, d =>
             {
-                var d = account.Find(account.Credentials, "credential", Id.Name);
                 d.Description = patch.Description ?? d.Description;
                 d.UserName = patch.UserName ?? d.UserName;
                 if (patch.Password != null)
                     account.Passwords[Id.Name] = patch.Password;
                 d.LastModifiedOn = AutomationService.Now;
-                return Reply.OkAsync(new AutomationCredentialResource(Client, d));
-            }
+            });
+            return Reply.OkAsync(new AutomationCredentialResource(Client, data));
         }
     }
 }

@@ -74,14 +74,13 @@ namespace Azure.ResourceManager.Automation
         public virtual Task<Response<AutomationScheduleResource>> UpdateAsync(AutomationSchedulePatch patch, CancellationToken cancellationToken = default)
         {
             var account = Account;
-            lock (account.Sync)
+            var data = account.Patch(account.Schedules, "schedule", Id.Name, d =>
             {
-                var d = account.Find(account.Schedules, "schedule", Id.Name);
                 d.Description = patch.Description ?? d.Description;
                 d.IsEnabled = patch.IsEnabled ?? d.IsEnabled;
                 d.LastModifiedOn = AutomationService.Now;
-                return Reply.OkAsync(new AutomationScheduleResource(Client, d));
-            }
+            });
+            return Reply.OkAsync(new AutomationScheduleResource(Client, data));
         }
     }
 }

@@ -69,14 +69,13 @@ namespace Azure.ResourceManager.Automation
         public virtual Task<Response<AutomationVariableResource>> UpdateAsync(AutomationVariablePatch patch, CancellationToken cancellationToken = default)
         {
             var account = Account;
-            lock (account.Sync)
+            var data = account.Patch(account.Variables, "variable", Id.Name, d =>
             {
-                var d = account.Find(account.Variables, "variable", Id.Name);
                 d.Description = patch.Description ?? d.Description;
                 d.Value = patch.Value ?? d.Value;
                 d.LastModifiedOn = AutomationService.Now;
-                return Reply.OkAsync(new AutomationVariableResource(Client, d));
-            }
+            });
+            return Reply.OkAsync(new AutomationVariableResource(Client, data));
         }
     }
 }

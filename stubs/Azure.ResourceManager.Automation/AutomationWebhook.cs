@@ -74,17 +74,16 @@ namespace Azure.ResourceManager.Automation
         public virtual Task<Response<AutomationWebhookResource>> UpdateAsync(AutomationWebhookPatch patch, CancellationToken cancellationToken = default)
         {
             var account = Account;
-            lock (account.Sync)
+            var data = account.Patch(account.Webhooks, "webhook", Id.Name, d =>
             {
-                var d = account.Find(account.Webhooks, "webhook", Id.Name);
                 d.IsEnabled = patch.IsEnabled ?? d.IsEnabled;
                 d.RunOn = patch.RunOn;
                 d.Parameters.Clear();
                 foreach (var parameter in patch.Parameters)
                     d.Parameters[parameter.Key] = parameter.Value;
                 d.LastModifiedOn = AutomationService.Now;
-                return Reply.OkAsync(new AutomationWebhookResource(Client, d));
-            }
+            });
+            return Reply.OkAsync(new AutomationWebhookResource(Client, data));
         }
     }
 }

@@ -103,6 +103,19 @@ namespace Azure.ResourceManager.Automation
         }
 
         /// <summary>Creates the entry when missing, then applies the update to it under the account's lock.</summary>
+        /// <summary>
+        /// Changes a stored resource under the account's lock; an unknown name is a not-found reply.
+        /// </summary>
+        public T Patch<T>(Dictionary<string, T> table, string what, string name, Action<T> update)
+        {
+            lock (Sync)
+            {
+                var value = Find(table, what, name);
+                update(value);
+                return value;
+            }
+        }
+
         public T Put<T>(Dictionary<string, T> table, string name, Func<T> create, Action<T> update)
         {
             lock (Sync)
