@@ -2,14 +2,14 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using Evmeto.RunbookStudio.Models;
+using Evmeto.RunbookStudio.Views.AppMenu;
 using ReactiveUI;
 
 namespace Evmeto.RunbookStudio.Converters
 {
     /// <summary>
-    /// Shows a RunbookType as its display name, or, bound to an image, as the type's icon.
+    /// Shows a RunbookType as its display name, or, bound to an image, as the type's icon (the one the recent-file list shows).
     /// </summary>
     public class RunbookTypeConverter : IValueConverter, IBindingTypeConverter
     {
@@ -31,7 +31,7 @@ namespace Evmeto.RunbookStudio.Converters
                 return null;
             }
 
-            return typeof(ImageSource).IsAssignableFrom(targetType) ? GetImage(runbookType) : GetName(runbookType);
+            return typeof(ImageSource).IsAssignableFrom(targetType) ? RecentFileView.GetImageSource(runbookType) : GetName(runbookType);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -64,34 +64,6 @@ namespace Evmeto.RunbookStudio.Converters
                 default:
                     return "Unknown";
             }
-        }
-
-        /// <summary>
-        /// The icon of the type from Images; PowerShell 7 shares PowerShell's and Python 3 Python 2's.
-        /// </summary>
-        private static ImageSource GetImage(RunbookType runbookType)
-        {
-            string name;
-            switch (runbookType)
-            {
-                case RunbookType.PowerShellWorkflow:
-                case RunbookType.GraphPowerShellWorkflow:
-                case RunbookType.GraphPowerShell:
-                    name = runbookType.ToString();
-                    break;
-                case RunbookType.PowerShell:
-                case RunbookType.PowerShell7:
-                    name = "PowerShell";
-                    break;
-                case RunbookType.Python2:
-                case RunbookType.Python3:
-                    name = "Python2";
-                    break;
-                default:
-                    return null;
-            }
-
-            return new BitmapImage(new Uri($"pack://application:,,,/RunbookStudio;component/Images/{name}_32x32.png"));
         }
     }
 }

@@ -78,7 +78,7 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
 		/// <summary>
 		/// Returns null for types with no icon, so the image stays blank.
 		/// </summary>
-		private static ImageSource GetImageSource(RunbookType runbookType)
+		internal static ImageSource GetImageSource(RunbookType runbookType)
 		{
 			var imageSourceUrl = GetRunbookTypeImageUrl(runbookType);
 			return imageSourceUrl == null ? null : new BitmapImage(imageSourceUrl);
