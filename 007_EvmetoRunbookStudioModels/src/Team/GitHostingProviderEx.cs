@@ -10,8 +10,8 @@ namespace Evmeto.RunbookStudio.Models.Team
         /// <summary>
         /// A new, unauthenticated host profile for the provider: named by the provider's
         /// description, which is the name its stored credentials are looked up by, with the public
-        /// host's address for hosted services (GitHub Enterprise included: its client connects to
-        /// github.com) and an empty one for self-managed servers.
+        /// host's address for hosted services and an empty one for self-managed servers (GitHub
+        /// Enterprise included), whose address the user enters.
         /// </summary>
         public static GitHostProfile CreateDefaultProfile(this GitProvider provider)
         {
@@ -27,8 +27,7 @@ namespace Evmeto.RunbookStudio.Models.Team
             switch (provider)
             {
                 case GitProvider.AzureDevOps: return "https://dev.azure.com";
-                case GitProvider.GitHub:
-                case GitProvider.GitHubEnterprise: return "https://github.com";
+                case GitProvider.GitHub: return "https://github.com";
                 case GitProvider.GitLab: return "https://gitlab.com";
                 case GitProvider.Bitbucket: return "https://bitbucket.org";
                 default: return string.Empty;

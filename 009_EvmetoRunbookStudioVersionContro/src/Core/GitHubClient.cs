@@ -131,10 +131,11 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
 
         /// <summary>
         /// A new Octokit client is built per call, so a changed token takes effect on the next
-        /// request.
+        /// request. It talks to the profile's host (a GitHub Enterprise server), or to github.com
+        /// when the profile names none; Octokit maps github.com to its API host.
         /// </summary>
         private Octokit.GitHubClient CreateClient() =>
-            new Octokit.GitHubClient(ProductHeader)
+            new Octokit.GitHubClient(ProductHeader, Profile.HostDomain.IsNullOrEmpty() ? Octokit.GitHubClient.GitHubApiUrl : new UriBuilder(Profile.HostDomain).Uri)
             {
                 Credentials = new Credentials(Profile.PersonalAccessToken)
             };

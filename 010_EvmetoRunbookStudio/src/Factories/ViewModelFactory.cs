@@ -847,9 +847,9 @@ namespace Evmeto.RunbookStudio.Factories
         }
 
         /// <summary>
-        /// AzureDevOps, GitHub, GitLab and GitLab self-managed share the advanced authentication view
-        /// model, which holds the host domain. GitHub Enterprise uses the basic one. Bitbucket has its
-        /// own, and it is not given the provider.
+        /// AzureDevOps, GitHub, GitLab, GitLab self-managed and GitHub Enterprise share the advanced
+        /// authentication view model, which holds the host domain. Bitbucket has its own, and it is
+        /// not given the provider.
         /// </summary>
         public IGitAuthenticationViewModel CreateGitHostProfileViewModel(GitProvider provider)
         {
@@ -859,10 +859,9 @@ namespace Evmeto.RunbookStudio.Factories
                 case GitProvider.GitHub:
                 case GitProvider.GitLab:
                 case GitProvider.GitLabSelfManaged:
+                case GitProvider.GitHubEnterprise:
                     return new AdvancedGitAuthenticationViewModel(provider, DialogService, MessageService,
                         TeamService);
-                case GitProvider.GitHubEnterprise:
-                    return new BasicGitAuthenticationViewModel(provider, DialogService, MessageService, TeamService);
                 case GitProvider.Bitbucket:
                     return new BitbucketAuthenticationViewModel(DialogService, MessageService, TeamService);
                 default:

@@ -101,6 +101,31 @@ namespace EvmetoRunbookStudio.Tests.VersionControl
         }
 
         [Fact]
+        public async Task GitHubEnterpriseConnectsToTheServerOfItsProfile()
+        {
+            using (var server = new LocalHttpServer())
+            {
+                server.Reply("/api/v3/user", "{\"login\":\"jane\",\"email\":\"jane@contoso.com\",\"avatar_url\":\"" + server.Address + "/avatars/jane\"}");
+                server.Reply("/avatars/jane", Avatar, "image/png");
+                server.Reply("/api/v3/user/repos",
+                    "[{\"name\":\"flows\",\"clone_url\":\"https://ghe.contoso.com/ops/flows.git\",\"private\":true,\"owner\":{\"login\":\"ops\"}}]");
+                var profile = GitProvider.GitHubEnterprise.CreateDefaultProfile();
+                profile.HostDomain = server.Address;
+                profile.PersonalAccessToken = "pat-123";
+                var client = new GitHubClient(profile);
+
+                await client.Connect();
+                var repositories = await client.GetAllRepositories();
+
+                Assert.Equal("jane", profile.UserName);
+                Assert.Equal(Convert.ToBase64String(Avatar), profile.Avatar);
+                Assert.Equal(new Uri("https://ghe.contoso.com/ops/flows.git"), repositories.Single().HttpsUri);
+                Assert.Equal("ops", repositories[0].Owner);
+                Assert.Contains(server.Requests, x => x.PathAndQuery.StartsWith("/api/v3/user/repos") && x.Authorization.EndsWith("pat-123"));
+            }
+        }
+
+        [Fact]
         public async Task BitbucketAndGitLabReportAnUnreachableOrRefusingHostAsVersionControlException()
         {
             using (var server = new LocalHttpServer())
