@@ -7,6 +7,7 @@ using EnsureThat;
 using Infragistics.Controls.Charts;
 using Infragistics.Controls.Menus;
 using Infragistics.DragDrop;
+using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.ViewModels;
 using Evmeto.RunbookStudio.ViewModels.Automation;
 using Evmeto.RunbookStudio.ViewModels.Runbook;
@@ -36,6 +37,7 @@ namespace Evmeto.RunbookStudio.Views
             {
                 d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
                 d(this.OneWayBind(ViewModel, vm => vm.Resources, v => v.ResourceTree.ItemsSource));
+                d(this.Bind(ViewModel, vm => vm.SearchText, v => v.SearchText.Text));
             });
         }
 
@@ -175,6 +177,71 @@ namespace Evmeto.RunbookStudio.Views
             }
 
             e.DropNotAllowedCursorTemplate = null;
+        }
+
+        /// <summary>
+        /// The menu is rebuilt each time it opens, with the commands of the active item; an item
+        /// with none opens no menu.
+        /// </summary>
+        private void ResourceTree_OnContextMenuOpening(object sender, OpeningEventArgs e)
+        {
+            var builder = new ContextMenuBuilder(sender as XamContextMenu).Clear();
+            var item = this.ResourceTree.ActiveDataItem;
+
+            if (item is RunbookAssetViewModel runbook)
+            {
+                builder.AddMenuItem("Open", runbook.OpenRunbook);
+                builder.AddMenuItem("Open Draft", runbook.OpenRunbookDraft);
+                builder.AddMenuItem("Publish", runbook.PublishRunbook);
+                builder.AddMenuItem("Start", runbook.StartJob);
+                builder.AddMenuItem("Test", runbook.StartTestJob);
+                builder.AddMenuItem("Schedule", runbook.ScheduleRunbook);
+                builder.AddMenuItem("Edit Tags", runbook.EditTags);
+                builder.AddSeparator();
+            }
+
+            if (item is VariableAssetViewModel variable)
+            {
+                builder.AddMenuItem("Add Set Variable to Runbook", variable.AddSetVariableToRunbook);
+                builder.AddSeparator();
+            }
+
+            if (item is ScheduleAssetViewModel schedule)
+            {
+                builder.AddMenuItem("Enable", schedule.Enable);
+                builder.AddMenuItem("Disable", schedule.Disable);
+                builder.AddSeparator();
+            }
+
+            if (item is AutomationAssetViewModel asset)
+            {
+                builder.AddMenuItem("Edit", asset.CreateOrUpdate);
+                builder.AddMenuItem("Delete", asset.Delete);
+                builder.AddMenuItem("Download", asset.Download);
+                builder.AddMenuItem("Upload", asset.Upload);
+            }
+
+            if (item is SubscriptionViewModel subscription)
+            {
+                builder.AddMenuItem("Copy Subscription Id", subscription.CopySubscriptionId);
+                builder.AddMenuItem("Enable", subscription.Enable);
+                builder.AddMenuItem("Disable", subscription.Disable);
+                builder.AddMenuItem("Update License Keys", subscription.UpdateLicenseKeys);
+                builder.AddMenuItem("Collapse All", subscription.CollapseAll);
+            }
+
+            if (item is AutomationAccountViewModel account)
+            {
+                builder.AddMenuItem("Enable", account.Enable);
+                builder.AddMenuItem("Disable", account.Disable);
+                builder.AddMenuItem("Update License Keys", account.UpdateLicenseKeys);
+                builder.AddMenuItem("Collapse All", account.CollapseAll);
+            }
+
+            if (item is ConnectionAssetsViewModel connections)
+            {
+                builder.AddMenuItem("Update License Keys", connections.UpdateLicenseKeys);
+            }
         }
 
         private void ResourceTree_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)

@@ -212,8 +212,8 @@ namespace Evmeto.RunbookStudio.Views
         }
 
         /// <summary>
-        /// The Arrange, Scale To Fit and Stroke Color tools only act on graphical runbooks, so they
-        /// are collapsed for every other document type.
+        /// The Arrange, Scale To Fit, Stroke Color, View Code and Add to Favorites tools only act on
+        /// graphical runbooks, so they are collapsed for every other document type.
         /// </summary>
         private void OnActiveDocumentChanged(IDocumentViewModel document)
         {
@@ -223,12 +223,16 @@ namespace Evmeto.RunbookStudio.Views
                 ArrangeButton.Visibility = Visibility.Visible;
                 ScaleToFitButton.Visibility = Visibility.Visible;
                 StrokeColorMenuItem.Visibility = Visibility.Visible;
+                ViewCodeButton.Visibility = Visibility.Visible;
+                AddFavoriteButton.Visibility = Visibility.Visible;
             }
             else
             {
                 ArrangeButton.Visibility = Visibility.Collapsed;
                 ScaleToFitButton.Visibility = Visibility.Collapsed;
                 StrokeColorMenuItem.Visibility = Visibility.Collapsed;
+                ViewCodeButton.Visibility = Visibility.Collapsed;
+                AddFavoriteButton.Visibility = Visibility.Collapsed;
             }
         }
     }

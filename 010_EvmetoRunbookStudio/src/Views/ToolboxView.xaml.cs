@@ -26,6 +26,7 @@ namespace Evmeto.RunbookStudio.Views
             {
                 d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
                 d(this.OneWayBind(ViewModel, vm => vm.VisibleResources, v => v.ResourceTree.ItemsSource));
+                d(this.Bind(ViewModel, vm => vm.SearchText, v => v.SearchText.Text));
             });
         }
 

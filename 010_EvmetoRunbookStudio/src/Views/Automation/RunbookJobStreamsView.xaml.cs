@@ -1,7 +1,10 @@
+using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
+using System.Windows.Input;
 using Evmeto.RunbookStudio.ViewModels.Automation;
+using Evmeto.RunbookStudio.ViewModels.Runbook;
 using ReactiveUI;
 
 namespace Evmeto.RunbookStudio.Views.Automation
@@ -20,6 +23,7 @@ namespace Evmeto.RunbookStudio.Views.Automation
                 // DataContext mirrors the view model so XAML bindings inside the grid and buttons
                 // resolve against it; the typed ViewModel property alone does not reach them.
                 this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext).DisposeWith(cleanUp);
+                this.OneWayBind(ViewModel, vm => vm.JobStreams, v => v.JobStreams.DataSource).DisposeWith(cleanUp);
                 // Two-way: toggling a button changes which stream kind the view model shows, and
                 // view model changes move the button state back.
                 this.Bind(ViewModel, vm => vm.ShowOutputStreams, v => v.ShowOutputStreamsButton.IsChecked).DisposeWith(cleanUp);
@@ -96,6 +100,15 @@ namespace Evmeto.RunbookStudio.Views.Automation
                     .BindTo(this, x => x.ShowVerboseStreamsButton.Text);
             });
 
+        }
+
+        private void JobStreams_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            if (JobStreams.ActiveDataItem is IJobStreamViewModel stream)
+            {
+                // Execute is cold, so without Subscribe the command would not run.
+                stream.ShowStreamDetails.Execute().Subscribe();
+            }
         }
     }
 }

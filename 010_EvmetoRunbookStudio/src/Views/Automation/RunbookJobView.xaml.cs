@@ -71,6 +71,12 @@ namespace Evmeto.RunbookStudio.Views.Automation
                 this.BindCommand(ViewModel, vm => vm.Stop, v => v.StopButton)
                     .DisposeWith(cleanUp);
 
+                this.BindCommand(ViewModel, vm => vm.Suspend, v => v.SuspendButton)
+                    .DisposeWith(cleanUp);
+
+                this.BindCommand(ViewModel, vm => vm.Resume, v => v.ResumeButton)
+                    .DisposeWith(cleanUp);
+
                 this.BindCommand(ViewModel, vm => vm.Refresh, v => v.RefreshButton)
                     .DisposeWith(cleanUp);
             });

@@ -75,6 +75,14 @@ namespace Evmeto.RunbookStudio.Views.Automation
                                    vm => vm.StopJob,
                                    v => v.StopButton));
 
+                d(this.BindCommand(ViewModel,
+                                   vm => vm.SuspendJob,
+                                   v => v.SuspendButton));
+
+                d(this.BindCommand(ViewModel,
+                                   vm => vm.ResumeJob,
+                                   v => v.ResumeButton));
+
                 // Two-way, so a host picked in the list is written back to the view model and a
                 // host set in code is shown as selected.
                 d(this.Bind(ViewModel,

@@ -43,6 +43,20 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                     .DisposeWith(cleanUp);
                 this.OneWayBind(ViewModel, vm => vm.IsPanning, v => v.Diagram.DefaultDragInteraction, x => x ? DiagramDragInteraction.Scroll : DiagramDragInteraction.Select)
                     .DisposeWith(cleanUp);
+                this.BindCommand(ViewModel, vm => vm.EnableSelectMode, v => v.SelectButton)
+                    .DisposeWith(cleanUp);
+                this.BindCommand(ViewModel, vm => vm.EnablePanMode, v => v.PanButton)
+                    .DisposeWith(cleanUp);
+                this.BindCommand(ViewModel, vm => vm.Enable, v => v.EnableMenuItem)
+                    .DisposeWith(cleanUp);
+                this.BindCommand(ViewModel, vm => vm.Disable, v => v.DisableMenuItem)
+                    .DisposeWith(cleanUp);
+
+                // The screenshot items render the diagram itself.
+                this.BindCommand(ViewModel, vm => vm.ScreenShotToClipboard, v => v.ScreenShotToClipboardMenuItem, Observable.Return(Diagram))
+                    .DisposeWith(cleanUp);
+                this.BindCommand(ViewModel, vm => vm.ScreenShotToFile, v => v.ScreenShotToFileMenuItem, Observable.Return(Diagram))
+                    .DisposeWith(cleanUp);
               
                 // Validation results may arrive on another thread, so status bar updates are moved
                 // to the UI thread.

@@ -35,6 +35,10 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 // two way bind parameter options
                 d(this.Bind(ViewModel, vm => vm.ShowOptionalParameters, v => v.ShowOptional.IsChecked));
                 d(this.Bind(ViewModel, vm => vm.SearchText, v => v.SearchText.Text));
+                d(this.BindCommand(ViewModel, vm => vm.ExpandAll, v => v.ExpandAllMenuItem));
+                d(this.BindCommand(ViewModel, vm => vm.CollapseAll, v => v.CollapseAllMenuItem));
+                d(this.BindCommand(ViewModel, vm => vm.ClearAllParameters, v => v.ClearAllParametersMenuItem));
+                d(this.BindCommand(ViewModel, vm => vm.ClearAllOptionalParameters, v => v.ClearAllOptionalParametersMenuItem));
 
                 // The toggle caption carries the count, e.g. 3 optional parameters shows "3
                 // Optional".
