@@ -1,6 +1,7 @@
 // Stand-in for ReactiveUI.Wpf's platform registrations (not served by any registry here). ReactiveUI looks up
 // ReactiveUI.Wpf.Registrations by name when it initializes and lets it register what WPF needs: view activation
-// for FrameworkElement (WhenActivated in 010's views) and the dispatcher as the main thread scheduler.
+// for FrameworkElement (WhenActivated in 010's views), the observation of dependency properties (the views' Bind
+// and WhenAnyValue), the item views of bound lists and the dispatcher as the main thread scheduler.
 using System;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
@@ -19,6 +20,8 @@ namespace ReactiveUI.Wpf
 
             registerFunction(() => new FrameworkElementActivationFetcher(), typeof(IActivationForViewFetcher));
             registerFunction(() => new BooleanToVisibilityTypeConverter(), typeof(IBindingTypeConverter));
+            registerFunction(() => new DependencyObjectObservableForProperty(), typeof(ICreatesObservableForProperty));
+            registerFunction(() => new AutoDataTemplateBindingHook(), typeof(IPropertyBindingHook));
 
             if (!ModeDetector.InUnitTestRunner())
                 RxApp.MainThreadScheduler = new DispatcherScheduler(Dispatcher.CurrentDispatcher);

@@ -1,6 +1,6 @@
 // Stand-in for ReactiveUI.Wpf's ViewModelViewHost (not served by any registry here): a ContentControl that shows
-// the view ReactiveUI's view locator resolves for its ViewModel, or nothing when there is no view model or no
-// view for it.
+// the view ReactiveUI's view locator resolves for its ViewModel, or the ViewModel itself when there is no view
+// for it (a string, a plain model).
 using System.Windows;
 using System.Windows.Controls;
 
@@ -28,7 +28,7 @@ namespace ReactiveUI
             IViewFor view = viewModel == null ? null : ViewLocator.Current.ResolveView(viewModel);
             if (view == null)
             {
-                Content = null;
+                Content = viewModel;
                 return;
             }
 
