@@ -258,6 +258,14 @@ namespace Evmeto.RunbookStudio.Views
             }
         }
 
+        private void ResourceTree_OnActiveNodeChanged(object sender, ActiveNodeChangedEventArgs e)
+        {
+            if (ViewModel != null)
+            {
+                ViewModel.ActiveItem = e.NewActiveTreeNode?.Data as ResourceViewModel;
+            }
+        }
+
         private void ResourceTree_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (!(this.ViewModel?.ActiveItem is RunbookAssetViewModel runbook))

@@ -42,6 +42,9 @@ namespace Evmeto.RunbookStudio.Views
                 d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
                 d(this.OneWayBind(ViewModel, vm => vm.RightSidePane, v => v.RightSidePane.ViewModel));
                 d(this.OneWayBind(ViewModel, vm => vm.LeftSidePane, v => v.LeftSidePane.ViewModel));
+                d(this.OneWayBind(ViewModel, vm => vm.StatusBar, v => v.StatusBar.ViewModel));
+                d(this.Bind(ViewModel, vm => vm.ResourcesPanelWidth, v => v.ResourcePane.Width));
+                d(this.Bind(ViewModel, vm => vm.PropertiesPanelWidth, v => v.PropertiesPane.Width));
                 // OnActiveDocumentChanged runs before RunbookGroup receives the new document, so
                 // the ribbon buttons are already shown or hidden when the group rebinds. A null
                 // document hides them.

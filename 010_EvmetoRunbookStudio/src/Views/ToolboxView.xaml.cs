@@ -4,9 +4,11 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Infragistics.Controls.Menus;
 using Infragistics.DragDrop;
 using ReactiveUI;
 using Splat;
+using Evmeto.RunbookStudio.Extensions;
 using Evmeto.RunbookStudio.ViewModels;
 using Evmeto.RunbookStudio.ViewModels.Automation;
 
@@ -67,6 +69,36 @@ namespace Evmeto.RunbookStudio.Views
 
             Observable.Return(xamDiagram.ViewportToWorld(point))
                 .InvokeCommand(activityFactory, x => x.AddToRunbook);
+        }
+
+        /// <summary>
+        /// The menu is rebuilt each time it opens, with the commands of the active item; an item
+        /// with none opens no menu.
+        /// </summary>
+        private void ResourceTree_OnContextMenuOpening(object sender, OpeningEventArgs e)
+        {
+            var builder = new ContextMenuBuilder(sender as XamContextMenu).Clear();
+            var item = this.ResourceTree.ActiveDataItem;
+
+            if (item is FavoriteActivityViewModel favorite)
+            {
+                builder.AddMenuItem("Remove from Favorites", favorite.RemoveFromFavorites);
+            }
+
+            if (item is PowerShellCommandViewModel command)
+            {
+                builder.AddMenuItem("Add to Favorites", command.AddToFavorites);
+            }
+
+            if (item is PowerShellViewModel powerShell)
+            {
+                builder.AddMenuItem("Collapse All", powerShell.CollapseAll);
+            }
+
+            if (item is SmartCmdletsViewModel smartCmdlets)
+            {
+                builder.AddMenuItem("Collapse All", smartCmdlets.CollapseAll);
+            }
         }
 
         public static readonly DependencyProperty ViewModelProperty =

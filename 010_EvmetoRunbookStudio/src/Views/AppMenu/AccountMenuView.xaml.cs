@@ -48,6 +48,8 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
                 d(this.OneWayBind(ViewModel, vm => vm.ActiveTenant, v => v.TenantTextBlock.Text, x => x?.Name));
                 // Tenant choice is only possible while disconnected.
                 d(this.OneWayBind(ViewModel, vm => vm.IsConnected, v => v.TenantField.IsEnabled, x => !x));
+                d(this.OneWayBind(ViewModel, vm => vm.Tenants, v => v.TenantField.ItemsSource));
+                d(this.Bind(ViewModel, vm => vm.ActiveTenant, v => v.TenantField.SelectedItem));
                 d(this.BindCommand(ViewModel, vm => vm.ManageTenants, v => v.ManageTenantsButton));
             });
         }

@@ -26,12 +26,11 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
 
             this.WhenActivated(d =>
             {
-                // Writes ViewModel back into DataContext so RecentFilesList and other bindings in
-                // the XAML resolve against the same group.
+                // Writes ViewModel back into DataContext so DataContext and ViewModel stay the
+                // same group.
                 d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
-                // Only the header is bound here; RecentFilesList takes its items from the XAML
-                // bindings against DataContext.
                 d(this.OneWayBind(ViewModel, vm => vm.Name, v => v.HeaderText.Text));
+                d(this.OneWayBind(ViewModel, vm => vm.RecentFiles, v => v.RecentFilesList.ItemsSource));
             });
         }
 

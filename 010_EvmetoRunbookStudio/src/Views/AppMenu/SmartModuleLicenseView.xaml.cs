@@ -45,6 +45,8 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
 				// cell, and any other type hides both.
 				d(this.OneWayBind(ViewModel, x => x.LicenceType, v => v.SubscriptionsPanel.Visibility, x => x == SmartModuleLicenseType.Subscription ? Visibility.Visible : Visibility.Collapsed));
 				d(this.OneWayBind(ViewModel, x => x.LicenceType, v => v.TenantsPanel.Visibility, x => x == SmartModuleLicenseType.Tenant ? Visibility.Visible : Visibility.Collapsed));
+				d(this.OneWayBind(ViewModel, x => x.Subscriptions, v => v.SubscriptionsList.ItemsSource));
+				d(this.OneWayBind(ViewModel, x => x.Tenants, v => v.TenantList.ItemsSource));
 
 				d(this.BindCommand(ViewModel, x => x.Close, v => v.OkButton));
 				// Two-way binding: when the view model sets a result, the window's DialogResult

@@ -31,6 +31,7 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
             {
                 d(this.BindCommand(ViewModel, vm => vm.Authentication, v => v.RemoteHostsButton));
                 d(this.BindCommand(ViewModel, vm => vm.Profiles, v => v.ProfilesButton));
+                d(this.OneWayBind(ViewModel, vm => vm.CurrentPanel, v => v.OptionsHost.ViewModel));
             });
         }
     }

@@ -38,6 +38,9 @@ namespace Evmeto.RunbookStudio.Views.VersionControl
 
                 this.OneWayBind(ViewModel, vm => vm.Children, v => v.WorkingTree.ItemsSource)
                     .DisposeWith(cleanUp);
+
+                this.OneWayBind(ViewModel, vm => vm.ActiveItem, v => v.WorkingTree.ActiveDataItem)
+                    .DisposeWith(cleanUp);
             });
         }
 
