@@ -34,6 +34,8 @@ namespace Evmeto.RunbookStudio.Views.Automation
                 d(this.Bind(ViewModel, x => x.Description, v => v.Description.Text));
                 d(this.Bind(ViewModel, x => x.ParameterType, v => v.ParameterType.SelectedItem));
                 d(this.Bind(ViewModel, x => x.IsRequired, v => v.IsRequired.IsChecked));
+                d(this.Bind(ViewModel, x => x.IsDefaultValueUsed, v => v.IsDefaultValueUsed.IsChecked));
+                d(this.Bind(ViewModel, x => x.DefaultValue, v => v.DefaultValueField.Text));
                 // Binding DialogResult both ways lets the view model close the dialog by setting
                 // it.
                 d(this.Bind(ViewModel, x => x.DialogResult, v => v.DialogResult));
@@ -41,6 +43,7 @@ namespace Evmeto.RunbookStudio.Views.Automation
 
                 // Shows validation errors for the ParameterName property only, on the name field.
                 d(this.BindValidation(ViewModel, vm => vm.ValidationResult, v => v.ParameterName.ValidationResult, nameof(ViewModel.ParameterName)));
+                d(this.BindValidation(ViewModel, vm => vm.ValidationResult, v => v.DefaultValueField.ValidationResult, nameof(ViewModel.DefaultValue)));
                 d(this.OneWayBind(ViewModel, x => x.SaveAndClose, v => v.Ok.Command));
             });
         }

@@ -77,10 +77,12 @@ namespace Evmeto.RunbookStudio.Views.Automation
                 // the first value pushed.
                 d(this.BindValidation(ViewModel, vm => vm.VariableName, v => v.VariableName));
                 d(this.BindValidation(ViewModel, vm => vm.Description, v => v.Description));
+                d(this.BindValidation(ViewModel, vm => vm.Value, v => v.Value));
 
                 d(this.Bind(ViewModel, vm => vm.VariableName, v => v.VariableName.Text));
                 d(this.Bind(ViewModel, vm => vm.Description, v => v.Description.Text));
                 d(this.Bind(ViewModel, vm => vm.IsEncrypted, v => v.IsEncrypted.IsChecked));
+                d(this.Bind(ViewModel, vm => vm.Value, v => v.Value.Text));
 
                 // Use converters to get the type on the viewmodel as a string
                 d(this.Bind(ViewModel, vm => vm.DataType, v => v.DataType.SelectedItem, TypeToString, StringToType));

@@ -12,8 +12,8 @@ namespace Evmeto.RunbookStudio.Views.Automation
     public partial class ConnectionFieldView : UserControl, IViewFor<ConnectionFieldViewModel>
     {
         /// <summary>
-        /// This view binds nothing to named controls; its markup is an empty Grid, so it only
-        /// carries the view model as DataContext.
+        /// This view binds nothing to named controls; its markup binds to the view model, which
+        /// it carries as DataContext.
         /// </summary>
         public ConnectionFieldView()
         {
