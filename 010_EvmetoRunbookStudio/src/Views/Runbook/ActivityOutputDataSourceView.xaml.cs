@@ -27,6 +27,7 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 d(this.OneWayBind(ViewModel, vm => vm.Activities, v => v.ActivityName.ItemsSource));
                 // Two-way binding: a selection made in the view model also shows in the field.
                 d(this.Bind(ViewModel, vm => vm.SelectedActivity, v => v.ActivityName.SelectedItem));
+                d(this.OneWayBind(ViewModel, vm => vm.OutputPathDesigner, v => v.OutputPathDesigner.Content));
             });
         }
 

@@ -13,6 +13,7 @@ public partial class BrowserSmartPropertyView
         this.WhenActivated(d =>
         {
             d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
+            d(this.OneWayBind(ViewModel, vm => vm.Label, v => v.Label.Content));
             // The description appears only as a tooltip on the hint text.
             d(this.OneWayBind(ViewModel, vm => vm.Description, v => v.HintTextBox.ToolTip));
             // Mandatory properties get a medium-weight label.

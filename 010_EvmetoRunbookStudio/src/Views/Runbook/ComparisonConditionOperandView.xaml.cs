@@ -33,6 +33,8 @@ namespace Evmeto.RunbookStudio.Views.Runbook
 
                 this.Bind(ViewModel, viewModel => viewModel.IsExpanded, view => view.Expander.IsExpanded)
                     .DisposeWith(cleanUp);
+                this.OneWayBind(ViewModel, viewModel => viewModel.Description, view => view.Expander.Header)
+                    .DisposeWith(cleanUp);
 
                 // SelectedItem must be one of DataSourceTypes, so ItemsSource is bound before
                 // this.

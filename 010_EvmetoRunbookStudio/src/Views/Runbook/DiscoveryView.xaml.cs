@@ -25,6 +25,8 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 d(this.BindCommand(ViewModel, vm => vm.Update, v => v.RefreshButton));
                 d(this.BindCommand(ViewModel, vm => vm.Reset, v => v.ResetButton));
                 d(this.OneWayBind(ViewModel, vm => vm.SmartProperties, v => v.SmartProperties.ItemsSource));
+                d(this.OneWayBind(ViewModel, vm => vm.Connections, v => v.Connection.ItemsSource));
+                d(this.Bind(ViewModel, vm => vm.Connection, v => v.Connection.SelectedItem));
             });
         }
 

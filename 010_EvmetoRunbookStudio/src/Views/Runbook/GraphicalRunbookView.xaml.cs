@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Disposables;
@@ -40,6 +41,12 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 this.OneWayBind(ViewModel, vm => vm.Activities, v => v.Diagram.ItemsSource)
                     .DisposeWith(cleanUp);
                 this.OneWayBind(ViewModel, vm => vm.Links, v => v.Diagram.ConnectionsSource)
+                    .DisposeWith(cleanUp);
+                // The diagram's selection is a plain collection, so each change hands the selected
+                // items' contents to the view model.
+                Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+                        h => Diagram.SelectedItems.CollectionChanged += h, h => Diagram.SelectedItems.CollectionChanged -= h)
+                    .Subscribe(_ => ViewModel?.SelectElements(Diagram.SelectedItems.Select(x => x.Content).OfType<IRunbookElementViewModel>().ToArray()))
                     .DisposeWith(cleanUp);
                 this.OneWayBind(ViewModel, vm => vm.IsPanning, v => v.Diagram.DefaultDragInteraction, x => x ? DiagramDragInteraction.Scroll : DiagramDragInteraction.Select)
                     .DisposeWith(cleanUp);

@@ -30,6 +30,10 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 // against the same object the code bindings use.
                 d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
 
+                d(this.OneWayBind(ViewModel, vm => vm.OutputTypes, v => v.Browser.ItemsSource));
+                d(this.WhenAnyValue(x => x.Browser.ActiveNode)
+                    .Select(x => x?.Data as OutputTypeViewModel)
+                    .BindTo(this, x => x.ViewModel.SelectedItem));
                 d(this.OneWayBind(ViewModel, vm => vm.SaveAndClose, v => v.OkButton.Command));
                 // Two-way, so when the view model sets DialogResult the window closes with that
                 // result.

@@ -29,6 +29,8 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 d(this.WhenAnyValue(x => x.ViewModel)
                 .BindTo(this, x => x.DataContext));
 
+                d(this.OneWayBind(ViewModel, vm => vm.VisibleParameters, v => v.Parameters.ItemsSource));
+
                 // two way bind the selected parameter
                 d(this.Bind(ViewModel, vm => vm.SelectedParameter, v => v.Parameters.SelectedItem));
 

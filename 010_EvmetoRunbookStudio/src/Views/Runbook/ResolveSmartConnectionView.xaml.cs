@@ -47,6 +47,7 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 d(this.Bind(this.ViewModel, vm => vm.UpdateAllActivities, v => v.UpdateAllActivitiesCheckbox.IsChecked));
 
                 d(this.BindCommand(this.ViewModel, vm => vm.NewConnection, v => v.AddButton));
+                d(this.BindCommand(this.ViewModel, vm => vm.Import, v => v.ImportButton));
                 // Exactly one header is visible at a time: this one for legacy connections, the
                 // other for the rest.
                 d(this.OneWayBind(this.ViewModel, vm => vm.IsLegacyConnection, v => v.LegacyHeaderText.Visibility, x => x ? Visibility.Visible : Visibility.Collapsed));
@@ -57,6 +58,7 @@ namespace Evmeto.RunbookStudio.Views.Runbook
 
                 d(this.Bind(this.ViewModel, vm => vm.DialogResult, v => v.DialogResult));
                 d(this.BindCommand(this.ViewModel, vm => vm.SaveAndClose, v => v.OkButton));
+                d(this.OneWayBind(this.ViewModel, vm => vm.SmartConnections, v => v.SmartConnections.DataSource));
                 // The grid's active row drives SelectedItem both ways, so a connection created by
                 // the add command can become the selection.
                 d(this.Bind(this.ViewModel, vm => vm.SelectedItem, v => v.SmartConnections.ActiveDataItem));

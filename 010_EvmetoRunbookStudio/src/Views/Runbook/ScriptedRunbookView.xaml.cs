@@ -30,6 +30,8 @@ namespace Evmeto.RunbookStudio.Views.Runbook
 
                 this.Bind(ViewModel, viewModel => viewModel.ZoomLevel, view => view.ContentEditor.ZoomLevel)
                     .DisposeWith(cleanUp);
+                this.OneWayBind(ViewModel, viewModel => viewModel.Script, view => view.ContentEditor.Document)
+                    .DisposeWith(cleanUp);
             });
         }
 

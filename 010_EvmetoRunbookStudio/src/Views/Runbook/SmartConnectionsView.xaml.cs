@@ -41,6 +41,7 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 d(this.BindCommand(ViewModel, vm => vm.Close, v => v.OkButton));
 
                 d(this.Bind(ViewModel, vm => vm.ShowActiveOnly, v => v.ShowActiveOnly.IsChecked));
+                d(this.OneWayBind(ViewModel, vm => vm.SmartConnections, v => v.SmartConnections.DataSource));
                 // Binding DialogResult lets the view model close the window by setting it.
                 d(this.Bind(ViewModel, vm => vm.DialogResult, v => v.DialogResult));
                 // Grid's active row is the selection, so keyboard and mouse handlers below act on

@@ -25,6 +25,9 @@ namespace Evmeto.RunbookStudio.Views.Runbook
             {
                 d(this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext));
                 d(this.OneWayBind(ViewModel, vm => vm.Filters, x => x.FilterField.ItemsSource));
+                d(this.Bind(ViewModel, vm => vm.SelectedFilter, v => v.FilterField.SelectedItem));
+                d(this.OneWayBind(ViewModel, vm => vm.Operations, v => v.FilterOperationField.ItemsSource));
+                d(this.Bind(ViewModel, vm => vm.SelectedOperation, v => v.FilterOperationField.SelectedValue));
                 d(this.OneWayBind(ViewModel, vm => vm.DataSourceDesigner, v => v.DataSourceDesigner.Content));
                 // Two-way, so a data source set in code shows in the combo and a user pick writes
                 // back.

@@ -24,6 +24,7 @@ namespace Evmeto.RunbookStudio.Views.Runbook
                 d(this.Bind(ViewModel, vm => vm.ShowErrors, v => v.ShowErrors.IsChecked));
                 d(this.Bind(ViewModel, vm => vm.ShowWarnings, v => v.ShowWarnings.IsChecked));
 
+                d(this.OneWayBind(ViewModel, vm => vm.Issues, v => v.SmartConnections.DataSource));
                 d(this.OneWayBind(ViewModel, vm => vm.ErrorCount, v => v.ErrorCount.Text));
                 d(this.OneWayBind(ViewModel, vm => vm.WarningCount, v => v.WarningCount.Text));
                 d(this.OneWayBind(ViewModel, vm => vm.Continue, v => v.Continue.Command));
