@@ -1,6 +1,6 @@
 // Stand-in for ReactiveUI.Wpf's ViewModelViewHost (not served by any registry here): a ContentControl that shows
-// the view ReactiveUI's view locator resolves for its ViewModel, or the ViewModel itself when there is no view
-// for it (a string, a plain model).
+// the view ReactiveUI's view locator resolves for its ViewModel, with the ViewModel as the view's DataContext, or
+// the ViewModel itself when there is no view for it (a string, a plain model).
 using System.Windows;
 using System.Windows.Controls;
 
@@ -31,6 +31,10 @@ namespace ReactiveUI
                 Content = viewModel;
                 return;
             }
+
+            // The view's own DataContext, so that it does not inherit the host's.
+            if (view is FrameworkElement element)
+                element.DataContext = viewModel;
 
             view.ViewModel = viewModel;
             Content = view;
