@@ -12,15 +12,6 @@ namespace ReactiveUI.Wpf
 {
     internal sealed class AutoDataTemplateBindingHook : IPropertyBindingHook
     {
-        private static readonly Lazy<DataTemplate> ViewModelTemplate = new Lazy<DataTemplate>(() =>
-        {
-            FrameworkElementFactory host = new FrameworkElementFactory(typeof(ViewModelViewHost));
-            host.SetBinding(ViewModelViewHost.ViewModelProperty, new Binding());
-            DataTemplate template = new DataTemplate { VisualTree = host };
-            template.Seal();
-            return template;
-        });
-
         public bool ExecuteHook(
             object source,
             object target,
@@ -35,7 +26,9 @@ namespace ReactiveUI.Wpf
                 && itemsControl.ItemTemplateSelector == null
                 && string.IsNullOrEmpty(itemsControl.DisplayMemberPath))
             {
-                itemsControl.ItemTemplate = ViewModelTemplate.Value;
+                FrameworkElementFactory host = new FrameworkElementFactory(typeof(ViewModelViewHost));
+                host.SetBinding(ViewModelViewHost.ViewModelProperty, new Binding());
+                itemsControl.ItemTemplate = new DataTemplate { VisualTree = host };
             }
 
             return true;
