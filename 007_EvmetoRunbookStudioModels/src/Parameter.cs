@@ -46,6 +46,7 @@ namespace Evmeto.RunbookStudio.Models
             IsDynamic = other.IsDynamic;
             IsRequired = other.IsRequired;
             IsPassword = other.IsPassword;
+            Tag = other.Tag;
             TypeName = other.TypeName;
             // Each option is copied into a new SmartOption, so editing the copy's values leaves
             // the source list untouched.

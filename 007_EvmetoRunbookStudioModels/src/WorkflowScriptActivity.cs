@@ -35,7 +35,7 @@ namespace Evmeto.RunbookStudio.Models
       Begin = other.Begin;
       Process = other.Process;
       End = other.End;
-      // ExceptionsToErrors is not copied, so a copy always starts with it set to false.
+      ExceptionsToErrors = other.ExceptionsToErrors;
       OutputTypeName = other.OutputTypeName;
     }
 

@@ -40,12 +40,11 @@ namespace Evmeto.RunbookStudio.Common.Extensions
         };
 
         /// <summary>
-        /// Null and byte are rejected first. The byte check applies only to the type as passed, so
-        /// a byte[] is unwrapped below and then accepted as primitive.
+        /// Null and byte[] (raw binary data) are rejected first, before an array is unwrapped below.
         /// </summary>
         public static bool IsConstantValueDataSourceSupported(this Type type)
         {
-            if (null == type || typeof (byte) == type)
+            if (null == type || typeof (byte[]) == type)
             {
                 return false;
             }

@@ -956,9 +956,10 @@ namespace Evmeto.RunbookStudio.Services.Core
 		/// </summary>
 		private async Task SyncAutomationResource(CloudResource onPremVersion, CloudResource cloudVersion)
 		{
-			// Only cloud copies still marked Synchronizing are treated as unseen cloud state; the
-			// cloud client is expected to hand them back in that state.
-			if (cloudVersion?.SyncStatus == SyncStatus.Synchronizing)
+			// The cloud client hands a copy back with its stored status when Azure's copy is
+			// unchanged, and marks it Synchronized when it merged Azure's data, or ModifiedInCloud
+			// when a runbook's draft changed: only those carry unseen cloud state.
+			if (cloudVersion?.SyncStatus is SyncStatus.Synchronized or SyncStatus.ModifiedInCloud)
 			{
 				SyncCloudChanges(onPremVersion, cloudVersion);
 			}

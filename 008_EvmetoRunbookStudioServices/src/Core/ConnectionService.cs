@@ -331,12 +331,12 @@ public sealed class ConnectionService : IConnectionService
 
         int i = 0;
         // A name such as "Conn (2)" is split into "Conn", with numbering resumed so that "Conn
-        // (4)" is tried first.
+        // (3)" is tried after it.
         Match match = Regex.Match(connectionName, @"(.*?)\s\((\d+)\)$", RegexOptions.CultureInvariant);
         if (match.Success && match.Groups.Count == 3)
         {
             connectionName = match.Groups[1].Value;
-            i = int.Parse(match.Groups[2].Value) + 1;
+            i = int.Parse(match.Groups[2].Value);
         }
 
         string newName = connectionName;

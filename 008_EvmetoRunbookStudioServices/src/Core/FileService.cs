@@ -200,9 +200,7 @@ namespace Evmeto.RunbookStudio.Services.Core
 
                     using (var streamReader = new MemoryStream(data))
                     {
-                        // The data array itself serves as the copy buffer, so a zero-length array
-                        // writes an empty entry.
-                        StreamUtils.Copy(streamReader, zipStream, data);
+                        StreamUtils.Copy(streamReader, zipStream, new byte[4096]);
                         zipStream.CloseEntry();
                     }
                 }

@@ -278,7 +278,7 @@ namespace Evmeto.RunbookStudio.Services.Core
                     if (await UpdateLicenseKeyAsync(connection))
                         result.Add(connection);
                 }
-                catch (LicensingException ex)
+                catch (RunbookStudioException ex)
                 {
                     var msg = $"Failed to update license for connection asset {connection}. {ex.Message}";
                     Logger.Warn(msg);

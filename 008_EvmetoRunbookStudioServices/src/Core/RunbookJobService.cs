@@ -47,8 +47,7 @@ namespace Evmeto.RunbookStudio.Services.Core
             JobStreams = _jobStreams.AsObservableCache();
             OutputStreams = _jobStreams.Connect(x => x.StreamType == JobStreamType.Output).AsObservableCache();
             ErrorStreams = _jobStreams.Connect(x => x.StreamType == JobStreamType.Error).AsObservableCache();
-            // The warning view filters on the Debug stream type, not on a warning type.
-            WarningStreams = _jobStreams.Connect(x => x.StreamType == JobStreamType.Debug).AsObservableCache();
+            WarningStreams = _jobStreams.Connect(x => x.StreamType == JobStreamType.Warning).AsObservableCache();
 
             // Polling starts inside the constructor, so the first status request goes out as soon
             // as the service is built.

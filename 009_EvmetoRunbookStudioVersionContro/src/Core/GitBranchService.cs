@@ -175,7 +175,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
             {
                 // A failed refresh is logged and the cache keeps its last contents until the next
                 // tick.
-                LogWarning("Failed to refresh Git stashes. " + ex.Message);
+                LogWarning("Failed to refresh Git branches. " + ex.Message);
             }
         }
 

@@ -1281,7 +1281,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
             }
             catch (Exception ex)
             {
-                throw TeamExceptionFactory.NewVersionControlException($"Failed to drop stash at index {index}", ex);
+                throw TeamExceptionFactory.NewVersionControlException($"Failed to pop stash at index {index}", ex);
             }
             finally
             {
@@ -1836,8 +1836,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
             }
             catch (LibGit2SharpException ex)
             {
-                // The message says "stage", but this is the unstage operation.
-                throw new VersionControlException("Failed to stage " + path + ". " + ex.Message, ex);
+                throw new VersionControlException("Failed to unstage " + path + ". " + ex.Message, ex);
             }
             finally
             {

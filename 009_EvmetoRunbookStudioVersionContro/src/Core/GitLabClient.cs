@@ -12,8 +12,8 @@ using RestSharp.Authenticators;
 namespace Evmeto.RunbookStudio.VersionControl.Core
 {
     /// <summary>
-    /// Talks to the GitLab REST API v4 on the profile's host using basic authentication with the
-    /// profile's user name and password.
+    /// Talks to the GitLab REST API v4 on the profile's host, sending the profile's personal access
+    /// token as a bearer token.
     /// </summary>
     public class GitLabClient : IGitHostClient
     {
@@ -93,7 +93,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
 
             var options = new RestClientOptions(gitLabApiUri)
             {
-                Authenticator = new HttpBasicAuthenticator(_profile.UserName, _profile.Password)
+                Authenticator = new JwtAuthenticator(_profile.PersonalAccessToken)
             };
 
             return new RestClient(options);

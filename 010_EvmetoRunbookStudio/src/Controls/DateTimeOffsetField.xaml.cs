@@ -72,8 +72,9 @@ namespace Evmeto.RunbookStudio.Controls
             }
 
             // Hours are one or two digits with an optional colon, e.g. "930" gives 9:30:00 and
-            // "14:05:07" gives 14:05:07; text not starting with 0 to 2 counts as midnight.
-            var hours = Regex.Match(text, @"^([0-2]\d?)\:?");
+            // "14:05:07" gives 14:05:07; a first digit 3 to 9 is an hour on its own, and text not
+            // starting with a digit counts as midnight.
+            var hours = Regex.Match(text, @"^([0-2]\d?|[3-9])\:?");
             if (!hours.Success)
             {
                 return TimeSpan.Zero;

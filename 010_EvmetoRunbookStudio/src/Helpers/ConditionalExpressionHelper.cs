@@ -123,9 +123,9 @@ namespace Evmeto.RunbookStudio.Helpers
 
             public bool Visit([NotNull] GraphicalConditionGroup condition)
             {
-                // Any stops at the first child that reports a change, so later children in the
-                // same group are not visited or renamed.
-                return condition.Conditions.Any(x => x.Accept(this));
+                // Every child is visited, as the comparison's m | m1 does for its two sides, so
+                // each match in the group is renamed.
+                return condition.Conditions.Aggregate(false, (changed, x) => x.Accept(this) | changed);
             }
         }
 
@@ -170,9 +170,9 @@ namespace Evmeto.RunbookStudio.Helpers
 
             public bool Visit([NotNull] GraphicalConditionGroup condition)
             {
-                // Any stops at the first changed child, so later matches in the same group stay
-                // under the old name.
-                return condition.Conditions.Any(x => x.Accept(this));
+                // Every child is visited, as the comparison's m | m1 does for its two sides, so
+                // each match in the group is renamed.
+                return condition.Conditions.Aggregate(false, (changed, x) => x.Accept(this) | changed);
             }
         }
     }

@@ -71,10 +71,12 @@ namespace Evmeto.RunbookStudio.Helpers
             switch (RunbookType)
             {
                 // These types use the graphical layout, whose keywords carry no leading dot.
-                case RunbookType.PowerShell:
+                case RunbookType.GraphPowerShell:
+                case RunbookType.GraphPowerShellWorkflow:
                     return GetGraphicalRunbookComment();
 
                 // These types use PowerShell comment-based help keywords, which start with a dot.
+                case RunbookType.PowerShell:
                 case RunbookType.PowerShellWorkflow:
                     return GetPowerShellComment();                    
 

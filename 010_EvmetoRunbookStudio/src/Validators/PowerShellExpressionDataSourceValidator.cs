@@ -11,7 +11,7 @@ namespace Evmeto.RunbookStudio.Validators
             // evaluated here.
             RuleFor(x => x.Expression)
                 .NotEmpty()
-                .WithMessage("You must specify a variable asset.");
+                .WithMessage("You must provide a PowerShell expression.");
         }
     }
 }

@@ -78,10 +78,10 @@ namespace Evmeto.RunbookStudio.Validators
             {
                 foreach (var (parameterId, dataSource) in activity.Parameters)
                 {
-                    // Stops at the first parameter id the activity cannot resolve, so any
-                    // parameters after it go unchecked.
+                    // A parameter id the activity cannot resolve is skipped; the parameters after
+                    // it are still checked.
                     if (!activity.TryGetParameter(parameterId, out var parameter))
-                        return;
+                        continue;
 
                     var visitor = new DataSourceVisitor(parameter.DisplayName, _automationAccount, _azureService);
                     // The visitor returns null when the reference exists or when the data source

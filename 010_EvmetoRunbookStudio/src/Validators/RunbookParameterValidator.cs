@@ -15,7 +15,7 @@ namespace Evmeto.RunbookStudio.Validators
                 .NotEmpty()
                 .Must(IsValidPowerShellName)
                 .WithState(x => x)
-                .WithMessage(ErrorMessages.InvalidRunbookName);
+                .WithMessage(ErrorMessages.InvalidRunbookParameterName);
 
             RuleFor(x => x.DefaultValue)
                 .Must(IsValidInteger)

@@ -78,13 +78,13 @@ public class SmartActivityValidator : ParameterizedActivityValidator<SmartActivi
 
     private static void MustConfigureFilters(SmartActivity activity, ValidationContext<SmartActivity> context)
     {
-        // The first filter without a matching smart filter ends the loop, so filters after it go
-        // unchecked.
+        // A filter without a matching smart filter is skipped; the filters after it are still
+        // checked.
         foreach (var filterValue in activity.Filters)
         {
             if (!activity.TryGetSmartFilter(filterValue.Id, out var smartFilter))
             {
-                return;
+                continue;
             }
 
             // The visitor adds at most one failure per filter, picked by the concrete data source

@@ -170,7 +170,7 @@ namespace Evmeto.RunbookStudio.VersionControl
 
                         foreach (var path in files)
                         {
-                            var relativePath = path.GetRelativePath(destination);
+                            var relativePath = path.GetRelativePath(FullPath);
                             var combine = System.IO.Path.Combine(destination, relativePath);
                             destinationFiles.Add(combine);
                         }

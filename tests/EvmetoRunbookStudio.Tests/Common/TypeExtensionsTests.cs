@@ -23,8 +23,8 @@ namespace EvmetoRunbookStudio.Tests.Common
         [Fact]
         public void ConstantValuesAreJudgedByElementAndUnderlyingType()
         {
-            Assert.False(typeof(byte).IsConstantValueDataSourceSupported());
-            Assert.True(typeof(byte[]).IsConstantValueDataSourceSupported());
+            Assert.True(typeof(byte).IsConstantValueDataSourceSupported());
+            Assert.False(typeof(byte[]).IsConstantValueDataSourceSupported());
             Assert.True(typeof(int?[]).IsConstantValueDataSourceSupported());
             Assert.True(typeof(SwitchParameter).IsConstantValueDataSourceSupported());
             Assert.False(typeof(Uri).IsConstantValueDataSourceSupported());

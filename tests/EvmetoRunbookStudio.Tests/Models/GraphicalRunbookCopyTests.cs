@@ -46,6 +46,17 @@ namespace EvmetoRunbookStudio.Tests.Models
         }
 
         [Fact]
+        public void CopiedActivitiesKeepTheirErrorHandlingAndParameterTags()
+        {
+            var code = new WorkflowScriptActivity { Name = "Code", ExceptionsToErrors = true };
+            var design = new SmartDesign();
+            design.Parameters.Add(new Parameter("Filter") { Tag = "Vm" });
+
+            Assert.True(((WorkflowScriptActivity)code.Copy()).ExceptionsToErrors);
+            Assert.Equal("Vm", new SmartDesign(design).Parameters.Single().Tag);
+        }
+
+        [Fact]
         public void EditingACopyLeavesTheSourceUnchanged()
         {
             var source = CreateRunbook();

@@ -16,6 +16,7 @@ namespace EvmetoRunbookStudio.Tests.Services
         private const string Script = @"param([string] $Name)
 Write-Output ""Hello, $Name""
 Write-Error 'no disk'
+Write-Warning 'low memory'
 Write-Output 'done'";
 
         [Fact]
@@ -41,6 +42,7 @@ Write-Output 'done'";
                     Assert.Equal("Greet", service.RunbookName);
                     Assert.Equal(new[] { "Hello, Ada", "done" }, service.OutputStreams.Items.OrderBy(x => x.CreateTime).Select(x => x.StreamText));
                     Assert.Contains("no disk", service.ErrorStreams.Items.Single().StreamText);
+                    Assert.Contains("low memory", service.WarningStreams.Items.Single().StreamText);
                 }
             }
         }

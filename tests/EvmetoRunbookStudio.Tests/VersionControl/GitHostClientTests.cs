@@ -126,6 +126,23 @@ namespace EvmetoRunbookStudio.Tests.VersionControl
         }
 
         [Fact]
+        public async Task GitLabSignsInWithThePersonalAccessTokenOfItsProfile()
+        {
+            using (var server = new LocalHttpServer(80))
+            {
+                server.Reply("/api/v4/user", "{\"username\":\"jane\",\"email\":\"jane@contoso.com\",\"avatar_url\":\"" + server.Address + "/avatars/jane\"}");
+                server.Reply("/avatars/jane", Avatar, "image/png");
+                var profile = new GitHostProfile { HostDomain = "http://127.0.0.1", PersonalAccessToken = "pat-123" };
+
+                await new GitLabClient(profile).Connect();
+
+                Assert.Equal("jane", profile.UserName);
+                Assert.Equal(Convert.ToBase64String(Avatar), profile.Avatar);
+                Assert.Equal("Bearer pat-123", server.Requests.First().Authorization);
+            }
+        }
+
+        [Fact]
         public async Task BitbucketAndGitLabReportAnUnreachableOrRefusingHostAsVersionControlException()
         {
             using (var server = new LocalHttpServer())
@@ -138,7 +155,7 @@ namespace EvmetoRunbookStudio.Tests.VersionControl
             }
 
             // GitLab drops the port and asks the host's default one; nothing here serves its API.
-            var gitLab = new GitLabClient(new GitHostProfile { HostDomain = "http://127.0.0.1:1", UserName = "jane", Password = "secret" });
+            var gitLab = new GitLabClient(new GitHostProfile { HostDomain = "http://127.0.0.1:1", PersonalAccessToken = "pat-123" });
             var unreachable = await Assert.ThrowsAsync<VersionControlException>(() => gitLab.Connect());
             Assert.StartsWith("Failed to connect to GitLab.", unreachable.Message);
         }

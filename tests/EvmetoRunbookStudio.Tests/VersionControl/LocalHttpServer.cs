@@ -11,16 +11,17 @@ namespace EvmetoRunbookStudio.Tests.VersionControl
     /// <summary>
     /// A loopback HTTP server standing in for a git host's REST API: it answers each request with
     /// the reply registered for its path and query (the query may be left out), and records
-    /// what it was asked.
+    /// what it was asked. It listens on a free port, or on the one given (a client that drops the
+    /// port asks port 80).
     /// </summary>
     internal sealed class LocalHttpServer : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly Dictionary<string, (int Status, string ContentType, byte[] Body)> _replies = new Dictionary<string, (int, string, byte[])>();
 
-        public LocalHttpServer()
+        public LocalHttpServer(int port = 0)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
+            var probe = new TcpListener(IPAddress.Loopback, port);
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();

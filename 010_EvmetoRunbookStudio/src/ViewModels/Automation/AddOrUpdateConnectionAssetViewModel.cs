@@ -322,7 +322,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             }
             catch (CloudOperationException ex)
             {
-                var error = $"Failed to upload credential to {AutomationAccount}. Details: {ex.Message}";
+                var error = $"Failed to upload connection to {AutomationAccount}. Details: {ex.Message}";
                 ShowError(error);
                 return false;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reactive;
 using System.Windows;
 using System.Windows.Input;
@@ -62,9 +63,9 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             var module = _discoveryService.Modules.LookupModule(ModuleName)
                                           .ValueOrThrow(() => ExceptionFactory.PowerShellModuleNotFoundException(ModuleName));
             
-            // Modules with a discovery type yield smart activities; all others yield plain command
-            // activities.
-            if (module.DiscoveryType != null)
+            // Commands of a module with a discovery type yield smart activities, unless the module
+            // lists them among its command activities; all others yield plain command activities.
+            if (module.DiscoveryType != null && !module.DiscoveryType.CommandActivities.Contains(Name, StringComparer.OrdinalIgnoreCase))
             {
                 return new SmartActivity(new SmartActivityType(ModuleName, Name))
                 {

@@ -79,7 +79,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         /// sensitivity.
         /// </summary>
         public bool IsNameUnique => !Parameters.ExceptWhere(x => x.Id.Equals(Id, StringComparison.OrdinalIgnoreCase))
-            .Any(x => x.Name.Equals(ParameterName, StringComparison.Ordinal));
+            .Any(x => x.Name.Equals(ParameterName, StringComparison.OrdinalIgnoreCase));
 
         public IGraphicalRunbookViewModel Runbook { get; }
 

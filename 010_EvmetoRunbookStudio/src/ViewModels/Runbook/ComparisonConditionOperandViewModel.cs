@@ -174,12 +174,12 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
         private IDataSource CreateDataSource(DataSourceType dataSourceType)
         {
-            // A constant needs a typed default value and a type name, so it is built from
-            // DataType; the other source types come from the helper. With DataType still null this
-            // branch fails, so DataType must be set before switching to ConstantValue.
+            // A constant is built from DataType's default value and type name; the other source
+            // types come from the helper. A new right operand has no DataType yet, so its constant
+            // starts untyped and the operand's factory gives it the left operand's type and default.
             return dataSourceType != DataSourceType.ConstantValue ?
                 DataSourceTypeHelpers.CreateDataSource(dataSourceType) :
-                new ConstantValueDataSource(_dataType.GetDefaultValue()) { TypeName = _dataType.FullName };
+                new ConstantValueDataSource(_dataType?.GetDefaultValue()) { TypeName = _dataType?.FullName };
         }
     }
 }

@@ -65,8 +65,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             Cut = ReactiveCommand.Create(OnCut);
             Delete = ReactiveCommand.Create(OnDelete);
             Paste = ReactiveCommand.Create(OnPaste);
-            // Scale-to-fit sets the zoom to 100 regardless of the 0.5 to 4 range set below.
-            ScaleToFit = ReactiveCommand.Create<Unit>(_ => ZoomLevel = 100);
+            // Scale-to-fit sets the zoom to 100 %, which is 1 in the 0.5 to 4 range set below.
+            ScaleToFit = ReactiveCommand.Create<Unit>(_ => ZoomLevel = 1);
             SelectAll = ReactiveCommand.Create(OnSelectAll);
 
             MaxZoomLevel = 4;

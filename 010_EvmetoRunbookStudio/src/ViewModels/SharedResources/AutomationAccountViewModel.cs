@@ -358,7 +358,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
                 var existingAsset = this.FindAssetByName<ScheduleAsset>(scheduleAsset.Name);
                 if (existingAsset != null && existingAsset.SyncStatus != SyncStatus.DeletedOnPrem)
                 {
-                    var message = $"The automation account already has a variable named '{scheduleAsset}'. Do you want to replace it?";
+                    var message = $"The automation account already has a schedule named '{scheduleAsset}'. Do you want to replace it?";
                     if (ShowYesNo(message) == MessageBoxResult.No)
                         return;
                 }
@@ -787,7 +787,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
             }
             catch (RunbookStudioException ex)
             {
-                ShowError("Failed to publish runbook '" + Name + "'. " + ex.Message);
+                ShowError("Failed to publish runbook '" + runbook.Name + "'. " + ex.Message);
                 // The error is shown here, but the exception is also rethrown so the caller knows
                 // the publish failed and can stop whatever it was going to do next.
                 throw;

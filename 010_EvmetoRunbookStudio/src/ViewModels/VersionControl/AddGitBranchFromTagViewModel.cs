@@ -87,8 +87,8 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         protected override Task<bool?> DoSave()
         {
             // SelectedTag is non-null here only because the validator's NotNull rule must pass
-            // before saving; the created branch is not stored, so Branch stays null.
-            _branchService.CreateBranch(BranchName, SelectedTag.CommitId);
+            // before saving.
+            Branch = _branchService.CreateBranch(BranchName, SelectedTag.CommitId);
             return Task.FromResult((bool?)true);
         }
 

@@ -69,6 +69,11 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                     })
                 .Subscribe();
 
+            // Later picks of the profile become the active profile, which the commit signs with.
+            var profileSelection = this.WhenAnyValue(x => x.Profile)
+                .Skip(1)
+                .BindTo(_teamService, x => x.ActiveProfile);
+
             // Skip(1) drops the initial value WhenAnyValue emits on subscribe, so OnAmend runs
             // only on real toggles and not at construction.
             this.WhenAnyValue(x => x.IsAmending)
@@ -83,6 +88,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             _cleanUp = new CompositeDisposable(
                 profileChanges,
+                profileSelection,
                 _summaryCharsRemaining);
         }
 

@@ -117,10 +117,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         public ReactiveCommand<Unit, bool?> Update { get; }
         public ReactiveCommand<Unit, Unit> Remove { get; }
 
-        /// <summary>
-        /// FetchUrl returns the remote's push URL, not its fetch URL.
-        /// </summary>
-        public Uri FetchUrl => _remote.PushUrl;
+        public Uri FetchUrl => _remote.Url;
         public Uri Url => _remote.Url;
         public string HostImage { get; }
 

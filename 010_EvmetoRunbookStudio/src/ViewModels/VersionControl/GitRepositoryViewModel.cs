@@ -2,6 +2,7 @@
 
 using System;
 using System.Reactive;
+using System.Reactive.Linq;
 using JetBrains.Annotations;
 using ReactiveUI;
 using Evmeto.RunbookStudio.Common;
@@ -63,9 +64,12 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         workingTeamService.Repository.AddOrUpdate(repository);
       });
 
-      // Every IsPinned change on the model, including the initial value on subscription, is
-      // written back via AddOrUpdate; the subscription is never disposed.
-      gitRepository.WhenAnyValue(x => x.IsPinned)
+      IsPinned = gitRepository.IsPinned;
+
+      // Skip(1) drops the value loaded from the model, so only later toggles of the view model's
+      // IsPinned are written to the model and stored.
+      this.WhenAnyValue(x => x.IsPinned)
+        .Skip(1)
         .Subscribe(x =>
         {
           repository.IsPinned = x;

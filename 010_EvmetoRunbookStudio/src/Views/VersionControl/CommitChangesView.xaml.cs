@@ -49,10 +49,10 @@ namespace Evmeto.RunbookStudio.Views.VersionControl
                 this.OneWayBind(ViewModel, vm => vm.SummaryCharsRemaining, v => v.SummaryCharsRemaining.Text)
                     .DisposeWith(cleanUp);
 
-                // Red at zero remaining, orange below 22, green otherwise; e.g. 21 left shows
-                // orange, 22 shows green.
+                // Red at zero remaining or over the limit, orange below 22, green otherwise; e.g. 21
+                // left shows orange, 22 shows green.
                 this.OneWayBind(ViewModel, vm => vm.SummaryCharsRemaining, v => v.SummaryCharsRemaining.Foreground,
-                        x => x == 0 ? Brushes.Red :
+                        x => x <= 0 ? Brushes.Red :
                             x < 22 ? Brushes.Orange : Brushes.Green)
                     .DisposeWith(cleanUp);
 
