@@ -23,9 +23,8 @@ namespace Evmeto.RunbookStudio.Models
             ActivityType = EnsureThat.Ensure.Any.IsNotNull(activityType, nameof(activityType));
             Name = activityType.CommandName;
 
-            // Uses only the set flagged IsDefault; if none is flagged, ParameterSet stays null,
-            // unlike GetDefaultParameterSet, which falls back further.
-            ParameterSet = activityType.ParameterSets?.FirstOrDefault(x => x.IsDefault)?.Name;
+            // Uses the command's default set, with the same fallbacks as GetDefaultParameterSet.
+            ParameterSet = activityType.GetDefaultParameterSet()?.Name;
         }
 
         /// <summary>
