@@ -573,6 +573,18 @@ namespace Evmeto.RunbookStudio.Models
                         }
                     }
                 }
+
+                if (activity is SmartActivity smartActivity)
+                {
+                    foreach (var filter in smartActivity.Filters)
+                    {
+                        if (filter.DataSource is RunbookParameterDataSource filterDataSource &&
+                            !Parameters.Any(x => x.Name.EqualsIgnoreCase(filterDataSource.ParameterName)))
+                        {
+                            filterDataSource.ParameterName = string.Empty;
+                        }
+                    }
+                }
             }
         }
 
