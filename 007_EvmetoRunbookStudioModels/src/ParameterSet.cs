@@ -38,6 +38,7 @@ namespace Evmeto.RunbookStudio.Models
       Ensure.Any.IsNotNull(other, nameof(other));
 
       Name = other.Name;
+      IsDefault = other.IsDefault;
       OutputTypeName = other.OutputTypeName;
       // Each Parameter is copied, so the two sets share no Parameter instances.
       Parameters.AddRange(other.Parameters.Select(x => new Parameter(x)));
