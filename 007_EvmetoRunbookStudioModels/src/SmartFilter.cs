@@ -54,6 +54,7 @@ namespace Evmeto.RunbookStudio.Models
       Description = other.Description;
       Relations = other.Relations;
       TypeName = other.TypeName;
+      IsIgnoreCaseSupported = other.IsIgnoreCaseSupported;
       // Values and Description are JSON-ignored, so only this copy constructor carries them over;
       // deserialization does not.
       Values = other.Values.Select(x => new SmartOption(x)).ToList();
