@@ -735,6 +735,7 @@ namespace Evmeto.RunbookStudio.Services.Core
 		private void StartSyncronizingResources()
 		{
 			LogInfo("Start synchronizing Azure resources.");
+			_cancelAutomationRefresh?.Cancel();
 			_cancelAutomationRefresh = new CancellationTokenSource();
 
 			Observable.FromAsync(SyncAutomationResources)
