@@ -220,7 +220,7 @@ public sealed class ConnectionService : IConnectionService
             _cache.Edit(updater =>
             {
                 updater.Clear();
-                _cache.AddOrUpdate(connections);
+                updater.AddOrUpdate(connections);
             });
         }
     }
