@@ -92,7 +92,7 @@ namespace Evmeto.RunbookStudio.Services.Core
             {
                 // Multi-line text is wrapped in an invoked script block so that it yields one
                 // value.
-                if (value.Contains(Environment.NewLine))
+                if (value.Contains("\n") || value.Contains("\r"))
                 {
                     return "(&{" + value + "})";
                 }
