@@ -433,24 +433,27 @@ namespace Evmeto.RunbookStudio.Services.Core
 
         private ISmartIntegrationModule GetSmartModule(string moduleName)
         {
-            // Modules are cached per name in a plain Dictionary, which is not synchronized.
+            // Modules are cached per name in a plain Dictionary, so access is guarded by a lock.
             // DesignSmartActivityAsync calls this method from the thread pool.
-            if (_smartModules.TryGetValue(moduleName, out ISmartIntegrationModule module))
+            lock (_smartModules)
             {
+                if (_smartModules.TryGetValue(moduleName, out ISmartIntegrationModule module))
+                {
+                    return module;
+                }
+
+                var powerShellModule = Modules.LookupModule(moduleName).ValueOrDefault();
+                // A module that is not installed and a module without discovery information both
+                // produce the same exception.
+                if (powerShellModule?.DiscoveryType == null)
+                {
+                    throw DiscoveryInfoNotFoundException(moduleName);
+                }
+
+                module = new SmartIntegrationModule(powerShellModule.DiscoveryType);
+                _smartModules[moduleName] = module;
                 return module;
             }
-
-            var powerShellModule = Modules.LookupModule(moduleName).ValueOrDefault();
-            // A module that is not installed and a module without discovery information both
-            // produce the same exception.
-            if (powerShellModule?.DiscoveryType == null)
-            {
-                throw DiscoveryInfoNotFoundException(moduleName);
-            }
-
-            module = new SmartIntegrationModule(powerShellModule.DiscoveryType);
-            _smartModules[moduleName] = module;
-            return module;
         }
         private static string InvokeRunbookUtility(string arguments)
         {
