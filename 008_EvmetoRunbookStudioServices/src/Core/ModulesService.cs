@@ -250,7 +250,7 @@ namespace Evmeto.RunbookStudio.Services.Core
             string contents = _fileService.ReadAllText(connFilePath);
             result = contents.DeserializeObject<ConnectionType>();
 
-            return true;
+            return result != null;
         }
 
         internal static string InvokeRunbookUtility(string arguments)
