@@ -166,8 +166,9 @@ namespace Evmeto.RunbookStudio.Services.Core
             // flight.
             Status = JobStatus.Activating;
             TestJob = await _resourceClient.StartTestJob(runOn, parameterValues);
-            // A new token source replaces the field without cancelling the previous one, so any
-            // earlier polling loop is no longer reachable from here.
+            // The previous token source is cancelled before a new one replaces the field, so any
+            // earlier polling loop ends here.
+            _cancellationToken?.Cancel();
             _cancellationToken = new CancellationTokenSource();
 
             // Waits three seconds, refreshes, then repeats until the token is cancelled;
@@ -222,6 +223,7 @@ namespace Evmeto.RunbookStudio.Services.Core
 
             _streams.Clear();
             _refreshCount = 0;
+            _cancellationToken?.Cancel();
             _cancellationToken = new CancellationTokenSource();
 
             // Polls the existing job the same way StartTestJob does.
