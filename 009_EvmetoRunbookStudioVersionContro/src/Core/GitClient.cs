@@ -1678,10 +1678,9 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
                 var commit = repo.Lookup<Commit>(commitId) ?? throw TeamExceptionFactory.CommitNotFoundException(commitId);
                 var signature = profile.ToGitSignature();
                 var revertOptions = new RevertOptions();
-                // If the revert stops on conflicts, Commit is null and this line throws a
-                // NullReferenceException outside the library catch. The commit overload guards
-                // this with "?.".
-                return repo.Revert(commit, signature, revertOptions).Commit.FromLibGit();
+                // If the revert stops on conflicts, Commit is null and null is returned, as in
+                // the commit overload.
+                return repo.Revert(commit, signature, revertOptions).Commit?.FromLibGit();
             }
             catch (LibGit2SharpException ex)
             {
