@@ -32,13 +32,21 @@ namespace Evmeto.RunbookStudio.Converters
             }
 
             // Malformed base64 throws a FormatException, and an undecodable image throws as well;
-            // neither is caught here.
-            using (var memoryStream = new MemoryStream(System.Convert.FromBase64String(stringValue)))
+            // both are reported as a failed conversion.
+            try
             {
-                // OnLoad reads all pixels immediately, so the frame stays valid after the stream
-                // is disposed.
-                result = BitmapFrame.Create(memoryStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
-                return true;
+                using (var memoryStream = new MemoryStream(System.Convert.FromBase64String(stringValue)))
+                {
+                    // OnLoad reads all pixels immediately, so the frame stays valid after the stream
+                    // is disposed.
+                    result = BitmapFrame.Create(memoryStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+                result = null;
+                return false;
             }
         }
 
