@@ -159,7 +159,7 @@ public static class DependencyObjectExtensions
         {
             if (child is T result)
             {
-                if (predicate?.Invoke(result) ?? false)
+                if (predicate?.Invoke(result) ?? true)
                 {
                     yield return result;
                 }
