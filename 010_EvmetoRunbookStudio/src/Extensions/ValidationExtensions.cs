@@ -215,9 +215,9 @@ public static class ValidationExtensions
     {
         EnsureArg.IsNotNull(source, nameof(source));
 
-        // == on object compares references, so state must be the same instance that was stored as
-        // CustomState. A boxed value type never matches.
-        var errors = source.Errors?.Where(x => x.CustomState == state)
+        // object.Equals compares by value, so a boxed value type matches an equal value that was
+        // stored as CustomState.
+        var errors = source.Errors?.Where(x => Equals(x.CustomState, state))
                            .ToList();
 
         if (errors == null || !errors.Any())
