@@ -75,6 +75,7 @@ namespace Evmeto.RunbookStudio.Helpers
 
             Properties.Clear();
             Properties.AddRange(relevantProperties);
+            HasProperties = Properties.Count > 0;
         }
 
         public string AssemblyQualifiedName { get; set; }
