@@ -39,7 +39,7 @@ namespace Evmeto.RunbookStudio.Helpers
                     return GetRunbookActivityIconUrl();
                 // Modules named with the product prefix take the smart-activity path before the
                 // general command case, which would otherwise match them too.
-                case ICommandActivityViewModel commandActivityViewModel when commandActivityViewModel.ModuleName.StartsWith("Evmeto.", StringComparison.Ordinal):
+                case ICommandActivityViewModel commandActivityViewModel when commandActivityViewModel.ModuleName?.StartsWith("Evmeto.", StringComparison.Ordinal) == true:
                     return GetSmartActivityIconUrl(commandActivityViewModel.ModuleName);
                 case ICommandActivityViewModel commandActivityViewModel:
                     return GetCommandActivityIconUrl(commandActivityViewModel);
