@@ -300,7 +300,7 @@ namespace Evmeto.RunbookStudio.Helpers
 
                 public override void Visit(RunbookParameterDataSource dataSource)
                 {
-                    _writer.Write(" -" + _parameter.Id + " $" + dataSource.ParameterName);
+                    _writer.Write(" -" + _parameter.Id + (IsSwitch ? ":" : " ") + "$" + dataSource.ParameterName);
                 }
 
                 public override void Visit(PowerShellExpressionDataSource dataSource)
