@@ -218,14 +218,17 @@ namespace Evmeto.RunbookStudio.Helpers
                 var searchPatterns = ListSearchPatterns(_typeName).ToList();
                 foreach (var searchPattern in searchPatterns)
                 {
-                    var potentialMatch = Path.Combine(sdkDir, searchPattern);
+                    var potentialMatches = Directory.Exists(sdkDir) ? Directory.GetFiles(sdkDir, searchPattern) : Array.Empty<string>();
 
-                    if (File.Exists(potentialMatch))
+                    foreach (var potentialMatch in potentialMatches)
                     {
-                        var t = Assembly.LoadFrom(potentialMatch).GetType(_typeName);
+                        if (TryLoadAssembly(potentialMatch, out Assembly assembly))
+                        {
+                            var t = assembly.GetType(_typeName);
 
-                        if (t != null)
-                            return t;
+                            if (t != null)
+                                return t;
+                        }
                     }
                 }
 
@@ -263,7 +266,7 @@ namespace Evmeto.RunbookStudio.Helpers
             }
             
             /// <summary>
-            /// Only IO failures are turned into false; other load errors propagate to the caller.
+            /// Only IO and bad image failures are turned into false; other load errors propagate to the caller.
             /// </summary>
             private static bool TryLoadAssembly(string filePath, out Assembly result)
             {
@@ -280,6 +283,11 @@ namespace Evmeto.RunbookStudio.Helpers
                 catch (IOException)
                 {
                     //File is missing or invalid.
+                    return false;
+                }
+                catch (BadImageFormatException)
+                {
+                    //File is not a loadable managed assembly.
                     return false;
                 }
 
