@@ -29,8 +29,8 @@ namespace Evmeto.RunbookStudio.Helpers
                 return;
             }
 
-            // Only InvalidOperationException is caught; other failures from decoding or parsing
-            // still reach the caller.
+            // Invalid Base64 or JSON content is caught and ignored; other failures still reach
+            // the caller.
             try
             {
                 string decodedString = placementText.FromBase64String();
@@ -48,6 +48,14 @@ namespace Evmeto.RunbookStudio.Helpers
                 SafeNativeMethods.SetWindowPlacement(windowHandle, ref placement);
             }
             catch (InvalidOperationException)
+            {
+                // invalid content; ignore error and move on, don't reset values
+            }
+            catch (FormatException)
+            {
+                // invalid content; ignore error and move on, don't reset values
+            }
+            catch (JsonException)
             {
                 // invalid content; ignore error and move on, don't reset values
             }
