@@ -641,7 +641,7 @@ namespace Evmeto.RunbookStudio.Services
             var dlg = new SaveFileDialog
             {
                 FileName = fileName == null ? string.Empty : Path.GetFileName(fileName),
-                Filter = filter ?? "*.*"
+                Filter = filter ?? "All Files (*.*)|*.*"
             };
 
             // Workaround for setting defaultext to a zero-length string
