@@ -604,7 +604,14 @@ namespace Evmeto.RunbookStudio.Services
 
         private async Task<Unit> OnBranchChangedAsync()
         {
-            await ReloadAllTrackedDocumentsAsync();
+            try
+            {
+                await ReloadAllTrackedDocumentsAsync();
+            }
+            catch (Exception e)
+            {
+                ShowError(e);
+            }
 
             return Unit.Default;
         }
