@@ -136,14 +136,14 @@ namespace Evmeto.RunbookStudio.Validators
                 // Parsing goes through ToString, so the value may be stored as text or as a
                 // number; "12.5" or a value beyond Int32 range fails.
                 RuleFor(x => x.DefaultValue)
-                    .Must(x => int.TryParse(x.ToString(), out _))
+                    .Must(x => int.TryParse(x?.ToString(), out _))
                     .WithMessage("The default value is not a valid integer.")
                     .When(x => x.ParameterType == typeof(int));
 
                 // bool.TryParse accepts only "true" or "false" in any case, with surrounding
                 // whitespace; "yes" or "1" fails.
                 RuleFor(x => x.DefaultValue)
-                    .Must(x => bool.TryParse(x.ToString(), out _))
+                    .Must(x => bool.TryParse(x?.ToString(), out _))
                     .WithMessage("The default value is not a valid boolean.")
                     .When(x => x.ParameterType == typeof(bool));
             });
