@@ -51,8 +51,8 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 
             // Update and Delete stay enabled while signed out, but while signed in the active
             // tenant cannot be edited or removed.
-            var canUpdateDelete = this.WhenAnyValue(x => x.SelectedItem.Model)
-                                      .Select(x => { return !azureService.IsSignedIn || (x != _tenantService.ActiveTenant); });
+            var canUpdateDelete = this.WhenAnyValue(x => x.SelectedItem)
+                                      .Select(x => { return x != null && (!azureService.IsSignedIn || (x.Model != _tenantService.ActiveTenant)); });
 
             Update = ReactiveCommand.Create(OnUpdateTenant, canUpdateDelete);
 
