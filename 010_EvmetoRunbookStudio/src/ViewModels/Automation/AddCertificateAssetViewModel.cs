@@ -143,13 +143,13 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
         }
 
         /// <summary>
-        /// Always reports success to the base class; an upload failure is shown to the user inside
-        /// SaveAsync rather than returned.
+        /// Reports success to the base class only when the asset was uploaded; an upload failure is
+        /// shown to the user inside SaveAsync and reported as false.
         /// </summary>
         protected override async Task<bool?> DoSave()
         {
             await SaveAsync();
-            return true;
+            return CertificateAsset != null;
         }
 
         protected override async Task<ValidationResult> DoValidate()
@@ -225,6 +225,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             }
             catch (CloudOperationException exception)
             {
+                CertificateAsset = null;
                 var message = $"Failed to upload certificate to {AutomationAccount}. Details: {exception.Message}";
                 _dialogService.ShowError(message);
             }
