@@ -170,7 +170,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
                       .Select(x => x is IRunbookViewModel runbook &&
                                    runbook.RunbookType.SupportsWorkflow() == RunbookType.SupportsWorkflow());
             
-            return ReactiveCommand.Create<Point?>(position =>
+            ReactiveCommand<Point?, Unit> command = ReactiveCommand.Create<Point?>(position =>
             {
                 var activityType = new InvokeRunbookActivityType(Name)
                 {
@@ -183,9 +183,13 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
                     Position = position
                 };
 
-                // No ThrownExceptions subscription is attached here, unlike the other commands.
+                // Errors are reported through ThrownExceptions, like the other commands.
                 AutomationAccount.AddActivityToRunbook(activity);
             }, isValid);
+
+            command.ThrownExceptions.Subscribe(ShowError);
+
+            return command;
         }
 
         private ReactiveCommand<Unit, Unit> CreateOpenDraftVersionCommand()
