@@ -52,9 +52,9 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
             // Sorted by CreateTime so the visible list stays chronological after filtering; the
             // collection is bound on the main thread because the view observes it.
-            sharedStreamObservable.Sort(SortExpressionComparer<RunbookJobStream>.Ascending(x => x.CreateTime))
-                                  .Filter(filter)
+            sharedStreamObservable.Filter(filter)
                                   .Transform(viewModelFactory.CreateRunbookJobStreamViewModel)
+                                  .Sort(SortExpressionComparer<IJobStreamViewModel>.Ascending(x => x.CreationTime))
                                   .ObserveOnMainThread()
                                   .Bind(out _jobstreams)
                                   .Subscribe()
