@@ -134,7 +134,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
                     //we just skipped validation so all good.
                     return;
                 }
-                IsAdding = false;
+                Validate(force: true);
             }
 
             if (HasErrors)
