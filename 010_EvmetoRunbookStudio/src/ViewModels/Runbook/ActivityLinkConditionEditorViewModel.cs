@@ -152,8 +152,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 var dataSource = condition?.RightOperand ?? NullDataSource.Instance;
 
                 // The right operand's choices depend on the left operand's type, so a new factory
-                // is built for each comparison; a null left operand fails in its constructor.
-                var factory = new RightOperandFactory(_activityLink, condition.LeftOperand, _viewModelFactory);
+                // is built for each comparison; a missing left operand is passed as the null data source.
+                var factory = new RightOperandFactory(_activityLink, condition.LeftOperand ?? NullDataSource.Instance, _viewModelFactory);
                 return _viewModelFactory.CreateComparisonConditionOperandViewModel(dataSource, factory);
             }
         }
