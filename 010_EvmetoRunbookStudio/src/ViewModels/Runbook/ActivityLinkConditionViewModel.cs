@@ -96,7 +96,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
         void OnConditionEnabled(bool isEnabled)
         {
-            _conditionalExpression = new ConditionalExpression(_conditionalExpression)
+            _conditionalExpression = new ConditionalExpression(_parent.Condition)
             {
                 IsEnabled = isEnabled
             };
