@@ -141,7 +141,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 }
 
                 default:
-                    DataSource = new ActivityOutputDataSource(activity.Name);
+                    DataSource = new ActivityOutputDataSource(activity?.Name ?? string.Empty);
                     break;
             }
         }
