@@ -91,7 +91,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 case TypeCode.Int32:
                     return $"{{number:{int.MinValue}-{int.MaxValue}}}";
                 case TypeCode.Int64:
-                    return $"{{number:{long.MinValue}-{long.MaxValue}}}";
+                    return $"{{number:{NumericMaskMin}-{NumericMaskMax}}}";
                 case TypeCode.SByte:
                     return $"{{number:{sbyte.MinValue}-{sbyte.MaxValue}}}";
                 case TypeCode.UInt16:
@@ -99,7 +99,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 case TypeCode.UInt32:
                     return $"{{number:{uint.MinValue}-{uint.MaxValue}}}";
                 case TypeCode.UInt64:
-                    return $"{{number:0-{ulong.MaxValue}}}";
+                    return $"{{number:0-{NumericMaskMax}}}";
                 default:
                     return string.Empty;
             }
