@@ -131,7 +131,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 var rightOperand = condition?.RightOperand ?? NullDataSource.Instance;
                 // The right operand's allowed sources and constant type follow the left operand's
                 // type, so it is rebuilt from the current left operand.
-                var factory = new RightOperandFactory(_activity, condition.LeftOperand, _viewModelFactory);
+                var factory = new RightOperandFactory(_activity, condition.LeftOperand ?? NullDataSource.Instance, _viewModelFactory);
 
                 return _viewModelFactory.CreateComparisonConditionOperandViewModel(rightOperand, factory);
             }
