@@ -173,7 +173,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 .Select(CanEnableElement)
                 .ToProperty(this, x => x.IsEnableAllowed);
 
-            _isDisableAllowed = this.WhenAnyValue(x => x.ActiveElement.IsEnabled)
+            _isDisableAllowed = this.WhenAnyValue(x => x.ActiveElement, x => x.ActiveElement.IsEnabled, (element, isEnabled) => element != null && isEnabled)
                 .ToProperty(this, x => x.IsDisableAllowed);
 
             // Paste is possible whenever the shared clipboard cache holds anything. The helper is
@@ -1376,7 +1376,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         {
             try
             {
-                if (SelectedElements.FirstOrDefault() is not IActivityViewModel activity)
+                if (SelectedElements?.FirstOrDefault() is not IActivityViewModel activity)
                 {
                     return;
                 }
