@@ -52,10 +52,15 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         public XamContextMenu ContextMenu { get; }
 
         /// <summary>
-        /// Validates the current data source, which may lag the text by the throttle interval.
+        /// Brings the data source up to date with the current text, then validates it.
         /// </summary>
         protected override ValidationResult DoValidate()
         {
+            if (DataSource.Expression != Code)
+            {
+                DataSource = new PowerShellExpressionDataSource(Code);
+            }
+
             return Validator.Validate(DataSource);
         }
     }
