@@ -71,11 +71,11 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 .Skip(1)
                 .BindTo(Model, x => x.Description);
 
-            // A null colour yields a null string via Nullable ToString, so clearing the colour
+            // A null colour yields a null string, so clearing the colour
             // clears the model's value.
             this.WhenAnyValue(x => x.StrokeColor)
                 .Skip(1)
-                .Select(x => x.ToString())
+                .Select(x => x?.ToString())
                 .BindTo(Model, x => x.StrokeColor);
 
             this.WhenAnyValue(x => x.IsEnabled)
