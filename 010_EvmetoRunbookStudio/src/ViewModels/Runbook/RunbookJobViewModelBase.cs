@@ -221,7 +221,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 case "system.string":
                 case "string":
                     // Single quotes are removed, so 'abc' becomes "abc" in JSON.
-                    return $"\"{strValue.Trim('\'')}\"";
+                    return JsonConvert.SerializeObject(strValue.Trim('\''));
                 case "system.int32":
                 case "int":
                     return strValue;
