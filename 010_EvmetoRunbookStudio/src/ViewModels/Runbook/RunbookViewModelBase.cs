@@ -313,6 +313,11 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 runbook.Name = runbook.Name.IfNullOrEmpty(Path.GetFileNameWithoutExtension(FilePath));
 
                 Runbook = runbook;
+                RunbookName = runbook.Name;
+                Description = runbook.Description;
+                LogActivityTrace = runbook.LogActivityTrace;
+                LogVerbose = runbook.LogVerbose;
+                LogProgress = runbook.LogProgress;
 
                 OnReload();
                 // AcceptChanges runs last so the freshly loaded state counts as unchanged.
