@@ -67,6 +67,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             var hasTenants = Observable.Return(_tenantService.TenantCount != 0);
 
             Add = ReactiveCommand.Create(OnAddSmartConnection, hasTenants);
+            Add.ThrownExceptions.Subscribe(ShowError);
 
             // Update, Copy and Delete stay disabled until the first non-null selection.
             var notNullSelection = this.WhenAnyValue(x => x.SelectedItem)
@@ -102,7 +103,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         {
             // When showActiveOnly is false the tenant is never read; when true, names must match
             // exactly, case included.
-            return c => !showActiveOnly || string.CompareOrdinal(c.TenantName, tenant.Name) == 0;
+            return c => !showActiveOnly || string.CompareOrdinal(c.TenantName, tenant?.Name) == 0;
         }
 
         public ReactiveCommand<Unit, Unit> Add { get; }
