@@ -289,8 +289,11 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             SelectedOperation = defaultRelation;
             // Setting NotConfigured runs OnDataSourceChanged, which rebuilds the designer around
-            // the NullDataSource assigned above.
+            // the NullDataSource assigned above. When it is already NotConfigured no change is
+            // raised, so the designer is rebuilt directly.
+            if (DataSourceType == Helpers.DataSourceType.NotConfigured) { OnDataSourceChanged(); }
             DataSourceType = Helpers.DataSourceType.NotConfigured;
+            Description = FormatFilterDescription();
 
             _parent.MarkChanged(true);
         }
