@@ -81,7 +81,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
             //Only changes which affect the resources show/hide state will cause a refresh which 
             //changes the ObservableCollection.
             AllResources
-                .Connect(x => x.IsVisible, true)
+                .Connect()
                 .AutoRefresh(x => x.IsVisible, TimeSpan.FromMilliseconds(250))
                 .Filter(x => x.IsVisible)
                 .Sort(SortExpressionComparer<IResourceViewModel>.Ascending(x => x.Name), resetThreshold: 100)
