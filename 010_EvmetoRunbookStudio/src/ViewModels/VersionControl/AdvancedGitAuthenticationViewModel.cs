@@ -167,7 +167,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 // is still released by the using block.
                 GitHostProfile gitProfile = await _teamService.AuthenticateProvider(Provider, profile);
                 PersonalAccessToken = gitProfile.PersonalAccessToken.ConvertToSecureString();
-                Avatar = profile.Avatar;
+                Avatar = gitProfile.Avatar;
                 UserName = gitProfile.UserName;
                 IsConnected = true;
                 IsEditing = false;
