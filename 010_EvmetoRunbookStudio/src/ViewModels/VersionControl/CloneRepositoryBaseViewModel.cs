@@ -49,8 +49,8 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             Browse = ReactiveCommand.Create(OnBrowse);
 
-            // FullPath is derived from SourceUri and Destination after throttling. Clone uses
-            // FullPath, so the path it acts on is built from the last settled input.
+            // FullPath is derived from SourceUri and Destination after throttling. Clone recomputes
+            // FullPath before use, so the path it acts on reflects the shared Destination.
             this.WhenAnyValue(x => x.SourceUri, x => x.Destination)
                 .ThrottleUserInput()
                 .Select(_ => FormatPath())
@@ -82,6 +82,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             // Validation messages are switched on for every field first, so errors appear even on
             // inputs the user never touched.
             EnableAllProperties();
+            FullPath = FormatPath();
             
             // A null result from ValidateAsync counts as valid.
             ValidationResult = await ValidateAsync().ConfigureAwait(true) ?? NoErrors;
