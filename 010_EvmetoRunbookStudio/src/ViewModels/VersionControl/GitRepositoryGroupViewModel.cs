@@ -42,6 +42,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             // or when this group is disposed.
             group.Cache.Connect()
                  .Sort(DynamicData.Binding.SortExpressionComparer<GitRepository>.Descending(x => x.LastOpened))
+                 .RemoveKey()
                  .Transform(viewModelFactory.CreateGitRepositoryViewModel)
                  .ObserveOn(RxApp.MainThreadScheduler)
                  .Bind(out _repositories)
