@@ -276,14 +276,14 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         /// </summary>
         private async Task ResolveMergeConflict(GitIndexEntry indexEntry)
         {
+            var path = _teamService.ActiveRepository.Path.CombinePaths(indexEntry.Path);
             await Task.Run(() =>
             {
-                var path = _teamService.ActiveRepository.Path.CombinePaths(indexEntry.Path);
                 var text = _teamService.GetBlobContentText(indexEntry.Id);
                 _fileService.WriteAllText(path, text);
-
-                _documentManager.ReloadDocumentAsync(path, false);
             });
+
+            await _documentManager.ReloadDocumentAsync(path, false);
         }
 
         public void RefreshContextMenu(XamContextMenu contextMenu)
