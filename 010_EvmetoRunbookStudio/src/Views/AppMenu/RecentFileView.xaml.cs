@@ -108,9 +108,14 @@ namespace Evmeto.RunbookStudio.Views.AppMenu
 
 		private void XamMenuItem_OnClick(object sender, EventArgs e)
 		{
-			// Raising the button's click routes the context menu's Open through the same bound
-			// command as a normal click.
+			// Raising the button's click runs its click handlers, and its bound command is then run
+			// so the context menu's Open acts like a normal click.
 			MenuButton.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
+			var command = MenuButton.Command;
+			if (command != null && command.CanExecute(MenuButton.CommandParameter))
+			{
+				command.Execute(MenuButton.CommandParameter);
+			}
 		}
 	}
 }
