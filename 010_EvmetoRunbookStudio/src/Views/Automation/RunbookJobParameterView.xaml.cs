@@ -19,7 +19,7 @@ namespace Evmeto.RunbookStudio.Views.Automation
 
             // The cast throws InvalidCastException if anything other than a
             // RunbookJobParameterViewModel or null is assigned as the DataContext.
-            DataContextChanged += (sender, e) => DataContext = (RunbookJobParameterViewModel)e.NewValue;
+            DataContextChanged += (sender, e) => ViewModel = (RunbookJobParameterViewModel)e.NewValue;
 
             this.WhenActivated(d =>
             {
