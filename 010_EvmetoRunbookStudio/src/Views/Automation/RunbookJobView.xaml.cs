@@ -54,7 +54,7 @@ namespace Evmeto.RunbookStudio.Views.Automation
 
                 // The converter reshapes Parameters into a form XamDataGrid can use as its
                 // DataSource.
-                this.OneWayBind(ViewModel, vm => vm.Parameters, v => v.RunbookParameters.DataSource, new RunbookJobParameterConverter())
+                this.OneWayBind(ViewModel, vm => vm.Parameters, v => v.RunbookParameters.DataSource, null, new RunbookJobParameterConverter())
                     .DisposeWith(cleanUp);
 
                 // OutputTab sits over DefaultOutput in the same grid cell, so the placeholder text
