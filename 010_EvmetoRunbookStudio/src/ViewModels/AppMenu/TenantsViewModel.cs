@@ -42,6 +42,7 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
             // elsewhere.
             var tenantList = tenantService.Connect()
                 .Sort(SortExpressionComparer<Models.Tenant>.Ascending(x => x.Name))
+                .RemoveKey()
                 .Transform(x => new TenantViewModel(x))
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Bind(out _tenants)

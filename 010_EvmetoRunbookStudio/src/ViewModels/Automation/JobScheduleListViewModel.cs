@@ -45,6 +45,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             // collection feeds the UI.
             var jobSchedulesStream = jobSchedulesSource
                 .Sort(SortExpressionComparer<JobSchedule>.Ascending(x => x.ScheduleName))
+                .RemoveKey()
                 .Transform(x => new JobScheduleViewModel(parent, x, messageService))
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Bind(out _jobShedules)

@@ -62,6 +62,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             connections.TenantConnections
                 .Connect(x => x.ConnectionType == parent.ConnectionType.ConnectionTypeName)
                 .Sort(SortExpressionComparer<SmartConnection>.Ascending(x => x.Name))
+                .RemoveKey()
                 .Transform(x => x.Name)
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Bind(out _connections)
