@@ -148,7 +148,7 @@ namespace Evmeto.RunbookStudio.Common.Extensions
                 return value;
             }
 
-            if (value.Contains(Environment.NewLine))
+            if (value.Contains("\n") || value.Contains("\r"))
             {
                 return "(&{" + value + "})";
             }
