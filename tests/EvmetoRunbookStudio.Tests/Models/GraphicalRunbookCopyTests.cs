@@ -46,14 +46,18 @@ namespace EvmetoRunbookStudio.Tests.Models
         }
 
         [Fact]
-        public void CopiedActivitiesKeepTheirErrorHandlingAndParameterTags()
+        public void CopiedActivitiesKeepTheirFlagsAndParameterTags()
         {
             var code = new WorkflowScriptActivity { Name = "Code", ExceptionsToErrors = true };
             var design = new SmartDesign();
             design.Parameters.Add(new Parameter("Filter") { Tag = "Vm" });
+            design.Filters.Add(new SmartFilter("Name") { IsIgnoreCaseSupported = true });
+            var command = new CommandActivity(new CommandActivityType("Vm", "Get-Vm", new[] { new ParameterSet("ById"), new ParameterSet("All") { IsDefault = true } }));
 
             Assert.True(((WorkflowScriptActivity)code.Copy()).ExceptionsToErrors);
             Assert.Equal("Vm", new SmartDesign(design).Parameters.Single().Tag);
+            Assert.True(new SmartDesign(design).Filters.Single().IsIgnoreCaseSupported);
+            Assert.Equal("All", ((CommandActivity)command.Copy()).ActivityType.GetDefaultParameterSet().Name);
         }
 
         [Fact]

@@ -37,6 +37,31 @@ namespace EvmetoRunbookStudio.Tests.Program.Runbook
         }
 
         [Fact]
+        public void ACommandActivityTakesTheDefaultSetAndPassesASwitchFromARunbookParameter()
+        {
+            var restart = new ParameterSet("Default") { Parameters = { new Parameter("Force") { TypeName = "System.Management.Automation.SwitchParameter" } } };
+            var activity = new CommandActivity(new CommandActivityType("Vm", "Restart-Vm", new[] { new ParameterSet("ById"), restart }));
+            activity.Parameters["Force"] = new RunbookParameterDataSource("Force");
+
+            Assert.Equal("Default", activity.ParameterSet);
+            Assert.EndsWith("Restart-Vm -Force:$Force", new PowerShellCodeGenerator(null).GenerateCode(activity));
+        }
+
+        [Fact]
+        public void RemovingARunbookParameterClearsTheFiltersThatReadIt()
+        {
+            var runbook = new GraphicalRunbook { Name = "Report" };
+            runbook.AddOrUpdate(new RunbookParameter { Name = "Status" });
+            var activity = new SmartActivity(new SmartActivityType("Vmware", "Get-VM"));
+            activity.Filters.Add(new FilterValue("Status", Relations.EqualTo, new RunbookParameterDataSource("Status")));
+            runbook.AddOrUpdate(activity);
+
+            runbook.RemoveParameter(runbook.Parameters.Single());
+
+            Assert.Equal(string.Empty, ((RunbookParameterDataSource)activity.Filters.Single().DataSource).ParameterName);
+        }
+
+        [Fact]
         public void FiltersAfterAnUnknownOneAreStillChecked()
         {
             var activity = new SmartActivity(new SmartActivityType("Vmware", "Get-VM")) { ConnectionId = "vcenter" };
