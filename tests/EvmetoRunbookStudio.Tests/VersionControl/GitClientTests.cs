@@ -111,5 +111,24 @@ namespace EvmetoRunbookStudio.Tests.VersionControl
                 Assert.Contains("'upstream'", Assert.Throws<VersionControlException>(() => client.Fetch(git.Model, new GitRemote(git.Model, "upstream"))).Message);
             }
         }
+
+        [Fact]
+        public void RevertingABranchTipThatConflictsGivesNoCommit()
+        {
+            using (var git = new GitSandbox())
+            using (var client = new GitClient(null))
+            {
+                git.Commit("a.ps1", "Start-AzVM", "Add a");
+                var main = git.Repo.Head;
+                Commands.Checkout(git.Repo, git.Repo.CreateBranch("feature"));
+                git.Commit("a.ps1", "Start-AzVM -NoWait", "Do not wait");
+                Commands.Checkout(git.Repo, main);
+                git.Commit("a.ps1", "Stop-AzVM", "Stop instead");
+
+                var feature = client.ListBranches(git.Model).Single(x => x.FriendlyName == "feature");
+
+                Assert.Null(client.Revert(git.Model, Jane, feature));
+            }
+        }
     }
 }
