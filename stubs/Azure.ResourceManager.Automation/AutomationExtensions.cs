@@ -1,5 +1,5 @@
 // Stand-in for Azure.ResourceManager.Automation's AutomationExtensions: the ArmClient and
-// SubscriptionResource extension methods that 005 calls to reach automation resources.
+// SubscriptionResource extension methods that Evmeto.RunbookStudio.Cloud calls to reach automation resources.
 using System.Linq;
 using System.Threading;
 using Azure.Core;

@@ -1,6 +1,6 @@
 // Stand-in for the Azure.ResourceManager.Automation resource data types (AutomationAccountData,
 // AutomationRunbookData, the asset data types, AutomationJobData, AutomationJobScheduleData,
-// HybridRunbookWorkerGroupData): the properties 005 reads, filled in by the in-process service.
+// HybridRunbookWorkerGroupData): the properties Evmeto.RunbookStudio.Cloud reads, filled in by the in-process service.
 using System;
 using System.Collections.Generic;
 using Azure.Core;

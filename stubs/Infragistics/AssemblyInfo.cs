@@ -1,5 +1,5 @@
 // Stand-in for the Infragistics WPF controls (not served by any registry here): assembly attributes from
-// 004's AssemblyRef, and the XAML namespaces that 010's XAML maps.
+// the Infragistics project's AssemblyRef, and the XAML namespaces that RunbookStudio's XAML maps.
 using System.Reflection;
 using System.Windows.Markup;
 using Infragistics;

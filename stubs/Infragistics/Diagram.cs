@@ -1,6 +1,6 @@
 // Stand-in for the Infragistics WPF diagram (XamDiagram, Infragistics.Controls.Charts; not served by any
 // registry here): nodes and connections over plain WPF content controls, a world/viewport mapping, and the
-// events 010's graphical runbook view handles, with only the members 010 uses.
+// events RunbookStudio's graphical runbook view handles, with only the members RunbookStudio uses.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;

@@ -1,5 +1,5 @@
 // Stand-in for the Infragistics WPF dock manager (Infragistics.Windows.DockManager; not served by any registry
-// here): panes as plain WPF content controls and tab controls, with only the members 010 uses.
+// here): panes as plain WPF content controls and tab controls, with only the members RunbookStudio uses.
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;

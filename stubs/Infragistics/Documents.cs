@@ -1,6 +1,6 @@
 // Stand-in for Infragistics' text document model (Infragistics.Documents, used by XamSyntaxEditor; not served by
 // any registry here): a plain text document with snapshots, line/character locations and a TextChanged event,
-// with only the members 010 calls.
+// with only the members RunbookStudio calls.
 using System;
 using System.Collections.Generic;
 using Infragistics.Documents.Parsing;

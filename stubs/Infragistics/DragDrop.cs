@@ -1,6 +1,6 @@
 // Stand-in for the Infragistics drag-and-drop framework (Infragistics.DragDrop; not served by any registry here):
 // DragSource and DropTarget attached to elements through DragDropManager, and their event args, with only the
-// members 010 uses. Nothing here starts a drag, so the events are declared for 010 to handle, not raised.
+// members RunbookStudio uses. Nothing here starts a drag, so the events are declared for RunbookStudio to handle, not raised.
 using System;
 using System.Windows;
 

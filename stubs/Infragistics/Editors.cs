@@ -1,6 +1,6 @@
 // Stand-in for the Infragistics WPF editors (Infragistics.Controls.Editors and Infragistics.Windows.Editors; not
 // served by any registry here): value editors over WPF's TextBox/ComboBox/Slider, the syntax editor over a
-// TextBox showing a TextDocument, and the rich text editor, with only the members 010 sets or calls.
+// TextBox showing a TextDocument, and the rich text editor, with only the members RunbookStudio sets or calls.
 using System;
 using System.Collections;
 using System.Globalization;

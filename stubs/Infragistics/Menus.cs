@@ -1,6 +1,6 @@
 // Stand-in for the Infragistics WPF menus and data tree (Infragistics.Controls.Menus; not served by any
 // registry here): context menus over WPF's ContextMenu/MenuItem, attached to elements through ContextMenuService,
-// and a tree of data nodes, with only the members 010 uses.
+// and a tree of data nodes, with only the members RunbookStudio uses.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
-// Stand-in for the remaining Infragistics WPF pieces 010 uses (not served by any registry here): the data grid
+// Stand-in for the remaining Infragistics WPF pieces RunbookStudio uses (not served by any registry here): the data grid
 // (Infragistics.Windows.DataPresenter), the Outlook bar, the tab control (Infragistics.Windows.Controls) and the
-// theme location helper (Infragistics.Themes), over plain WPF controls, with only the members 010 uses.
+// theme location helper (Infragistics.Themes), over plain WPF controls, with only the members RunbookStudio uses.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -43,7 +43,7 @@ namespace Infragistics.Windows.DataPresenter
 
 namespace Infragistics.Windows.DataPresenter.Events
 {
-    // 010 imports this namespace and uses none of its types; a namespace shows in a referenced assembly only
+    // RunbookStudio imports this namespace and uses none of its types; a namespace shows in a referenced assembly only
     // through a type in it, hence this one.
     internal static class NamespaceAnchor
     {
@@ -113,7 +113,7 @@ namespace Infragistics.Themes
 
 namespace Infragistics.Collections
 {
-    // 010 imports this namespace and uses none of its types; a namespace shows in a referenced assembly only
+    // RunbookStudio imports this namespace and uses none of its types; a namespace shows in a referenced assembly only
     // through a type in it, hence this one.
     internal static class NamespaceAnchor
     {

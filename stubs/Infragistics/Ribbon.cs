@@ -1,5 +1,5 @@
 // Stand-in for the Infragistics WPF ribbon (Infragistics.Windows.Ribbon; not served by any registry here): plain
-// WPF windows, menus, buttons and combo boxes with only the members 010's ShellView sets or calls.
+// WPF windows, menus, buttons and combo boxes with only the members RunbookStudio's ShellView sets or calls.
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -1,6 +1,6 @@
 // Stand-in for Infragistics' rich text document model (Infragistics.Documents.RichText, shown by
 // XamRichTextEditor; not served by any registry here): a tree of paragraph and run nodes with character
-// settings, with only the members 010 calls.
+// settings, with only the members RunbookStudio calls.
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -11,7 +11,7 @@ using System.Windows.Media;
 
 namespace Infragistics.Documents.RichText
 {
-    /// <summary>010's code names the point unit both ways.</summary>
+    /// <summary>RunbookStudio's code names the point unit both ways.</summary>
     public enum ExtentUnitType
     {
         Points,

@@ -1,5 +1,5 @@
 // Stand-in for ReactiveUI's WPF event observables (element.Events()), which no registry here serves: the events
-// that 010's views observe.
+// that RunbookStudio's views observe.
 using System.Windows;
 
 namespace ReactiveUI

@@ -1,6 +1,6 @@
 // Stand-in for ReactiveUI.Wpf's platform registrations (not served by any registry here). ReactiveUI looks up
 // ReactiveUI.Wpf.Registrations by name when it initializes and lets it register what WPF needs: view activation
-// for FrameworkElement (WhenActivated in 010's views), the observation of dependency properties (the views' Bind
+// for FrameworkElement (WhenActivated in RunbookStudio's views), the observation of dependency properties (the views' Bind
 // and WhenAnyValue), the item views of bound lists and the dispatcher as the main thread scheduler.
 using System;
 using System.Reactive.Concurrency;

@@ -11,7 +11,7 @@ using Xunit;
 namespace RunbookStudioUtil.Tests
 {
     /// <summary>
-    /// Runs the utility's verbs through Program.Main and reads their output as 008 does. One class,
+    /// Runs the utility's verbs through Program.Main and reads their output as Evmeto.RunbookStudio.Services does. One class,
     /// so the tests never share the redirected console at the same time.
     /// </summary>
     public class UtilityCommandTests

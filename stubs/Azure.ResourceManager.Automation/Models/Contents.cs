@@ -1,4 +1,4 @@
-// Stand-in for the Azure.ResourceManager.Automation.Models request bodies that 005 builds: the
+// Stand-in for the Azure.ResourceManager.Automation.Models request bodies that Evmeto.RunbookStudio.Cloud builds: the
 // CreateOrUpdateContent and Patch types of each automation resource, and the job and test job contents.
 using System;
 using System.Collections.Generic;

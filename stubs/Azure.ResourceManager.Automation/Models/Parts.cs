@@ -1,4 +1,4 @@
-// Stand-in for the Azure.ResourceManager.Automation.Models parts that 005 reads or builds: advanced
+// Stand-in for the Azure.ResourceManager.Automation.Models parts that Evmeto.RunbookStudio.Cloud reads or builds: advanced
 // schedules, association properties, connection field and runbook parameter definitions, runbook drafts,
 // job streams and runbook test jobs.
 using System;
