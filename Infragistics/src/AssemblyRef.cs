@@ -7,7 +7,7 @@ namespace Infragistics
 	/// </summary>
 	internal class AssemblyRef
 	{
-		internal const string AssemblyName = "LordeDex.DragDrop.v21.2";
+		internal const string AssemblyName = "Infragistics.DragDrop.v21.2";
 		internal const string AssemblyProduct = "Infragistics Ultimate";
 		internal const string AssemblyDescriptionBase = "DragDrop Library for WPF";
     }
