@@ -105,7 +105,7 @@ namespace Evmeto.Azure.GraphRunbook.Model
             if (activity == null)
                 throw new ArgumentNullException(nameof(activity));
 
-            // Entity Ids must be unique among activities. Links and GetActityNameByEntityId depend
+            // Entity Ids must be unique among activities. Links and GetActivityNameByEntityId depend
             // on that, because they look activities up by Id alone.
             if (this.IsActivityEntityIdPresent(activity.EntityId))
                 throw new InvalidOperationException(
@@ -170,9 +170,9 @@ namespace Evmeto.Azure.GraphRunbook.Model
                 throw new InvalidOperationException(
                     string.Format(
                         Resources.LinkBetweenActivitiesAlreadyExists,
-                        this.GetActityNameByEntityId(link.SourceActivityEntityId),
+                        this.GetActivityNameByEntityId(link.SourceActivityEntityId),
                         link.SourceActivityEntityId,
-                        this.GetActityNameByEntityId(link.DestinationActivityEntityId),
+                        this.GetActivityNameByEntityId(link.DestinationActivityEntityId),
                         link.DestinationActivityEntityId));
 
             this.links.Add(link);
@@ -210,13 +210,12 @@ namespace Evmeto.Azure.GraphRunbook.Model
             return parameter;
         }
 
-        private ActivityName GetActityNameByEntityId(string activityEntityId)
+        private ActivityName GetActivityNameByEntityId(string activityEntityId)
         {
             // Single throws if no activity or more than one activity carries this Id. AddLink
             // calls this only after both Ids were found, and AddActivity rejects duplicate Ids, so
             // exactly one match is expected here.
-            var sourceActivityIdActivityReference = System.Linq.Enumerable.Single(Activities, a => a.EntityId == activityEntityId);
-            return sourceActivityIdActivityReference.Name;
+            return System.Linq.Enumerable.Single(Activities, a => a.EntityId == activityEntityId).Name;
         }
 
         private bool IsActivityEntityIdPresent(string activityEntityId)

@@ -51,19 +51,19 @@ namespace Evmeto.RunbookStudio.Models
         /// <summary>
         /// Returns true if this activity is sequence connected from the given activity
         /// </summary>
-        public bool HasSequenceFrom(Activity ancestors)
+        public bool HasSequenceFrom(Activity ancestor)
         {
             // Returns false when the activity is not attached to a runbook.
-            return Runbook?.HasSequenceFrom(ancestors, this) ?? false;
+            return Runbook?.HasSequenceFrom(ancestor, this) ?? false;
         }
 
         /// <summary>
         /// Returns true if this activity is pipeline connected from the given activity
         /// </summary>
-        public bool HasPipelineFrom(Activity ancestors)
+        public bool HasPipelineFrom(Activity ancestor)
         {
             // Returns false when the activity is not attached to a runbook.
-            return Runbook?.HasPiplelineFrom(ancestors, this) ?? false;
+            return Runbook?.HasPipelineFrom(ancestor, this) ?? false;
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace Evmeto.RunbookStudio.Models
         /// <summary>
         /// Checks if the object is available to be used by runbooks - normal state, or pending sync
         /// </summary>
-        public static bool IsAvailble(this CloudResource resource)
+        public static bool IsAvailable(this CloudResource resource)
         {
             EnsureArg.IsNotNull(resource, nameof(resource));
 

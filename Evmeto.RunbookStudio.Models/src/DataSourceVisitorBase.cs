@@ -20,7 +20,7 @@ namespace Evmeto.RunbookStudio.Models
         public virtual void Visit(PowerShellExpressionDataSource dataSource) { }
         public virtual void Visit(VariableAssetDataSource dataSource) { }
         public virtual void Visit(NullDataSource dataSource) { }
-        public virtual void Visit(RetryDataDataSource dataDataSource) { }
+        public virtual void Visit(RetryDataDataSource dataSource) { }
     }
 
     /// <summary>
@@ -48,6 +48,6 @@ namespace Evmeto.RunbookStudio.Models
         /// Overrides must keep the argument type exact, because overload resolution happens at
         /// compile time.
         /// </summary>
-        public virtual T Visit(RetryDataDataSource dataDataSource) { return default(T); }
+        public virtual T Visit(RetryDataDataSource dataSource) { return default(T); }
     }
 }

@@ -182,8 +182,6 @@ namespace Evmeto.RunbookStudio.Models
             EnsureThat.Ensure.Any.IsNotNull(ancestor);
             EnsureThat.Ensure.Any.IsNotNull(descendant);
 
-            var diffActivity = Activity.IdComparer;
-
             var paths = new Queue<RunbookPath>();
             var path = new RunbookPath(this);
 
@@ -195,7 +193,7 @@ namespace Evmeto.RunbookStudio.Models
                 path = paths.Dequeue();
 
                 var next = path.Last;
-                if (diffActivity.Equals(next, descendant))
+                if (Activity.IdComparer.Equals(next, descendant))
                 {
                     yield return path;
                 }
@@ -420,7 +418,7 @@ namespace Evmeto.RunbookStudio.Models
             return Links.Where(link => link.ChildActivity?.Equals(activity.Id, StringComparison.OrdinalIgnoreCase) == true).Any(link => link.LinkStreamType == LinkStreamType.Error);
         }
 
-        public bool HasPiplelineFrom(Activity ancestor, Activity descendant)
+        public bool HasPipelineFrom(Activity ancestor, Activity descendant)
         {
             return FindAllPaths(ancestor, descendant).Any(x => x.IsPipeline);
         }
@@ -531,10 +529,10 @@ namespace Evmeto.RunbookStudio.Models
             {
                 foreach (var ds in activity.Parameters)
                 {
-                    if (ds.Value is RunbookParameterDataSource runbookParamaterDataSource &&
-                        runbookParamaterDataSource.ParameterName.Equals(oldName, StringComparison.CurrentCulture))
+                    if (ds.Value is RunbookParameterDataSource runbookParameterDataSource &&
+                        runbookParameterDataSource.ParameterName.Equals(oldName, StringComparison.CurrentCulture))
                     {
-                        runbookParamaterDataSource.ParameterName = newName;
+                        runbookParameterDataSource.ParameterName = newName;
                     }
                 }
 
@@ -542,10 +540,10 @@ namespace Evmeto.RunbookStudio.Models
                 {
                     foreach (var filter in smartActivity.Filters)
                     {
-                        if (filter.DataSource is RunbookParameterDataSource runbookParamaterDataSource &&
-                            runbookParamaterDataSource.ParameterName.Equals(oldName, StringComparison.CurrentCulture))
+                        if (filter.DataSource is RunbookParameterDataSource runbookParameterDataSource &&
+                            runbookParameterDataSource.ParameterName.Equals(oldName, StringComparison.CurrentCulture))
                         {
-                            runbookParamaterDataSource.ParameterName = newName;
+                            runbookParameterDataSource.ParameterName = newName;
                         }
                     }
                 }
@@ -563,12 +561,11 @@ namespace Evmeto.RunbookStudio.Models
                 {
                     foreach (var parameter in pActivity.Parameters.ToList())
                     {
-                        var ds = parameter.Value;
-                        if (ds is RunbookParameterDataSource runbookParamaterDataSource)
+                        if (parameter.Value is RunbookParameterDataSource runbookParameterDataSource)
                         {
-                            if (!Parameters.Any(x => x.Name.EqualsIgnoreCase(runbookParamaterDataSource.ParameterName)))
+                            if (!Parameters.Any(x => x.Name.EqualsIgnoreCase(runbookParameterDataSource.ParameterName)))
                             {
-                                runbookParamaterDataSource.ParameterName = string.Empty;
+                                runbookParameterDataSource.ParameterName = string.Empty;
                             }
                         }
                     }
@@ -596,8 +593,7 @@ namespace Evmeto.RunbookStudio.Models
                 {
                     foreach (var parameter in pActivity.Parameters.ToList())
                     {
-                        var ds = parameter.Value;
-                        if (ds is ActivityOutputDataSource activityOutputDataSource)
+                        if (parameter.Value is ActivityOutputDataSource activityOutputDataSource)
                         {
                             if (activityOutputDataSource.ActivityName.EqualsIgnoreCase(oldName))
                             {
@@ -622,8 +618,7 @@ namespace Evmeto.RunbookStudio.Models
                 {
                     foreach (var parameter in pActivity.Parameters.ToList())
                     {
-                        var ds = parameter.Value;
-                        if (ds is ActivityOutputDataSource activityOutputDataSource)
+                        if (parameter.Value is ActivityOutputDataSource activityOutputDataSource)
                         {
                             var ancestors = FindAncestors(pActivity).ToList();
                             if (!ancestors.Any(x => x.Name.EqualsIgnoreCase(activityOutputDataSource.ActivityName)))

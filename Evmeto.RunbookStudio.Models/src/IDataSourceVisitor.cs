@@ -17,7 +17,7 @@ namespace Evmeto.RunbookStudio.Models
         void Visit(PowerShellExpressionDataSource dataSource);
         void Visit(VariableAssetDataSource dataSource);
         void Visit(NullDataSource dataSource);
-        void Visit(RetryDataDataSource dataDataSource);
+        void Visit(RetryDataDataSource dataSource);
     }
 
     /// <summary>

@@ -38,7 +38,7 @@ namespace Evmeto.RunbookStudio.Models
         void AddOrUpdate(RunbookOutput value);
         void AddOrUpdate(RunbookParameter parameter);
         /// <summary>
-        /// The ancestor comes first and the descendant second, the same order as HasPiplelineFrom
+        /// The ancestor comes first and the descendant second, the same order as HasPipelineFrom
         /// and HasSequenceFrom.
         /// </summary>
         IEnumerable<RunbookPath> FindAllPaths(Activity ancestor, Activity descendant);
@@ -71,7 +71,7 @@ namespace Evmeto.RunbookStudio.Models
         /// <summary>
         /// These two checks match the two LinkType values, Pipeline and Sequence.
         /// </summary>
-        bool HasPiplelineFrom(Activity ancestor, Activity descendant);
+        bool HasPipelineFrom(Activity ancestor, Activity descendant);
         bool IsRootActivity(Activity activity);
         bool HasSequenceFrom(Activity ancestor, Activity descendant);
         bool IsValidLink(ActivityLink link);

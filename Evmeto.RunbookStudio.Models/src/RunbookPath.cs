@@ -97,8 +97,7 @@ namespace Evmeto.RunbookStudio.Models
 
       // Whatever GetLink returns is stored as it is, which keeps link i as the link between
       // activity i and activity i+1.
-      var link = _runbook.GetLink(lastActivity, activity);
-      _links.Add(link);
+      _links.Add(_runbook.GetLink(lastActivity, activity));
     }
 
     /// <summary>

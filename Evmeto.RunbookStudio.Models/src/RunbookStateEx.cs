@@ -17,7 +17,7 @@ namespace Evmeto.RunbookStudio.Models
         /// <summary>
         /// Checks if a runbook in the state has a published version.
         /// </summary>
-        public static bool IsPublishedVersionAvailble(this RunbookState value)
+        public static bool IsPublishedVersionAvailable(this RunbookState value)
         {
             return value == RunbookState.Published || value == RunbookState.Edit;
         }

@@ -40,7 +40,6 @@ namespace Evmeto.RunbookStudio.Models
       ActivityType = Ensure.Any.IsNotNull(activityType, nameof(activityType));
       // By default the activity takes the command name as its canvas name.
       Name = activityType.CommandName;
-      ActivityType = activityType;
     }
 
     /// <summary>

@@ -20,8 +20,7 @@ namespace Evmeto.RunbookStudio.Utility
 		/// <returns>Console commands.</returns>
 		public static IEnumerable<ConsoleCommand> GetCommands()
 		{
-			var commands = ConsoleCommandDispatcher.FindCommandsInSameAssemblyAs(typeof(Program));
-			return commands;
+			return ConsoleCommandDispatcher.FindCommandsInSameAssemblyAs(typeof(Program));
 		}
 	}
 }

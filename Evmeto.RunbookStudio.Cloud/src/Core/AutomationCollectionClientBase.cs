@@ -225,7 +225,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             // first case builds a fresh copy before merging.
             localCopy ??= CreateLocalCopy(cloudCopy.Name);
 
-            return (TLocalType) ((CloudResource) localCopy).MergeWithDataFromAzure(cloudCopy);
+            return (TLocalType) localCopy.MergeWithDataFromAzure(cloudCopy);
         }
 
         protected T GetLocalCopy<T>(Guid id) where T : CloudResource

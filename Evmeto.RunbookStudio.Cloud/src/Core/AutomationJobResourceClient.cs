@@ -48,9 +48,9 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             var result = new List<RunbookJobStream>();
             try
             {
-                await foreach (var job in _resource.GetJobStreamsAsync(filter).ConfigureAwait(false))
+                await foreach (var jobStream in _resource.GetJobStreamsAsync(filter).ConfigureAwait(false))
                 {
-                    result.Add(job.ConvertToLocalCopy());
+                    result.Add(jobStream.ConvertToLocalCopy());
                 }
             }
             catch (Exception ex)

@@ -97,12 +97,12 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             var draftContentStream = source.Draft.Content.Value.GenerateStream();
             await resource.ReplaceContentRunbookDraftAsync(Azure.WaitUntil.Completed, draftContentStream).ConfigureAwait(false);
 
-            var hasData = Ensure.Any.HasData(resource);
-            var result = source.MergeWithDataFromAzure(hasData);
+            var data = Ensure.Any.HasData(resource);
+            var result = source.MergeWithDataFromAzure(data);
 
             // The create response may carry no draft, in which case it is requested separately
             // before merging into the result's draft.
-            var resourceDraft = hasData.Draft ?? (AutomationRunbookDraft)await resource.GetRunbookDraftAsync().ConfigureAwait(false);
+            var resourceDraft = data.Draft ?? (AutomationRunbookDraft)await resource.GetRunbookDraftAsync().ConfigureAwait(false);
             result.Draft.MergeWithDataFromAzure(resourceDraft);
 
             return result;
@@ -169,8 +169,8 @@ namespace Evmeto.RunbookStudio.Cloud.Core
 
         private static async Task<RunbookDraft> GetRunbookDraft(AutomationRunbookResource resource)
         {
-            var res = (AutomationRunbookDraft)await resource.GetRunbookDraftAsync().ConfigureAwait(false);
-            return new RunbookDraft().MergeWithDataFromAzure(res);
+            var draft = (AutomationRunbookDraft)await resource.GetRunbookDraftAsync().ConfigureAwait(false);
+            return new RunbookDraft().MergeWithDataFromAzure(draft);
         }
 
         /// <summary>
@@ -183,16 +183,16 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             var data = Ensure.Any.HasData(resource);
             var name = data.Name;
 
-            if (!TryGetLocalCopy(data.Name, out var cloudCopy) ||
-                IsModified(cloudCopy, data))
+            if (!TryGetLocalCopy(data.Name, out var localCopy) ||
+                IsModified(localCopy, data))
             {
                 var response = await _collection.GetAsync(data.Name).ConfigureAwait(false);
                 resource = response.Value;
                 data = Ensure.Any.HasData(resource);
 
-                cloudCopy = cloudCopy ?? CreateLocalCopy(name);
+                localCopy = localCopy ?? CreateLocalCopy(name);
 
-                cloudCopy = cloudCopy.MergeWithDataFromAzure(data);
+                localCopy = localCopy.MergeWithDataFromAzure(data);
 
                 // Published content is read only for published runbooks; an unpublished runbook
                 // keeps whatever Content the merged copy already had.
@@ -200,7 +200,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
                 {
                     string content = await resource.GetContentAsync().ConfigureAwait(false);
 
-                    cloudCopy.Content = content;
+                    localCopy.Content = content;
                 }
             }
 
@@ -208,29 +208,29 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             // call is made.
             if (!data.HasDraft())
             {
-                return cloudCopy;
+                return localCopy;
             }
 
             // The listed data may omit the draft, so it is fetched separately when absent. Draft
             // content is downloaded only when the cloud modified time differs from the local
             // draft's, and the copy is then marked Modified.
-            var dataValue = data.Draft?.ToOnPrem() ?? await GetRunbookDraft(resource);
-            var localDraftCreatedTime = cloudCopy.Draft.CloudModifiedTime;
-            var azureDraftCreatedTime = dataValue.CloudModifiedTime;
+            var cloudDraft = data.Draft?.ToOnPrem() ?? await GetRunbookDraft(resource);
+            var localDraftModifiedTime = localCopy.Draft.CloudModifiedTime;
+            var azureDraftModifiedTime = cloudDraft.CloudModifiedTime;
 
-            if (localDraftCreatedTime == azureDraftCreatedTime)
+            if (localDraftModifiedTime == azureDraftModifiedTime)
             {
-                return cloudCopy;
+                return localCopy;
             }
 
-            string content_1 = await resource.GetContentRunbookDraftAsync().ConfigureAwait(false);
-            dataValue.Content = content_1;
+            string draftContent = await resource.GetContentRunbookDraftAsync().ConfigureAwait(false);
+            cloudDraft.Content = draftContent;
 
-            cloudCopy.Draft = dataValue;
+            localCopy.Draft = cloudDraft;
 
-            cloudCopy.SyncStatus = SyncStatus.ModifiedInCloud;
+            localCopy.SyncStatus = SyncStatus.ModifiedInCloud;
 
-            return cloudCopy;
+            return localCopy;
         }
     }
 }

@@ -113,8 +113,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
                 // read and surfaces as one wrapped error.
                 await foreach (AutomationJobStream item in _resource.GetTestJobStreamsAsync(filter).ConfigureAwait(false))
                 {
-                    RunbookJobStream jobstream = item.ConvertToLocalCopy();
-                    result.Add(jobstream);
+                    result.Add(item.ConvertToLocalCopy());
                 }
             }
             catch (Exception ex)
@@ -161,8 +160,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
 
                 Response<Azure.ResourceManager.Automation.Models.RunbookTestJob>? cloudTestJob = 
                     await _resource.CreateTestJobAsync(content).ConfigureAwait(false);
-                RunbookTestJob localJob = cloudTestJob.Value.ConvertToLocalCopy();
-                return localJob;
+                return cloudTestJob.Value.ConvertToLocalCopy();
             }
             catch (Exception ex)
             {

@@ -81,9 +81,9 @@ namespace Evmeto.RunbookStudio.Cloud.Core
         protected override async Task<ScheduleAsset> UpdateCore(ScheduleAsset source)
         {
             // Reads the current resource so the patch can be applied to it.
-            var runbook = await _collection.GetAsync(source.Name).ConfigureAwait(false);
+            var schedule = await _collection.GetAsync(source.Name).ConfigureAwait(false);
             var updateContent = source.GetPatch();
-            var response = await runbook.Value.UpdateAsync(updateContent).ConfigureAwait(false);
+            var response = await schedule.Value.UpdateAsync(updateContent).ConfigureAwait(false);
 
             return source.MergeWithDataFromAzure(Ensure.Any.HasData(response.Value));
         }

@@ -56,9 +56,9 @@ namespace Evmeto.RunbookStudio.Cloud.Core
 
         protected override async Task<VariableAsset> GetCore(string name)
         {
-            AutomationVariableResource response = (await _collection.GetAsync(name).ConfigureAwait(false)).Value;
+            AutomationVariableResource variable = (await _collection.GetAsync(name).ConfigureAwait(false)).Value;
             // HasData rejects a response with no data before Data is read.
-            return MergeWithDataFromAzure(Ensure.Any.HasData(response).Data);
+            return MergeWithDataFromAzure(Ensure.Any.HasData(variable).Data);
         }
 
         protected override async Task<IList<VariableAsset>> ListCore()

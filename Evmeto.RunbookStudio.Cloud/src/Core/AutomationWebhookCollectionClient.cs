@@ -57,11 +57,9 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             {
                 // E.g. a read at 10:07:40 rounds to about 10:08 and yields about 10:18 the same
                 // day.
-                DateTimeOffset expiry = DateTimeOffset.UtcNow
+                return DateTimeOffset.UtcNow
                     .ToNearestMinute()
                     .AddMinutes(10);
-
-                return expiry;
             }
         }
         

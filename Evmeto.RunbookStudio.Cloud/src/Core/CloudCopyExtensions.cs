@@ -139,14 +139,13 @@ namespace Evmeto.RunbookStudio.Cloud.Core
 
             // A stream without a type is treated as output, the same fallback used for unknown
             // types below.
-            var destination = new RunbookJobStream(source.JobStreamId)
+            return new RunbookJobStream(source.JobStreamId)
             {
                 StreamText = source.StreamText,
                 StreamType = source.StreamType?.ConvertToLocalCopy() ?? JobStreamType.Output,
                 Summary = source.Summary,
                 CreateTime = source.Time
             };
-            return destination;
         }
 
         /// <summary>
@@ -187,7 +186,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             // Account, resource group and subscription come from the resource identifier; an empty
             // name or a subscription that is not a GUID throws. A missing creation time becomes
             // the current local time, and a missing or unknown status becomes New.
-            var destination = new RunbookJob(jobId)
+            return new RunbookJob(jobId)
             {
                 AutomationAccountName = Ensure.That(source.Id.Parent?.Name).IsNotNullOrEmpty().Value,
                 ResourceGroupName = Ensure.That(source.Id.ResourceGroupName).IsNotNullOrEmpty().Value,
@@ -205,7 +204,6 @@ namespace Evmeto.RunbookStudio.Cloud.Core
                 StatusDetails = source.StatusDetails,
                 RunOn = source.RunOn
             };
-            return destination;
         }
 
         /// <summary>
@@ -216,7 +214,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             // Here the status arrives as text, so an unparsable or missing value becomes New
             // instead of throwing. Unlike the other conversions, the argument is not checked for
             // null.
-            var destination = new RunbookTestJob
+            return new RunbookTestJob
             {
                 CreateTime = runbookTestJob.CreatedOn?.ToUniversalTimeWithoutMilliseconds(),
                 LastModifiedTime = runbookTestJob.LastModifiedOn?.ToUniversalTimeWithoutMilliseconds(),
@@ -227,7 +225,6 @@ namespace Evmeto.RunbookStudio.Cloud.Core
                 StatusDetails = runbookTestJob.StatusDetails,
                 Exception = runbookTestJob.Exception
             };
-            return destination;
         }
 
         /// <summary>

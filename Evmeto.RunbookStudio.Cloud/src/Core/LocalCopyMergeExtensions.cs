@@ -88,12 +88,11 @@ namespace Evmeto.RunbookStudio.Cloud.Core
             source.CloudCreationTime = other.CreatedOn?.ToUniversalTimeWithoutMilliseconds();
             source.CloudModifiedTime = other.LastModifiedOn?.ToUniversalTimeWithoutMilliseconds();
 
-            var otherId = other.Id;
             // The subscription id must parse as a GUID, so a malformed id throws before the
             // remaining properties are set; the time fields above are already updated by then.
             source.ParentId = Ensure.String.IsGuid(other.Id.SubscriptionId);
             source.Location = other.Location;
-            source.ResourceGroupName = otherId.ResourceGroupName;
+            source.ResourceGroupName = other.Id.ResourceGroupName;
             source.SyncStatus = SyncStatus.Synchronized;
 
             return source;

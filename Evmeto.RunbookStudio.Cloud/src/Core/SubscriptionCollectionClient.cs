@@ -117,12 +117,12 @@ namespace Evmeto.RunbookStudio.Cloud.Core
                 await foreach (var subscription in _subscriptions.GetAllAsync().ConfigureAwait(false))
                 {
                     var data = subscription.Data;
-                    var subscriptionWithPath = MergeWithOnPrem(data);
+                    var merged = MergeWithOnPrem(data);
                     // Subscriptions whose merged copy reports itself deleted are left out of the
                     // result.
-                    if (!subscriptionWithPath.IsDeleted())
+                    if (!merged.IsDeleted())
                     {
-                        result.Add(subscriptionWithPath);
+                        result.Add(merged);
                     }
                 }
             }

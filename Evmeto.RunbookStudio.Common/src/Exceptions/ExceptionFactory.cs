@@ -49,11 +49,11 @@ namespace Evmeto.RunbookStudio.Common.Exceptions
 
         public static Exception ConnectionTypeNotFoundException(string name)
         {
-            string exception =
+            string message =
                 $"The connection type {name} could not be found. Please verify that the integration module has been installed correctly.";
             // This is a plain InvalidOperationException, so handlers that catch only
             // RunbookStudioException do not see it.
-            return new InvalidOperationException(exception);
+            return new InvalidOperationException(message);
         }
 
         public static Exception RunbookFileNotFoundException(string filePath)

@@ -86,7 +86,8 @@ namespace Evmeto.RunbookStudio.Common.Extensions
                 return Enum.Parse(type, name, true);
             }
 
-            // The target's converter is asked first, then the value's, as in IsSaveToConverTo.
+            // The target's converter is asked first, then the value's; IsSafeToConvertTo asks them
+            // the other way round.
             TypeConverter targetConverter = TypeDescriptor.GetConverter(type);
             if (targetConverter.CanConvertFrom(value.GetType()))
             {

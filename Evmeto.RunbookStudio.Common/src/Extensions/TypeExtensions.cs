@@ -197,16 +197,12 @@ namespace Evmeto.RunbookStudio.Common.Extensions
 
             if (type == typeof (DateTime))
             {
-                DateTime now = DateTime.UtcNow;
-                now = now.TrimMilliseconds();
-                return now;
+                return DateTime.UtcNow.TrimMilliseconds();
             }
 
             if (type == typeof (DateTimeOffset))
             {
-                DateTimeOffset now = DateTimeOffset.UtcNow;
-                now = now.TrimMilliseconds();
-                return now;
+                return DateTimeOffset.UtcNow.TrimMilliseconds();
             }
 
             // For Nullable<T> Activator.CreateInstance returns null, so nullable types also get
@@ -247,7 +243,7 @@ namespace Evmeto.RunbookStudio.Common.Extensions
         /// Null fits only reference types. Nullable&lt;T&gt; is a value type, so null to int?
         /// returns false. Otherwise the value's converter is asked first, then the destination's.
         /// </summary>
-        public static bool IsSaveToConverTo(this object value, Type destinationType)
+        public static bool IsSafeToConvertTo(this object value, Type destinationType)
         {
             Ensure.Any.IsNotNull(destinationType, nameof(destinationType));
 
@@ -256,14 +252,14 @@ namespace Evmeto.RunbookStudio.Common.Extensions
                 return !destinationType.IsValueType;
             }
 
-            TypeConverter targetTypeConverter = TypeDescriptor.GetConverter(value);
-            if (targetTypeConverter.CanConvertTo(destinationType))
+            TypeConverter valueConverter = TypeDescriptor.GetConverter(value);
+            if (valueConverter.CanConvertTo(destinationType))
             {
                 return true;
             }
 
-            TypeConverter sourceTypeConvertor = TypeDescriptor.GetConverter(destinationType);
-            if (sourceTypeConvertor.CanConvertFrom(value.GetType()))
+            TypeConverter destinationConverter = TypeDescriptor.GetConverter(destinationType);
+            if (destinationConverter.CanConvertFrom(value.GetType()))
             {
                 return true;
             }

@@ -572,8 +572,7 @@ namespace Evmeto.RunbookStudio.Services.Core
 		/// </summary>
 		private static Func<Subscription, bool> CreateSubscriptionFilter(Tenant tenant)
 		{
-			Func<Subscription, bool> filter = subscription => tenant != null && subscription.ManagedBy.Contains(tenant.Name);
-			return filter;
+			return subscription => tenant != null && subscription.ManagedBy.Contains(tenant.Name);
 		}
 
 		private IAutomationCollectionClient GetResourceCollection(AutomationAccount automationAccount, Type type)
@@ -614,8 +613,8 @@ namespace Evmeto.RunbookStudio.Services.Core
 				return;
 			}
 
-			var tenantAutomationAccounts = _cloudResourceStore.FindChildren<AutomationAccount>(ActiveSubscription.Id);
-			var owningAccounts = tenantAutomationAccounts.Where(x => x.IsOwnedBy(ActiveSubscription) && !x.IsExcludedFromSynchronization);
+			var subscriptionAccounts = _cloudResourceStore.FindChildren<AutomationAccount>(ActiveSubscription.Id);
+			var owningAccounts = subscriptionAccounts.Where(x => x.IsOwnedBy(ActiveSubscription) && !x.IsExcludedFromSynchronization);
 			var first = owningAccounts.OrderByName().FirstOrDefault();
 
 			if (first is null)

@@ -198,9 +198,9 @@ namespace Evmeto.RunbookStudio.Services.Core
                     // closed with CloseEntry before the stream is disposed.
                     zipStream.PutNextEntry(zipEntry);
 
-                    using (var streamReader = new MemoryStream(data))
+                    using (var dataStream = new MemoryStream(data))
                     {
-                        StreamUtils.Copy(streamReader, zipStream, new byte[4096]);
+                        StreamUtils.Copy(dataStream, zipStream, new byte[4096]);
                         zipStream.CloseEntry();
                     }
                 }
@@ -215,9 +215,9 @@ namespace Evmeto.RunbookStudio.Services.Core
         {
             // A random name under the temp folder is used. The folder is created here and is not
             // removed by this service.
-            var tempFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(tempFile);
-            return tempFile;
+            var tempDirectory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(tempDirectory);
+            return tempDirectory;
         }
 
         public string CreateTempFile()
@@ -589,13 +589,13 @@ namespace Evmeto.RunbookStudio.Services.Core
         {
             // GetContentStream returns null when the resource is not found, and this is reported
             // as empty text.
-            var filename = Application.GetContentStream(uri);
-            if (filename == null)
+            var resourceInfo = Application.GetContentStream(uri);
+            if (resourceInfo == null)
             {
                 return string.Empty;
             }
 
-            using (var reader = new StreamReader(filename.Stream))
+            using (var reader = new StreamReader(resourceInfo.Stream))
             {
                 return await reader.ReadToEndAsync();
             }

@@ -109,7 +109,7 @@ namespace Evmeto.RunbookStudio.Services.Core
         {
             // The helper tool runs before the edit begins, so a failure from it leaves the
             // existing cache untouched.
-            IList<PowerShellModule> modules = ListPowerShellModulesAsync();
+            IList<PowerShellModule> modules = ListPowerShellModules();
             _modules.Edit(updater =>
             {
                 // The connection types are cleared inside the same edit, so they are rebuilt
@@ -147,7 +147,7 @@ namespace Evmeto.RunbookStudio.Services.Core
             });
         }
 
-        private static IList<PowerShellModule> ListPowerShellModulesAsync()
+        private static IList<PowerShellModule> ListPowerShellModules()
         {
             return
                 InvokeRunbookUtility("Get-Modules")
@@ -269,17 +269,17 @@ namespace Evmeto.RunbookStudio.Services.Core
             process.Start();
             // Standard output is read to the end before waiting, so a full pipe buffer cannot
             // block the child process while we wait on it.
-            var sOut = process.StandardOutput.ReadToEnd();
+            var output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
 
             // Only an exit code of -1 counts as failure, and the message is whatever the tool
             // wrote to standard output.
             if (process.ExitCode == -1)
             {
-                throw new InvalidOperationException(sOut);
+                throw new InvalidOperationException(output);
             }
 
-            return sOut;
+            return output;
         }
 
         public void Dispose()

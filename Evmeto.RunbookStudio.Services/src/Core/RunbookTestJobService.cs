@@ -318,11 +318,11 @@ namespace Evmeto.RunbookStudio.Services.Core
             var statusString = Status.GetDescription();
             // The number of dots grows with each poll where the status is unchanged, e.g. the
             // third such poll shows the status text followed by four dots.
-            var sb = new string('.', _refreshCount);
+            var dots = new string('.', _refreshCount);
             var stream = new RunbookJobStream(Guid.NewGuid().ToString("P"))
             {
                 StreamType = JobStreamType.Information,
-                StreamText = $@"{statusString}{sb}." + Environment.NewLine + "Streams will display when the test completes.",
+                StreamText = $@"{statusString}{dots}." + Environment.NewLine + "Streams will display when the test completes.",
                 CreateTime = DateTimeOffset.UtcNow
             };
 

@@ -55,8 +55,8 @@ namespace Evmeto.RunbookStudio.Services.Core
                 // below undo Export in reverse order.
                 var archiveContents = _fileService.ExtractArchiveWithPassword(filePath, EntryName, password);
                 var serializedContent = Encoding.UTF8.GetString(archiveContents);
-                var unomcriptedContent = serializedContent.FromBase64String();
-                return JsonConvert.DeserializeObject<SmartConnectionExport>(unomcriptedContent, SerializerSettings);
+                var json = serializedContent.FromBase64String();
+                return JsonConvert.DeserializeObject<SmartConnectionExport>(json, SerializerSettings);
             }
             catch (Exception ex)
             {

@@ -163,19 +163,19 @@ namespace Evmeto.RunbookStudio.Services.Core
             Ensure.Any.IsNotNull(filePath, nameof(filePath));
 
             var settings = new JsonSerializerSettings { Formatting = Formatting.Indented };
-            var tenants = _cache.Items.SerializeObject(settings);
-            _fileService.WriteAllText(filePath, tenants);
+            var tenantsJson = _cache.Items.SerializeObject(settings);
+            _fileService.WriteAllText(filePath, tenantsJson);
         }
 
         public void LoadFromFile(string filePath, bool overwrite)
         {
             Ensure.Any.IsNotNull(filePath, nameof(filePath));
 
-            var tenants = _fileService.ReadAllText(filePath);
+            var tenantsJson = _fileService.ReadAllText(filePath);
             // The current selection is captured up front, because AddOrUpdate may replace the
             // cached instance behind ActiveTenant.
             var selectedTenant = ActiveTenant;
-            foreach (Tenant tenant in tenants.DeserializeObject<List<Tenant>>())
+            foreach (Tenant tenant in tenantsJson.DeserializeObject<List<Tenant>>())
             {
                 var existingTenant = FindByName(tenant.Name);
                 if (existingTenant != null)

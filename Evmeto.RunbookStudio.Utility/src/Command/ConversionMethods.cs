@@ -30,7 +30,7 @@ namespace Evmeto.RunbookStudio.Utility.Command
 
             // Module fields stay null when the command has no module. Output types whose Type is
             // null are dropped; the rest are given by assembly-qualified name.
-            var result = new PowerShellCommand
+            return new PowerShellCommand
             {
                 ModuleName = value.ModuleName,
                 ModulePath = value.Module?.Path,
@@ -40,7 +40,6 @@ namespace Evmeto.RunbookStudio.Utility.Command
                 OutputTypes = value.OutputType.Where(x => x.Type != null).Select(x => x.Type.AssemblyQualifiedName).ToList(),
                 ParameterSets = value.ParameterSets.Select(x => x.Convert()).ToList()
             };
-            return result;
         }
 
         /// <summary>
@@ -73,7 +72,7 @@ namespace Evmeto.RunbookStudio.Utility.Command
 
             // A parameter allows null or empty strings only if that attribute is declared on it; a
             // null Attributes list means neither.
-            var result = new Parameter(value.Name)
+            return new Parameter(value.Name)
             {
                 Description = value.HelpMessage,
                 IsRequired = value.IsMandatory,
@@ -82,7 +81,6 @@ namespace Evmeto.RunbookStudio.Utility.Command
                 AllowNull = value.Attributes?.Any(x => x is AllowNullAttribute) == true,
                 AllowEmptyString = value.Attributes?.Any(x => x is AllowEmptyStringAttribute) == true
             };
-            return result;
         }
 
         /// <summary>

@@ -231,12 +231,12 @@ namespace Evmeto.RunbookStudio.Utility.Command
 		/// </summary>
 		private static void AssignDefaultParameterSet(PowerShellCommand command)
 		{
-			var defaultParameterSet = command.ParameterSets.Any(x => x.IsDefault);
-			if (defaultParameterSet) return;
+			var hasDefaultParameterSet = command.ParameterSets.Any(x => x.IsDefault);
+			if (hasDefaultParameterSet) return;
 
-			var sets = command.ParameterSets?.FirstOrDefault();
-			if (sets != null)
-				sets.IsDefault = true;
+			var firstSet = command.ParameterSets?.FirstOrDefault();
+			if (firstSet != null)
+				firstSet.IsDefault = true;
 		}
 
 		private static PowerShellCommand GetSetAutomationVariable()

@@ -51,7 +51,7 @@ namespace Evmeto.RunbookStudio.Utility.Command
 		{
 			// The asset module is always listed first, with a fixed command list that must stay in
 			// step with GetCommandCommand.
-			var assetModules = new List<PowerShellModule>
+			var modules = new List<PowerShellModule>
 			{
 				new PowerShellModule("Orchestrator.AssetManagement.Cmdlets")
 				{
@@ -69,15 +69,15 @@ namespace Evmeto.RunbookStudio.Utility.Command
 				}
 			};
 
-			var specifiedModuleResults = ListAvailableModules();
+			var availableModules = ListAvailableModules();
 			// The helpers are lazy iterators; AddRange runs them at once, before the finally block
 			// disposes _powerShell.
-			assetModules.AddRange(specifiedModuleResults);
+			modules.AddRange(availableModules);
 
-			var importableModules = ListPsSnapins();
-			assetModules.AddRange(importableModules);
+			var coreModules = ListPsSnapins();
+			modules.AddRange(coreModules);
 
-			return assetModules;
+			return modules;
 		}
 
 		private IEnumerable<PowerShellModule> ListAvailableModules()
@@ -88,9 +88,9 @@ namespace Evmeto.RunbookStudio.Utility.Command
 
 			// Several installed versions of one module are collapsed into a single entry, picked
 			// by Version.
-			foreach (var module in modules.GroupBy(x => x.Name))
+			foreach (var versions in modules.GroupBy(x => x.Name))
 			{
-				var latest = module.MaxItem(x => x.Version);
+				var latest = versions.MaxItem(x => x.Version);
 				yield return latest.ToPowerShellModule();
 			}
 		}

@@ -26,7 +26,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
         private readonly ObservableAsPropertyHelper<int> _conflictedCount;
         private readonly CancellationTokenSource _cancellationTokenSource;
         private readonly CancellationToken _cancellationToken;
-        private readonly ITeamService _gitService;
+        private readonly ITeamService _teamService;
         private readonly IGitClient _gitClient;
 
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
@@ -35,7 +35,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
 
         public GitChangeService(ITeamService teamService, IGitClient client)
         {
-            _gitService = Ensure.Any.IsNotNull(teamService, nameof(teamService));
+            _teamService = Ensure.Any.IsNotNull(teamService, nameof(teamService));
             _gitClient = Ensure.Any.IsNotNull(client, nameof(client));
             _cancellationTokenSource = new CancellationTokenSource();
             _cancellationToken = _cancellationTokenSource.Token;
@@ -53,7 +53,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
             // Each count derives from the same cache. For example, three entries where two are
             // staged and one is conflicted give StagedCount 2 and ConflictedCount 1.
             _conflictedCount = shared.Filter(x => x.Status == GitFileStatus.Conflicted).Count().ToProperty(this, x => x.ConflictedCount, scheduler: RxApp.MainThreadScheduler);
-            _cleanUp = new CompositeDisposable(_all, _stagedCount, _unstagedCount, (IDisposable)shared.Connect());
+            _cleanUp = new CompositeDisposable(_all, _stagedCount, _unstagedCount, shared.Connect());
         }
 
         public IObservable<IChangeSet<FileStatusEntry, string>> Connect(
@@ -62,9 +62,9 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
             return _all.Connect(predicate);
         }
 
-        public GitProfile ActiveProfile => _gitService.ActiveProfile;
+        public GitProfile ActiveProfile => _teamService.ActiveProfile;
 
-        public GitRepository ActiveRepository => _gitService.ActiveRepository;
+        public GitRepository ActiveRepository => _teamService.ActiveRepository;
 
         public int ConflictedCount => _conflictedCount.Value;
 
@@ -152,12 +152,12 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
         private IObservable<IChangeSet<FileStatusEntry, string>> RefreshStatus(
           IScheduler scheduler)
         {
-            return ObservableChangeSet.Create((Func<ISourceCache<FileStatusEntry, string>, IDisposable>)(cache =>
+            return ObservableChangeSet.Create<FileStatusEntry, string>(cache =>
             {
                 // The shared gate serialises repository switches with polling ticks, so a clear
                 // can never interleave with an in-progress cache edit.
                 object gate = new object();
-                var repositoryChanged = WhenAnyMixin.WhenAnyValue(this, x => x._gitService.ActiveRepository).Synchronize(gate)
+                var repositoryChanged = this.WhenAnyValue(x => x._teamService.ActiveRepository).Synchronize(gate)
                    .Do(_ =>
                     {
                         // Switching repository drops every entry from the old repository and
@@ -223,7 +223,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
                         }
                     });
                 return new CompositeDisposable(repositoryChanged, refresh);
-            }), x => x.Path);
+            }, x => x.Path);
         }
 
         public void Dispose()

@@ -65,11 +65,11 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
                 var signature = CreateSignatureFromProfile(profile);
                 // The overload without a message is chosen for null or empty text, so an empty
                 // string never becomes the stash message.
-                var stashId = message.IsNullOrEmpty()
+                var stash = message.IsNullOrEmpty()
                     ? repo.Stashes.Add(signature, StashModifiers.IncludeUntracked)
                     : repo.Stashes.Add(signature, message, StashModifiers.IncludeUntracked);
 
-                return LibGit2SharpExtensions.FromLibGit(stashId, repository);
+                return stash.FromLibGit(repository);
             }
             catch (Exception ex)
             {
@@ -203,8 +203,8 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
                     throw TeamExceptionFactory.TrackingBranchAlreadyExistsException(localTrackingBranch);                    
                 }
 
-                var localBranch2 = Commands.Checkout(repo, localTrackingBranch);
-                return localBranch2.FromLibGit(repository);
+                var checkedOutTrackingBranch = Commands.Checkout(repo, localTrackingBranch);
+                return checkedOutTrackingBranch.FromLibGit(repository);
             }
             catch (LibGit2SharpException ex)
             {
@@ -1227,8 +1227,8 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
                 {
                     FastForwardStrategy = FastForwardStrategy.Default
                 };
-                var mergeGitStatus = repo.Merge(actualBranch, signature, mergeOptions);
-                return mergeGitStatus.Status.FromLibGit();
+                var mergeResult = repo.Merge(actualBranch, signature, mergeOptions);
+                return mergeResult.Status.FromLibGit();
             }
             catch (LibGit2SharpException ex)
             {
@@ -1984,10 +1984,10 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
         {
             // Only the first "/" separates the remote from the branch name, so branch names
             // containing slashes survive: "origin/a/b" gives "a/b".
-            var indexOf = remoteBranchName.IndexOf('/');
-            if (indexOf != -1)
+            var slashIndex = remoteBranchName.IndexOf('/');
+            if (slashIndex != -1)
             {
-                return remoteBranchName.Substring(indexOf + 1);
+                return remoteBranchName.Substring(slashIndex + 1);
             }
 
             // A name with no "/" is returned unchanged.

@@ -108,11 +108,11 @@ public sealed class GitRepositoryService : IGitRepositoryService, IDisposable
     /// </summary>
     public void RemoveUnpinnedRepositories()
     {
-        var unknownRepositories = _cache.Items
+        var unpinnedRepositories = _cache.Items
             .Where(x => !x.IsPinned)
             .ToList();
 
-        foreach (var repo in unknownRepositories)
+        foreach (var repo in unpinnedRepositories)
         {
             Remove(repo);
         }

@@ -269,13 +269,11 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
 
             // Only annotated tags carry an annotation. Lightweight tags pass null.
             var annotation = source.IsAnnotated ? source.Annotation.FromLibGit() : null;
-            var tag = new GitTag(repository,
+            return new GitTag(repository,
                 source.CanonicalName,
                 source.FriendlyName,
                 source.Target.Sha,
                 annotation);
-
-            return tag;
         }
 
         /// <summary>
@@ -287,9 +285,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
         {
             Ensure.Any.IsNotNull(source, nameof(source));
 
-            var annotation = new GitTagAnnotation(source.Tagger.FromLibGit(), source.Message);
-
-            return annotation;
+            return new GitTagAnnotation(source.Tagger.FromLibGit(), source.Message);
         }
 
         /// <summary>
@@ -380,8 +376,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
             var oursEntry = source.Ours?.FromLibGit();
             var theirEntry = source.Theirs?.FromLibGit();
 
-            var conflict = new GitConflict(ancestorEntry, oursEntry, theirEntry);
-            return conflict;
+            return new GitConflict(ancestorEntry, oursEntry, theirEntry);
         }
 
         /// <summary>
@@ -548,13 +543,11 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
 
             // The Uri constructor throws on a null or malformed URL. That includes a push URL that
             // is not set.
-            var remote = new GitRemote(repository, source.Name)
+            return new GitRemote(repository, source.Name)
             {
                 Url = new Uri(source.Url),
                 PushUrl = new Uri(source.PushUrl)
             };
-
-            return remote;
         }
     }
 }

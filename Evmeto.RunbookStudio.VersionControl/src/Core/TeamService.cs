@@ -206,8 +206,7 @@ namespace Evmeto.RunbookStudio.VersionControl.Core
         public Optional<GitHostProfile> GetCredentials(GitProvider hostingProvider)
         {
             var name = hostingProvider.GetDescription();
-            var result = _database.FindFirstOrDefault<GitHostProfile>(x => x.ProfileName.Equals(name, StringComparison.Ordinal));
-            return result;
+            return _database.FindFirstOrDefault<GitHostProfile>(x => x.ProfileName.Equals(name, StringComparison.Ordinal));
         }
 
         /// <summary>

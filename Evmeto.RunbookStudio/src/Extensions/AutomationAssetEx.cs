@@ -65,7 +65,7 @@ namespace Evmeto.RunbookStudio.Extensions
         {
             EnsureArg.IsNotNull(runbookAsset, nameof(runbookAsset));
 
-            return runbookAsset.RunbookState.IsPublishedVersionAvailble();
+            return runbookAsset.RunbookState.IsPublishedVersionAvailable();
         }
 
         public static bool IsDraftVersionAvailable(this RunbookAsset runbookAsset)

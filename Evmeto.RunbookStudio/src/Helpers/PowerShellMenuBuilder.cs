@@ -154,7 +154,7 @@ namespace Evmeto.RunbookStudio.Helpers
 
                 // Individual outputs are only listed when a pipeline runs from the ancestor to the
                 // target activity.
-                if (ancestor.Runbook.HasPiplelineFrom(ancestor, activity))
+                if (ancestor.Runbook.HasPipelineFrom(ancestor, activity))
                 {
                     //It it's a smart activity, add any defined outputs
                     if (ancestor is SmartActivity smartActivity && smartActivity.Design.Outputs.Any())

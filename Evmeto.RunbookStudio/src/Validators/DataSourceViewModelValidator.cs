@@ -135,7 +135,7 @@ namespace Evmeto.RunbookStudio.Validators
             /// <summary>
             /// Retry data needs no further settings, so it always passes.
             /// </summary>
-            public DynamicData.Kernel.Optional<ValidationFailure> Visit(RetryDataDataSource dataDataSource)
+            public DynamicData.Kernel.Optional<ValidationFailure> Visit(RetryDataDataSource dataSource)
             {
                 return DynamicData.Kernel.Optional<ValidationFailure>.None;
             }

@@ -32,13 +32,13 @@ namespace EvmetoRunbookStudio.Tests.Models
             schedule.MarkAsModifiedOnPrem();
             Assert.Equal(SyncStatus.ModifiedOnPrem, schedule.SyncStatus);
             Assert.True(schedule.SyncStatus.IsValid());
-            Assert.True(schedule.IsAvailble());
+            Assert.True(schedule.IsAvailable());
 
             schedule.MarkAsRemovedOnPremises();
             Assert.Equal(SyncStatus.DeletedOnPrem, schedule.SyncStatus);
             Assert.True(schedule.SyncStatus.IsChangedOnPrem());
             Assert.False(schedule.SyncStatus.IsValid());
-            Assert.False(schedule.IsAvailble());
+            Assert.False(schedule.IsAvailable());
         }
 
         [Theory]

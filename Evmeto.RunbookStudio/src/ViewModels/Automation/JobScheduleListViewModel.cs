@@ -65,7 +65,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
             // Evaluated once at construction, so the command's enabled state does not follow later
             // changes to the runbook state.
-            var canScheduleRunbook = Observable.Return(runbook.RunbookState.IsPublishedVersionAvailble());
+            var canScheduleRunbook = Observable.Return(runbook.RunbookState.IsPublishedVersionAvailable());
 
             // A null second argument is passed when creating a new schedule.
             _createSchedule = ReactiveCommand.Create(() => { parent.CreateOrUpdateJobSchedule(runbook, null); }, canScheduleRunbook);

@@ -63,7 +63,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
         public bool HasDraftVersion => RunbookState.IsDraftVersionAvailable();
 
-        public bool HasPublishedVersion => RunbookState.IsPublishedVersionAvailble();
+        public bool HasPublishedVersion => RunbookState.IsPublishedVersionAvailable();
 
         public bool IsTagged => Runbook.Tags.Any();
 

@@ -55,12 +55,12 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Select(BuildFilter);
 
-            // Only certificates that pass IsAvailble and whose ParentId matches the current
+            // Only certificates that pass IsAvailable and whose ParentId matches the current
             // automation account are listed, sorted by name and bound on the UI thread in batches
             // of 25.
             var certificatesBinding
                 = _azureService
-                        .Connect<CertificateAsset>(x => x.IsAvailble())
+                        .Connect<CertificateAsset>(x => x.IsAvailable())
                         .Filter(filter)
                         .Transform(x => x.Name)
                         .Sort(SortExpressionComparer<string>.Ascending(x => x))

@@ -53,7 +53,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             // Only available assets pass; the filter is rebuilt for each account, and names come
             // out sorted ascending on the UI thread.
-            var connectionsSubscription = _azureService.Connect<ConnectionAsset>(x => x.IsAvailble())
+            var connectionsSubscription = _azureService.Connect<ConnectionAsset>(x => x.IsAvailable())
                 .Filter(filter, true)
                 .Transform(x => x.Name)
                 .Sort(SortExpressionComparer<string>.Ascending(x => x))

@@ -52,7 +52,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             // The filter is rebuilt per account and starts as true, so nothing is dropped before
             // the first account value arrives.
-            var credentialLoader = _azureService.Connect<CredentialAsset>(x => x.IsAvailble())
+            var credentialLoader = _azureService.Connect<CredentialAsset>(x => x.IsAvailable())
                 .Filter(automationAccountObservable, true)
                 .Transform(x => x.Name)
                 .Sort(SortExpressionComparer<string>.Ascending(x => x), SortOptimisations.None, 100)

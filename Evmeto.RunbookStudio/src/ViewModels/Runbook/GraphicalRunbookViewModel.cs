@@ -491,7 +491,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             Ensure.Any.IsNotNull(ancestor, nameof(ancestor));
             Ensure.Any.IsNotNull(descendant, nameof(descendant));
 
-            return Runbook.HasPiplelineFrom(ancestor.Model, descendant.Model);
+            return Runbook.HasPipelineFrom(ancestor.Model, descendant.Model);
 
         }
         [NoChangeTracking]

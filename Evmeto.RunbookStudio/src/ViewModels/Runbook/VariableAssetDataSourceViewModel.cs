@@ -52,7 +52,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             // The list is sorted by name and bound on the UI thread because Variables is read by
             // the view.
-            var variableSubscription = _azureService.Connect<VariableAsset>(x => x.IsAvailble())
+            var variableSubscription = _azureService.Connect<VariableAsset>(x => x.IsAvailable())
                 .Filter(filter, true)
                 .Transform(x => x.Name)
                 .Sort(SortExpressionComparer<string>.Ascending(x => x))

@@ -39,7 +39,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             // The published state is read once here, so creating a webhook stays disabled for this
             // instance's lifetime if no published version existed at construction.
-            var isPublished = Observable.Return(runbook.RunbookState.IsPublishedVersionAvailble());
+            var isPublished = Observable.Return(runbook.RunbookState.IsPublishedVersionAvailable());
 
             // CombineLatest waits for both sides; since isPublished emits once, the command
             // follows IsConnected from then on.
