@@ -216,8 +216,7 @@ namespace Evmeto.RunbookStudio
 
         private static string GetProductVersion()
         {
-            FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
-            return fvi.ProductVersion;
+            return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion;
         }
     }
 }

@@ -182,8 +182,7 @@ namespace Evmeto.RunbookStudio
 
         private static string GetProductVersion()
         {
-            FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
-            return fvi.ProductVersion;
+            return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion;
         }
 
         /// <summary>
@@ -192,15 +191,15 @@ namespace Evmeto.RunbookStudio
         /// </summary>
         private void InitializeActiveAutomationAccount()
         {
-            Guid? activeAaId = _userOptions.ActiveAutomationAccount;
-            if (!activeAaId.HasValue)
+            Guid? activeAccountId = _userOptions.ActiveAutomationAccount;
+            if (!activeAccountId.HasValue)
                 return;
 
-            AutomationAccount aa = _cloudResourceStore.FindById<AutomationAccount>(activeAaId.Value);
-            if (aa == null)
+            AutomationAccount account = _cloudResourceStore.FindById<AutomationAccount>(activeAccountId.Value);
+            if (account == null)
                 return;
 
-            Subscription subscription = _cloudResourceStore.FindById<Subscription>(aa.ParentId);
+            Subscription subscription = _cloudResourceStore.FindById<Subscription>(account.ParentId);
             if (subscription == null)
                 return;
 
@@ -213,10 +212,10 @@ namespace Evmeto.RunbookStudio
 
             // Set separately from the subscription; the order of the two assignments depends on
             // when each item appears.
-            _accountSelector.Disposable = _azureService.AutomationAccounts.Watch(aa.Id)
+            _accountSelector.Disposable = _azureService.AutomationAccounts.Watch(account.Id)
                 .Take(1)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .Subscribe(_ => { _azureService.ActiveAutomationAccount = aa; });
+                .Subscribe(_ => { _azureService.ActiveAutomationAccount = account; });
             
         }
 
@@ -228,8 +227,7 @@ namespace Evmeto.RunbookStudio
                 .DisposeWith(_cleanUp);
             RegisterConstant(_tenantsService, typeof(ITenantService));
 
-            string activeTenant = _userOptions.ActiveTenant;
-            await _tenantsService.InitializeAsync(activeTenant);
+            await _tenantsService.InitializeAsync(_userOptions.ActiveTenant);
         }
 
         private void InitializeAzureServices()
@@ -259,7 +257,7 @@ namespace Evmeto.RunbookStudio
 
             // An old RunbookAsset layout without the tag field is dropped rather than migrated, so
             // its cached assets are lost.
-            if (await AreThereTagsOnRunbookAssets())
+            if (await IsRunbookAssetTypeMissingTags())
             {
                 await _runbookStudioDatabase.DropType<RunbookAsset>();
             }
@@ -403,7 +401,7 @@ namespace Evmeto.RunbookStudio
         /// True only when a RunbookAsset type exists and lacks "_tags". Returns false when no such
         /// type exists. The name match is a prefix match.
         /// </summary>
-        private async Task<bool> AreThereTagsOnRunbookAssets()
+        private async Task<bool> IsRunbookAssetTypeMissingTags()
         {
             DatabaseObjectType runbookAssetType = (await _runbookStudioDatabase.GetObjectTypes())
                 .FirstOrDefault(x => x.Name.StartsWith(typeof(RunbookAsset).FullName, StringComparison.Ordinal));

@@ -54,8 +54,8 @@ namespace Evmeto.RunbookStudio.Behaviors
                 return;
             }
 
-            var tabControl = behavior.AssociatedObject;
-            if (tabControl == null)
+            var host = behavior.AssociatedObject;
+            if (host == null)
             {
                 return;
             }
@@ -63,7 +63,7 @@ namespace Evmeto.RunbookStudio.Behaviors
             // Panes can be nested in split panes and tab groups, so walk the tree breadth-first to
             // find the ContentPane whose Content is the new view model. Content is compared by
             // reference, and if no pane matches, the active pane is left unchanged.
-            var queue = new Queue<object>(tabControl.Panes);
+            var queue = new Queue<object>(host.Panes);
             while (queue.Any())
             {
                 var item = queue.Dequeue();
@@ -88,7 +88,7 @@ namespace Evmeto.RunbookStudio.Behaviors
 
                         // Activating the pane that is already active would raise
                         // ActiveDocumentChanged again for nothing, so it is skipped.
-                        if (contentPane != tabControl.ActiveDocument)
+                        if (contentPane != host.ActiveDocument)
                         {
                             contentPane.Activate();
                         }

@@ -74,13 +74,13 @@ namespace Evmeto.RunbookStudio.Controls
             // Hours are one or two digits with an optional colon, e.g. "930" gives 9:30:00 and
             // "14:05:07" gives 14:05:07; a first digit 3 to 9 is an hour on its own, and text not
             // starting with a digit counts as midnight.
-            var hours = Regex.Match(text, @"^([0-2]\d?|[3-9])\:?");
-            if (!hours.Success)
+            var hoursMatch = Regex.Match(text, @"^([0-2]\d?|[3-9])\:?");
+            if (!hoursMatch.Success)
             {
                 return TimeSpan.Zero;
             }
-            var hoursInt = int.Parse(hours.Groups[1].Value, CultureInfo.InvariantCulture);
-            text = text.Substring(hours.Length);
+            var hours = int.Parse(hoursMatch.Groups[1].Value, CultureInfo.InvariantCulture);
+            text = text.Substring(hoursMatch.Length);
 
             var minutesMatch = Regex.Match(text, @"^([0-5]\d?)\:?");
             if (minutesMatch.Success)
@@ -97,7 +97,7 @@ namespace Evmeto.RunbookStudio.Controls
             
             // The hours pattern accepts up to 29, and a TimeSpan of 24 hours or more rolls into
             // the next day when added to the date.
-            return new TimeSpan(hoursInt, minutes, seconds);
+            return new TimeSpan(hours, minutes, seconds);
         }
 
         private void PART_DateInput_OnValueChanged(object sender, EventArgs e)
@@ -110,9 +110,9 @@ namespace Evmeto.RunbookStudio.Controls
                 var dateUtc = DateTime.SpecifyKind(date.Value, DateTimeKind.Utc);
                 // Only the time of day is carried over, so changing the date keeps the entered
                 // time.
-                var existingOffset = DateTimeOffset?.TimeOfDay ?? TimeSpan.Zero;
+                var existingTimeOfDay = DateTimeOffset?.TimeOfDay ?? TimeSpan.Zero;
 
-                DateTimeOffset = dateUtc.Add(existingOffset);
+                DateTimeOffset = dateUtc.Add(existingTimeOfDay);
             }
             else
             {

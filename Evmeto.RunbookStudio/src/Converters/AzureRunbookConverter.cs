@@ -187,7 +187,7 @@ namespace Evmeto.RunbookStudio.Converters
         {
             Ensure.Any.IsNotNull(source, nameof(source));
 
-            var link = new ActivityLink
+            return new ActivityLink
             {
                 Description = source.Description,
                 ChildActivity = source.DestinationActivityEntityId,
@@ -197,7 +197,6 @@ namespace Evmeto.RunbookStudio.Converters
                 Condition = source.Condition.Convert(),
                 StrokeColor = LinkStrokeColor
             };
-            return link;
         }
 
         private Point AdjustPosition(int x, int y) => Point.Multiply(new Point(x, y), _pointConversionMatrix);
@@ -261,22 +260,22 @@ namespace Evmeto.RunbookStudio.Converters
         private CommandActivityType FromAzure(Azure.GraphRunbook.Model.CommandActivityType source)
         {
             EnsureArg.IsNotNull(source, nameof(source));
-            var runbookType = new CommandActivityType(source.ModuleName, source.CommandName);
+            var commandType = new CommandActivityType(source.ModuleName, source.CommandName);
             // Command metadata discovered locally takes precedence. Without it, parameter sets and
             // output types are rebuilt from what the source runbook recorded, with one output type
             // per input parameter set.
             if (_discoveryService.TryGetCommand(source.ModuleName, source.CommandName, out PowerShellCommand command))
             {
-                runbookType.ParameterSets = command.ParameterSets;
-                runbookType.OutputTypes = command.OutputTypes;
+                commandType.ParameterSets = command.ParameterSets;
+                commandType.OutputTypes = command.OutputTypes;
             }
             else
             {
-                runbookType.ParameterSets = source.InputParameterSets.Convert().ToList();
-                runbookType.OutputTypes = source.InputParameterSets.Select(x => x.OutputTypeName).ToList();
+                commandType.ParameterSets = source.InputParameterSets.Convert().ToList();
+                commandType.OutputTypes = source.InputParameterSets.Select(x => x.OutputTypeName).ToList();
             }
 
-            return runbookType;
+            return commandType;
         }
 
         private void SetParameterValue(IDataSource dataSource)

@@ -31,22 +31,22 @@ namespace Evmeto.RunbookStudio.Converters
         {
             // Reused as the out target of the description parse, so it is declared before either
             // branch.
-            var activityType = default(DataSourceType);
-            if (from is DataSourceType type1)
+            var dataSourceType = default(DataSourceType);
+            if (from is DataSourceType sourceType)
             {
-                activityType = type1;
+                dataSourceType = sourceType;
                 if (toType == typeof(string))
                 {
-                    result = DataSourceTypeHelpers.GetDescription(activityType);
+                    result = DataSourceTypeHelpers.GetDescription(dataSourceType);
                     return true;
                 }
             }
 
             if (from is string && toType == typeof(DataSourceType))
             {
-                if (from is string type2 && EnumHelper.TryParseDescription(type2, out activityType))
+                if (from is string description && EnumHelper.TryParseDescription(description, out dataSourceType))
                 {
-                    result = activityType;
+                    result = dataSourceType;
                     return true;
                 }
             }

@@ -23,11 +23,11 @@ public class JobStreamTypeToBrushConverter : IValueConverter
 
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        JobStreamType color;
+        JobStreamType streamType;
 
         if (value is JobStreamType)
         {
-            color = (JobStreamType)value;
+            streamType = (JobStreamType)value;
         }
         else
         {
@@ -35,7 +35,7 @@ public class JobStreamTypeToBrushConverter : IValueConverter
             return null;
         }
 
-        switch (color)
+        switch (streamType)
         {
             case JobStreamType.Error:
                 return Error;

@@ -27,10 +27,10 @@ namespace Evmeto.RunbookStudio.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            RunbookState typedvalue;
+            RunbookState state;
             if (value is RunbookState)
             {
-                typedvalue = (RunbookState)value;
+                state = (RunbookState)value;
             }
             else
             {
@@ -38,7 +38,7 @@ namespace Evmeto.RunbookStudio.Converters
                 return null;
             }
 
-            switch (typedvalue)
+            switch (state)
             {
                 case RunbookState.Edit:
                     return "In Edit";

@@ -141,7 +141,7 @@ public static class DependencyObjectExtensions
                                                  Func<T, bool> predicate = null)
         where T : DependencyObject
     {
-        var queue = new List<DependencyObject>();
+        var children = new List<DependencyObject>();
         // Only Visual and Visual3D objects have visual children here. Other objects, such as
         // content elements, yield nothing and never reach VisualTreeHelper.
         if (parent is Visual or Visual3D)
@@ -149,13 +149,13 @@ public static class DependencyObjectExtensions
             var childCount = VisualTreeHelper.GetChildrenCount(parent);
             for (var i = 0; i < childCount; i++)
             {
-                queue.Add(VisualTreeHelper.GetChild(parent, i));
+                children.Add(VisualTreeHelper.GetChild(parent, i));
             }
         }
 
         // Depth-first pre-order: a child comes before its own descendants, and they all come
         // before its next sibling.
-        foreach (var child in queue)
+        foreach (var child in children)
         {
             if (child is T result)
             {

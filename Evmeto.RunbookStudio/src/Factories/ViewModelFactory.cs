@@ -1222,9 +1222,9 @@ namespace Evmeto.RunbookStudio.Factories
         {
             Ensure.That(runbookAsset, nameof(runbookAsset)).IsNotNull();
 
-            var draftRunbook = AzureService.StartRunbookTestJob(runbookAsset);
+            var testJobService = AzureService.StartRunbookTestJob(runbookAsset);
 
-            return new RunbookTestJobViewModel(draftRunbook, DialogService, MessageService, this);
+            return new RunbookTestJobViewModel(testJobService, DialogService, MessageService, this);
         }
 
         /// <summary>
@@ -1334,8 +1334,6 @@ namespace Evmeto.RunbookStudio.Factories
 
         public IDialogViewModel CreateSmartConnectionsViewModel()
         {
-            var currentTenant = TenantService.ActiveTenant;
-
             return new SmartConnectionsViewModel(DiscoveryService.Connections, DialogService, MessageService,
                 TenantService);
         }
@@ -1419,8 +1417,8 @@ namespace Evmeto.RunbookStudio.Factories
                     return CreateTaskViewModel(codeActivity);
                 case ICommandActivityViewModel commandActivity:
                     return CreateTaskViewModel(commandActivity);
-                case RunbookActivityViewModel runCommandActivity:
-                    return CreateTaskViewModel(runCommandActivity);
+                case RunbookActivityViewModel runbookActivity:
+                    return CreateTaskViewModel(runbookActivity);
                 case SmartActivityViewModel smartActivity:
                     return CreateTaskViewModel(smartActivity);
                 case JunctionActivityViewModel junctionActivity:

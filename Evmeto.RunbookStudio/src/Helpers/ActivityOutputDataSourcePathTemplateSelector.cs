@@ -56,8 +56,7 @@ namespace Evmeto.RunbookStudio.Helpers
             mapping.XmlnsDictionary.Add("v", "v");
 
             // A new template is parsed on every call; nothing is cached.
-            DataTemplate dataTemplate = (DataTemplate)XamlReader.Parse(templateText, mapping);
-            return dataTemplate;
+            return (DataTemplate)XamlReader.Parse(templateText, mapping);
         }
     }
 }

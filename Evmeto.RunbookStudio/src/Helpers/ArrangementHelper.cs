@@ -111,11 +111,11 @@ namespace Evmeto.RunbookStudio.Helpers
             // average, so that activity keeps its X.
             var targetActivity = activities.MinItem(x => x.Position.Y);
 
-            var finalvCenter = targetActivity.Position.X + targetActivity.Size.Width / 2;
+            var targetCenterX = targetActivity.Position.X + targetActivity.Size.Width / 2;
 
             foreach (var activity in activities)
             {
-                var newX = finalvCenter - activity.Size.Width / 2;
+                var newX = targetCenterX - activity.Size.Width / 2;
 
                 activity.Position = new Point(newX, activity.Position.Y);
             }

@@ -15,13 +15,13 @@ namespace Evmeto.RunbookStudio.Helpers
             EnsureThat.Ensure.Any.IsNotNull(source, nameof(source));
 
             // Only public properties are found, so unknown or non-public names count as untracked.
-            var hasProperty = source.GetType().GetProperty(propertyName);
-            if (hasProperty == null)
+            var property = source.GetType().GetProperty(propertyName);
+            if (property == null)
             {
                 return false;
             }
 
-            return !hasProperty.IsAttributeDefined<NoChangeTracking>();
+            return !property.IsAttributeDefined<NoChangeTracking>();
         }
     }
 }

@@ -61,22 +61,22 @@ namespace Evmeto.RunbookStudio.Helpers
             // condition untouched if nothing else changes.
             var graphicalCondition = condition.GraphicalCondition.DeepCopy();
 
-            var m = graphicalCondition.Accept(visitor);
-            if (m == false)
+            var changed = graphicalCondition.Accept(visitor);
+            if (changed == false)
             {
                 return condition;
             }
 
             // The PowerShell text is regenerated from the edited graph so the expression and the
             // graphical form stay in step.
-            var m1 = PowerShellConditionGenerator.Generate(graphicalCondition);
+            var expression = PowerShellConditionGenerator.Generate(graphicalCondition);
 
             // Only IsEnabled is carried over; any other state on the original condition is not
             // copied to the result.
             return new ConditionalExpression
             {
                 IsEnabled          = condition.IsEnabled,
-                Expression         = m1,
+                Expression         = expression,
                 GraphicalCondition = graphicalCondition
             };
         }
@@ -94,12 +94,12 @@ namespace Evmeto.RunbookStudio.Helpers
 
             public bool Visit([NotNull] GraphicalComparisonCondition condition)
             {
-                var m = UpdateDataSource(condition.LeftOperand);
-                var m1 = UpdateDataSource(condition.RightOperand);
+                var leftChanged = UpdateDataSource(condition.LeftOperand);
+                var rightChanged = UpdateDataSource(condition.RightOperand);
 
                 // The non-short-circuit | makes both operands get renamed even when the left one
                 // already matched.
-                return m | m1;
+                return leftChanged | rightChanged;
             }
 
             private bool UpdateDataSource(IDataSource dataSource)
@@ -123,8 +123,8 @@ namespace Evmeto.RunbookStudio.Helpers
 
             public bool Visit([NotNull] GraphicalConditionGroup condition)
             {
-                // Every child is visited, as the comparison's m | m1 does for its two sides, so
-                // each match in the group is renamed.
+                // Every child is visited, as the comparison's leftChanged | rightChanged does for its
+                // two sides, so each match in the group is renamed.
                 return condition.Conditions.Aggregate(false, (changed, x) => x.Accept(this) | changed);
             }
         }
@@ -143,12 +143,12 @@ namespace Evmeto.RunbookStudio.Helpers
 
             public bool Visit([NotNull] GraphicalComparisonCondition condition)
             {
-                var m = UpdateDataSource(condition.LeftOperand);
-                var m1 = UpdateDataSource(condition.RightOperand);
+                var leftChanged = UpdateDataSource(condition.LeftOperand);
+                var rightChanged = UpdateDataSource(condition.RightOperand);
 
                 // Both sides are always evaluated so a parameter used on each side of a comparison
                 // is renamed in both places.
-                return m | m1;
+                return leftChanged | rightChanged;
             }
 
             private bool UpdateDataSource(IDataSource dataSource)
@@ -170,8 +170,8 @@ namespace Evmeto.RunbookStudio.Helpers
 
             public bool Visit([NotNull] GraphicalConditionGroup condition)
             {
-                // Every child is visited, as the comparison's m | m1 does for its two sides, so
-                // each match in the group is renamed.
+                // Every child is visited, as the comparison's leftChanged | rightChanged does for its
+                // two sides, so each match in the group is renamed.
                 return condition.Conditions.Aggregate(false, (changed, x) => x.Accept(this) | changed);
             }
         }

@@ -175,12 +175,12 @@ namespace Evmeto.RunbookStudio.Helpers
             {
                 switch (valuePair.Value)
                 {
-                    case ActivityOutputDataSource dataSource:
-                        UpdateDataSource(destination, activity, valuePair.Key, dataSource);
+                    case ActivityOutputDataSource outputDataSource:
+                        UpdateDataSource(destination, activity, valuePair.Key, outputDataSource);
                         break;
 
-                    case RunbookParameterDataSource dataSource2:
-                        UpdateDataSource(destination, activity, valuePair.Key, dataSource2);
+                    case RunbookParameterDataSource parameterDataSource:
+                        UpdateDataSource(destination, activity, valuePair.Key, parameterDataSource);
                         break;
                 }
             }

@@ -98,7 +98,7 @@ namespace Evmeto.RunbookStudio.Helpers
         /// Unlike the others this entry stores ready-made Uri objects rather than path strings.
         /// </summary>
         [NotNull]
-        public static IconInfo2 ScreenShot = new IconInfo2 { Icon32 = CreateUri("/Images/ScreenShot_32x32.png"), Icon16 = CreateUri("/Images/ScreenShot_16x16.png") };
+        public static UriIconInfo ScreenShot = new UriIconInfo { Icon32 = CreateUri("/Images/ScreenShot_32x32.png"), Icon16 = CreateUri("/Images/ScreenShot_16x16.png") };
         [NotNull]
         public static IconInfo PowerShellWorkflow = new IconInfo { Icon32 = "/Images/PowerShellWorkflow_32x32.png", Icon16 = "/Images/PowerShellWorkflow_16x16.png" };
         [NotNull]
@@ -121,7 +121,7 @@ namespace Evmeto.RunbookStudio.Helpers
     }
 
     // Contains relative uris
-    public class IconInfo2
+    public class UriIconInfo
     {
         public Uri Icon16 { get; set; }
         public Uri Icon32 { get; set; }

@@ -33,9 +33,7 @@ namespace Evmeto.RunbookStudio.Helpers
             var setup = current.SetupInformation;
             // A uniquely named child domain with the current evidence and setup, so assemblies
             // loaded there can be discarded by unloading it.
-            var childDomain = AppDomain.CreateDomain(Guid.NewGuid().ToString("N", CultureInfo.InvariantCulture), evidence, setup);
-
-            return childDomain;
+            return AppDomain.CreateDomain(Guid.NewGuid().ToString("N", CultureInfo.InvariantCulture), evidence, setup);
         }
 
         /// <summary>
@@ -189,9 +187,9 @@ namespace Evmeto.RunbookStudio.Helpers
 
                         // Searches every module folder recursively for each pattern, so this can
                         // be slow on large module trees.
-                        foreach (var assemblyName in Directory.GetFiles(moduleDir, searchPattern, SearchOption.AllDirectories))
+                        foreach (var assemblyPath in Directory.GetFiles(moduleDir, searchPattern, SearchOption.AllDirectories))
                         {
-                            if (TryLoadAssembly(assemblyName, out Assembly assembly))
+                            if (TryLoadAssembly(assemblyPath, out Assembly assembly))
                             {
                                 var t = assembly.GetType(_typeName);
 

@@ -76,22 +76,20 @@ namespace Evmeto.RunbookStudio.Helpers
             // The JSON is Base64-encoded so the result is one opaque string that SetPlacement can
             // decode again.
             string serialised = JsonConvert.SerializeObject(placement);
-            string encodedString = serialised.ToBase64String();
-
-            return encodedString;
+            return serialised.ToBase64String();
         }
 
         /// <summary>
         /// Sets the placement.
         /// </summary>
         /// <param name="window">The window.</param>
-        /// <param name="placementXml">The base 64-encoded placement value.</param>
-        public static void SetPlacement(this Window window, string placementXml)
+        /// <param name="placementText">The base 64-encoded placement value.</param>
+        public static void SetPlacement(this Window window, string placementText)
         {
             // The handle is zero until the window's native window exists, so call this after the
             // source is initialized.
             IntPtr windowHandle = new WindowInteropHelper(window).Handle;
-            SetPlacement(windowHandle, placementXml);
+            SetPlacement(windowHandle, placementText);
         }
 
         /// <summary>

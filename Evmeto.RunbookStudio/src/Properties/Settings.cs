@@ -1,5 +1,5 @@
-// The program's settings (the first commit lacks Properties/Settings.settings and its generated class):
-// each setting that UserOptions, App, AppBootstrapper and the views read or write, per user unless noted.
+// The program's settings: each setting that UserOptions, App, AppBootstrapper and the views read or write,
+// per user unless noted.
 using System;
 using System.Configuration;
 using System.IO;

@@ -184,8 +184,7 @@ namespace Evmeto.RunbookStudio.Serialization
 
         private static string Serialize(Azure.GraphRunbook.Model.GraphRunbook runbook, Azure.GraphRunbook.Model.Serialization.RunbookType runbookType)
         {
-            var result = Azure.GraphRunbook.Model.Serialization.RunbookSerializer.Serialize(runbook, runbookType);
-            return result;
+            return Azure.GraphRunbook.Model.Serialization.RunbookSerializer.Serialize(runbook, runbookType);
         }
 
         /// <summary>

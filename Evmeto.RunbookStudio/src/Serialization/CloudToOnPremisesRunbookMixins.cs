@@ -40,15 +40,15 @@ namespace Evmeto.RunbookStudio.Serialization
         {
             EnsureArg.IsNotNull(source, nameof(source));
 
-            var targetSourceType = new InvokeRunbookActivityType(source.CommandName);
+            var activityType = new InvokeRunbookActivityType(source.CommandName);
             // Invoke-runbook types keep only their first parameter set; a missing set or parameter
             // list leaves the parameters empty.
             var parameters = source.InputParameterSets?.FirstOrDefault()?.Parameters?.Select(ConvertParameter);
             if (parameters != null)
             {
-                targetSourceType.Parameters.AddRange(parameters);
+                activityType.Parameters.AddRange(parameters);
             }
-            return targetSourceType;
+            return activityType;
         }
 
         public static ICollection<ParameterSet> Convert(this IEnumerable<Azure.GraphRunbook.Model.ParameterSet> source)
@@ -76,14 +76,13 @@ namespace Evmeto.RunbookStudio.Serialization
             EnsureArg.IsNotNull(source, nameof(source));
 
             // Name is converted to its string form to serve as the local parameter Id.
-            var parameter = new Parameter(source.Name.ToString())
+            return new Parameter(source.Name.ToString())
             {
                 DefaultValue = source.DefaultValue,
                 Description = source.Description,
                 IsRequired = !source.Optional,
                 TypeName = source.TypeName
             };
-            return parameter;
         }
 
         /// <summary>
@@ -94,14 +93,13 @@ namespace Evmeto.RunbookStudio.Serialization
         {
             Ensure.Any.IsNotNull(value, nameof(value));
 
-            var parameter = new Parameter(value.Name.ToString())
+            return new Parameter(value.Name.ToString())
             {
                 DefaultValue = value.DefaultValue,
                 Description = value.Description,
                 IsRequired = !value.Optional,
                 TypeName = value.TypeName
             };
-            return parameter;
         }
 
         public static Models.RunbookParameter ToRunbookParameter(this Azure.GraphRunbook.Model.Parameter source)
@@ -109,7 +107,7 @@ namespace Evmeto.RunbookStudio.Serialization
             EnsureArg.IsNotNull(source, nameof(source));
 
             // The constructor gets null and Name is then set from the initializer.
-            var parameter = new Models.RunbookParameter((string)null)
+            return new Models.RunbookParameter((string)null)
             {
                 Name = source.Name.ToString(),
                 DefaultValue = source.DefaultValue,
@@ -117,8 +115,6 @@ namespace Evmeto.RunbookStudio.Serialization
                 TypeName = source.TypeName,
                 Description = source.Description
             };
-
-            return parameter;
         }
     }
 }

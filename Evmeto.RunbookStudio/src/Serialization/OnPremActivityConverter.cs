@@ -39,8 +39,8 @@ namespace Evmeto.RunbookStudio.Serialization
 
             // A new visitor per call keeps Force scoped to this conversion, so concurrent calls
             // with different force values don't interfere.
-            var tilt = new OnPremToAzureActivityVisitor(_discoveryService) { Force = force };
-            return activity.Accept(tilt);
+            var visitor = new OnPremToAzureActivityVisitor(_discoveryService) { Force = force };
+            return activity.Accept(visitor);
         }
 
         private class OnPremToAzureActivityVisitor : IActivityVisitor<Activity>
@@ -159,15 +159,13 @@ namespace Evmeto.RunbookStudio.Serialization
 
                 // Junctions carry no loop, error or parameter settings, only placement,
                 // description and checkpoint.
-                var action = new Azure.GraphRunbook.Model.JunctionActivity(activity.Name, activity.Id)
+                return new Azure.GraphRunbook.Model.JunctionActivity(activity.Name, activity.Id)
                 {
                     CheckpointAfter = activity.IsCheckpoint,
                     Description = activity.Description,
                     PositionX = (int)position.X,
                     PositionY = (int)position.Y
                 };
-
-                return action;
             }
 
             public Activity Visit(InlineScriptActivity activity)
@@ -176,7 +174,7 @@ namespace Evmeto.RunbookStudio.Serialization
 
                 var position = GetPosition(activity.Position);
 
-                var action = new Azure.GraphRunbook.Model.InlineScriptActivity(activity.Name, activity.Id)
+                return new Azure.GraphRunbook.Model.InlineScriptActivity(activity.Name, activity.Id)
                 {
                     Description = activity.Description,
                     CustomParameters = activity.CustomParameters,
@@ -187,8 +185,6 @@ namespace Evmeto.RunbookStudio.Serialization
                     PositionX = (int)position.X,
                     PositionY = (int)position.Y
                 };
-
-                return action;
             }
 
             public Activity Visit(SmartActivity activity)
@@ -231,29 +227,25 @@ namespace Evmeto.RunbookStudio.Serialization
 
             private static Azure.GraphRunbook.Model.CommandActivityType Convert(CommandActivityType value)
             {
-                var activityType = new Azure.GraphRunbook.Model.CommandActivityType
+                return new Azure.GraphRunbook.Model.CommandActivityType
                 {
                     CommandName = value.CommandName,
                     ModuleName = value.IsOrchestratorAssetManagementActivity() ? String.Empty : value.ModuleName,
                     InputParameterSets = value.ParameterSets.Select(Convert).ToList()
                 };
-
-                return activityType;
             }
 
             private static Azure.GraphRunbook.Model.Condition Convert(ConditionalExpression value)
             {
-                var condition = new Azure.GraphRunbook.Model.Condition(value.Expression)
+                return new Azure.GraphRunbook.Model.Condition(value.Expression)
                 {
                     Mode = value.IsEnabled ? Azure.GraphRunbook.Model.ConditionMode.Enabled : Azure.GraphRunbook.Model.ConditionMode.Disabled
                 };
-
-                return condition;
             }
 
             private static Azure.GraphRunbook.Model.InvokeRunbookActivityType Convert(InvokeRunbookActivityType value)
             {
-                var activityType = new Azure.GraphRunbook.Model.InvokeRunbookActivityType
+                return new Azure.GraphRunbook.Model.InvokeRunbookActivityType
                 {
                     CommandName = value.CommandName,
                     InputParameterSets = new List<Azure.GraphRunbook.Model.ParameterSet>
@@ -267,7 +259,6 @@ namespace Evmeto.RunbookStudio.Serialization
                         }
                     }
                 };
-                return activityType;
             }
 
             private static Azure.GraphRunbook.Model.ParameterSet Convert(ParameterSet parameterSet)

@@ -59,7 +59,7 @@ namespace Evmeto.RunbookStudio.Services
             // the last change set. When several documents are opened in quick succession, the last
             // one added becomes active. Marshalling to the main thread is needed because
             // ActiveDocument drives UI activation.
-            IDisposable cleanUp = Documents.Connect()
+            IDisposable activateAddedDocument = Documents.Connect()
                 .Throttle(TimeSpan.FromMilliseconds(100))
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .OnItemAdded(x => ActiveDocument = x)
@@ -89,7 +89,7 @@ namespace Evmeto.RunbookStudio.Services
             // The composite owns both source lists, the branch helper and the activation
             // subscription. Open adds each document to it and RemoveDocument takes it out again,
             // so disposing the manager disposes every document still open.
-            _cleanUp = new CompositeDisposable(_documents, _recentFiles, _activeBranch, cleanUp);
+            _cleanUp = new CompositeDisposable(_documents, _recentFiles, _activeBranch, activateAddedDocument);
         }
 
         /// <inheritdoc />

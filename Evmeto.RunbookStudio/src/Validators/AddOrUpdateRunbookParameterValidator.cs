@@ -79,7 +79,7 @@ namespace Evmeto.RunbookStudio.Validators
         public static HashSet<string> InitReserved()
         {
             // Case-insensitive, so every casing of these names counts as reserved.
-            var hashset = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+            return new HashSet<string>(StringComparer.OrdinalIgnoreCase)
             {
                 "args",
                 "ConsoleFileName",
@@ -118,8 +118,6 @@ namespace Evmeto.RunbookStudio.Validators
                 "this",
                 "true"
             };
-
-            return hashset;
         }
 
         private void AddDefaultValidation()

@@ -23,7 +23,7 @@ namespace Evmeto.RunbookStudio.Validators
         {
             // Null and empty text are rejected before any conversion, so an empty string never
             // reaches the type check.
-            if (string.IsNullOrEmpty(((object)dataSource.Value)?.ToString()))
+            if (string.IsNullOrEmpty(dataSource.Value?.ToString()))
             {
                 context.AddFailure("Value", "You must provide a value.");
                 return;

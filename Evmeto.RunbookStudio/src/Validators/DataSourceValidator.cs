@@ -44,9 +44,9 @@ namespace Evmeto.RunbookStudio.Validators
         {
             // Failures are added unchanged, keeping the property names and messages the child
             // validator set.
-            foreach (ValidationFailure validationResult in DoValidation(dataSource).Errors)
+            foreach (ValidationFailure failure in DoValidation(dataSource).Errors)
             {
-                context.AddFailure(validationResult);
+                context.AddFailure(failure);
             }
         }
 

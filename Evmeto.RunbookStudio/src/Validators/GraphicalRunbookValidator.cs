@@ -66,10 +66,10 @@ namespace Evmeto.RunbookStudio.Validators
 
             // One failure per duplicated name, not per activity: three activities named "Copy" add
             // a single message.
-            foreach (var duplicateKvp in duplicatedActivities)
+            foreach (var duplicateGroup in duplicatedActivities)
             {
                 // The message shows the casing of the first activity in the group.
-                var activity = duplicateKvp.First();
+                var activity = duplicateGroup.First();
 
                 string duplicateMessage = $"The runbook contains two or more activities named '{activity.Name}'. Note: activity names are case-insensitive";
                 // The empty property name attaches the failure to the runbook as a whole; the

@@ -22,11 +22,8 @@ namespace Evmeto.RunbookStudio.Validators
         /// </summary>
         private static void MustConfigureParametersCorrectly(T activity, ValidationContext<T> validationContext)
         {          
-            foreach (var (key, value) in activity.Parameters)
+            foreach (var (parameterName, dataSource) in activity.Parameters)
             {
-                var parameterName = key;
-                var dataSource = value;
-
                 if (!activity.TryGetParameter(parameterName, out var parameter)) continue;
                 
                 // A fresh visitor per entry ties any failure to that one parameter.

@@ -86,14 +86,14 @@ namespace Evmeto.RunbookStudio.Validators
                     var visitor = new DataSourceVisitor(parameter.DisplayName, _automationAccount, _azureService);
                     // The visitor returns null when the reference exists or when the data source
                     // refers to no asset.
-                    var assetValidationResult = dataSource.Accept(visitor);
-                    if (assetValidationResult != null)
+                    var failure = dataSource.Accept(visitor);
+                    if (failure != null)
                     {
                         // Severity is forced to Warning so a missing asset never blocks the
                         // activity as an error.
-                        assetValidationResult.Severity = Severity.Warning;
-                        assetValidationResult.CustomState = activity.Name;
-                        context.AddFailure(assetValidationResult);
+                        failure.Severity = Severity.Warning;
+                        failure.CustomState = activity.Name;
+                        context.AddFailure(failure);
                     }
                 }
             }

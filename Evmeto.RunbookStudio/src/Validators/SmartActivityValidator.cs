@@ -46,9 +46,9 @@ public class SmartActivityValidator : ParameterizedActivityValidator<SmartActivi
         {
             // A missing entry and a NullDataSource both count as unconfigured, so a cleared
             // parameter fails the same way as one never set.
-            activity.Parameters.TryGetValue(parameter.Id, out IDataSource? ds);
+            activity.Parameters.TryGetValue(parameter.Id, out IDataSource? dataSource);
 
-            if (ds == null || ds is NullDataSource)
+            if (dataSource == null || dataSource is NullDataSource)
             {
                 context.AddError(parameter.Id, $"You must configure the '{parameter.DisplayName}' parameter.", activity);
             }

@@ -62,13 +62,7 @@ public abstract class UploadRunbookValidator<TRunbook> : AbstractValidator<TRunb
         }
 
         // if there is no non-case sensitive lookup then it must match case
-        var isUnique = _azureService.IsResourceNameUnique<RunbookAsset>(AutomationAccount, name);
-        if (isUnique)
-        {
-            return true;
-        }
-
-        return false;
+        return _azureService.IsResourceNameUnique<RunbookAsset>(AutomationAccount, name);
     }
 
     /// <summary>

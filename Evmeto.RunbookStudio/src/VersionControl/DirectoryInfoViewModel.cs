@@ -66,7 +66,7 @@ namespace Evmeto.RunbookStudio.VersionControl
             // finds the same instance the tree shows.
             _cache = node.Children
                 .Connect()
-                .Transform(node1 => viewModelFactory.CreateFileSystemInfoViewModel(node1, this))
+                .Transform(childNode => viewModelFactory.CreateFileSystemInfoViewModel(childNode, this))
                 .AsObservableCache();
 
             // Publish lets the sorted binding and anything else share one subscription to the
@@ -171,15 +171,15 @@ namespace Evmeto.RunbookStudio.VersionControl
                         foreach (var path in files)
                         {
                             var relativePath = path.GetRelativePath(FullPath);
-                            var combine = System.IO.Path.Combine(destination, relativePath);
-                            destinationFiles.Add(combine);
+                            var destinationFile = System.IO.Path.Combine(destination, relativePath);
+                            destinationFiles.Add(destinationFile);
                         }
 
                         break;
 
                     case FileInfoViewModel fileInfoViewModel:
-                        var combinePath = System.IO.Path.Combine(destination, fileInfoViewModel.Name);
-                        destinationFiles.Add(combinePath);
+                        var destinationPath = System.IO.Path.Combine(destination, fileInfoViewModel.Name);
+                        destinationFiles.Add(destinationPath);
                         break;
                 }
             }

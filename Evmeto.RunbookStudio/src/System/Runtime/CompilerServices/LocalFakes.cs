@@ -15,9 +15,9 @@ namespace System.Runtime.CompilerServices
         /// </summary>
         public readonly byte Flag;
 
-        public NullableContextAttribute(byte a)
+        public NullableContextAttribute(byte flag)
         {
-            Flag = a;
+            Flag = flag;
         }
     }
 
@@ -29,17 +29,17 @@ namespace System.Runtime.CompilerServices
         /// <summary>
         /// Single-flag form, used when one flag covers the whole type.
         /// </summary>
-        public NullableAttribute(byte a)
+        public NullableAttribute(byte flag)
         {
-            NullableFlags = new byte[] { a };
+            NullableFlags = new byte[] { flag };
         }
 
         /// <summary>
         /// Array form holds one flag per type part, for nested or generic types.
         /// </summary>
-        public NullableAttribute(byte[] a)
+        public NullableAttribute(byte[] flags)
         {
-            NullableFlags = a;
+            NullableFlags = flags;
         }
     }
 }
