@@ -82,8 +82,7 @@ namespace Evmeto.RunbookStudio.ViewModels
         public async Task<ValidationResult> ValidateAllProperties()
         {
             EnableAllProperties();
-            var result = await ValidateAsync();
-            return ValidationResult = result;
+            return ValidationResult = await ValidateAsync();
         }
 
         protected virtual void Dispose(bool disposing)

@@ -193,9 +193,9 @@ namespace Evmeto.RunbookStudio.ViewModels
         /// </summary>
         private void MarkTrackedProperties()
         {
-            foreach (string requiredProperty in _validatedProperties.Keys.ToList())
+            foreach (string propertyName in _validatedProperties.Keys.ToList())
             {
-                _validatedProperties[requiredProperty] = true;
+                _validatedProperties[propertyName] = true;
             }
         }
 
@@ -237,8 +237,7 @@ namespace Evmeto.RunbookStudio.ViewModels
                 {
                     // ConfigureAwait(true) keeps the continuation on the UI thread, which setting
                     // DialogResult needs.
-                    bool? dialogResult = await DoSave().ConfigureAwait(true);
-                    DialogResult = dialogResult;
+                    DialogResult = await DoSave().ConfigureAwait(true);
                 }
             }
             catch (Common.Exceptions.RunbookStudioException e)

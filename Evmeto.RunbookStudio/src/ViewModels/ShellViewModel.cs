@@ -174,9 +174,9 @@ namespace Evmeto.RunbookStudio.ViewModels
                                       .ToProperty(this, x => x.RemoteCount)
                                       .DisposeWith(_cleanUp);
 
-            // Counts only changes with a non-zero Status. The count is mapped to a bool, so
+            // Counts only changes whose Status is not Unaltered. The count is mapped to a bool, so
             // HasChanges is true from 1 change upward.
-            _hasChanges = TeamService.Changes.Connect(x => x.Status != 0)
+            _hasChanges = TeamService.Changes.Connect(x => x.Status != GitFileStatus.Unaltered)
                                .ForAggregation()
                                .Count()
                                .Select(x => x != 0)
@@ -681,14 +681,14 @@ namespace Evmeto.RunbookStudio.ViewModels
 
         private ReactiveCommand<Unit, Unit> CreateCloseRepositoryCommand()
         {
-            var canCreate = this.WhenAnyValue(x => x.TeamService.ActiveRepository)
+            var hasActiveRepository = this.WhenAnyValue(x => x.TeamService.ActiveRepository)
                           .ObserveOn(RxApp.MainThreadScheduler)
                           .SelectNotNull();
 
             return ReactiveCommand.Create(() =>
                     {
                         TeamService.CloseRepository();
-                    }, canCreate)
+                    }, hasActiveRepository)
                 .DisposeWith(_cleanUp);
         }
 
@@ -723,12 +723,12 @@ namespace Evmeto.RunbookStudio.ViewModels
             var trackingBranchExists = this.WhenAnyValue(x => x.ActiveBranch.TrackedBranchCanonicalName)
                                            .SelectNotNullOrEmpty();
 
-            var isHead = this.WhenAnyValue(x => x.ActiveBranch.IsDetached);
+            var isDetached = this.WhenAnyValue(x => x.ActiveBranch.IsDetached);
 
             // Pull also needs an upstream name on the active branch and a branch that is not
             // detached. If ActiveBranch is null, the chained values do not emit, and the command
             // stays disabled.
-            var canExecute = Observable.CombineLatest(profileSelected, hasRemote, branchSelected, trackingBranchExists, isHead, (a, b, c, d, e) => a & b & c & d && !e);
+            var canExecute = Observable.CombineLatest(profileSelected, hasRemote, branchSelected, trackingBranchExists, isDetached, (a, b, c, d, e) => a & b & c & d && !e);
 
             return ReactiveCommand.CreateFromTask(OnPull, canExecute)
                                   .DisposeWith(_cleanUp);
@@ -745,11 +745,11 @@ namespace Evmeto.RunbookStudio.ViewModels
             var branchSelected = this.WhenAnyValue(x => x.ActiveBranch)
                 .SelectNotNull();
 
-            var isHead = this.WhenAnyValue(x => x.ActiveBranch.IsDetached);
+            var isDetached = this.WhenAnyValue(x => x.ActiveBranch.IsDetached);
 
             // Unlike pull, push does not require a tracking branch. OnPush asks for an upstream
             // when one is missing.
-            var canExecute = Observable.CombineLatest(profileSelected, hasRemote, branchSelected, isHead, (a, b, c, d) => a & b & c && !d);
+            var canExecute = Observable.CombineLatest(profileSelected, hasRemote, branchSelected, isDetached, (a, b, c, d) => a & b & c && !d);
 
             return ReactiveCommand.CreateFromTask(OnPush, canExecute).DisposeWith(_cleanUp);
         }
@@ -829,7 +829,7 @@ namespace Evmeto.RunbookStudio.ViewModels
             var isSignedOut = this.WhenAnyValue(x => x.AzureService.IsSignedIn).Select(x => !x);
 
             var command = ReactiveCommand.CreateFromTask(() => AzureService.ConnectToAzure(), isSignedOut).DisposeWith(_cleanUp);
-            command.ThrownExceptions.Subscribe(SignOutError).DisposeWith(_cleanUp);
+            command.ThrownExceptions.Subscribe(ShowSignInError).DisposeWith(_cleanUp);
             return command;
         }
 
@@ -838,7 +838,7 @@ namespace Evmeto.RunbookStudio.ViewModels
             var profileSelected = this.WhenAnyValue(x => x.ActiveProfile)
                 .SelectNotNull();
 
-            var hasChanges = TeamService.Changes.Connect(x => x.Status != 0)
+            var hasChanges = TeamService.Changes.Connect(x => x.Status != GitFileStatus.Unaltered)
                                         .ForAggregation()
                                         .Count()
                                         .SelectNotZero();
@@ -1101,7 +1101,7 @@ namespace Evmeto.RunbookStudio.ViewModels
             }
         }
 
-        private void SignOutError(Exception e)
+        private void ShowSignInError(Exception e)
         {
             ShowError("Failed to connect to Azure. " + e.Message);
         }

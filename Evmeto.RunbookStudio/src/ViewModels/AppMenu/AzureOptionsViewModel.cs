@@ -15,7 +15,7 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
         {
             // A stored interval of 90 seconds shows as 90; fractional seconds are kept because the
             // value is a double.
-            RefreshInterval = ((IAzureUserOptions)userOptions).AzureRefreshInterval.TotalSeconds;
+            RefreshInterval = userOptions.AzureRefreshInterval.TotalSeconds;
         }
 
         public double RefreshInterval
@@ -35,7 +35,7 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
         /// </summary>
         public override void Save()
         {
-            ((IAzureUserOptions)UserOptions).AzureRefreshInterval = TimeSpan.FromSeconds(RefreshInterval);
+            UserOptions.AzureRefreshInterval = TimeSpan.FromSeconds(RefreshInterval);
         }
     }
 }

@@ -36,10 +36,9 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 		public AppearanceOptionsViewModel(IUserOptions options)
 			: base("Appearance", options)
 		{
-			// The options must also implement IRunbookUserOptions, otherwise the casts throw. The
-			// stored strings must be colours that ColorConverter can parse.
-			ActivityStrokeColor = (Color?)ColorConverter.ConvertFromString(((IRunbookUserOptions)options).ActivityStrokeColor);
-			LinkStrokeColor = (Color?)ColorConverter.ConvertFromString(((IRunbookUserOptions)options).LinkStrokeColor);
+			// The stored strings must be colours that ColorConverter can parse.
+			ActivityStrokeColor = (Color?)ColorConverter.ConvertFromString(options.ActivityStrokeColor);
+			LinkStrokeColor = (Color?)ColorConverter.ConvertFromString(options.LinkStrokeColor);
 			Theme = options.ActiveTheme;
 		}
 
@@ -67,8 +66,8 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 		/// </summary>
 		public override void Save()
 		{
-			((IRunbookUserOptions)UserOptions).ActivityStrokeColor = ActivityStrokeColor.ToString();
-			((IRunbookUserOptions)UserOptions).LinkStrokeColor = LinkStrokeColor.ToString();
+			UserOptions.ActivityStrokeColor = ActivityStrokeColor.ToString();
+			UserOptions.LinkStrokeColor = LinkStrokeColor.ToString();
 			UserOptions.ActiveTheme = Theme;
 		}
 	}

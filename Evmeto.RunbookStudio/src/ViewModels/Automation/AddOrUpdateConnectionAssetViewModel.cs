@@ -155,7 +155,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
         /// </summary>
         private void SetFieldValue(string name, string value)
         {
-            if (_fieldValues.TryGetValue(name, out var n) && n.Value.Equals(value, StringComparison.Ordinal))
+            if (_fieldValues.TryGetValue(name, out var current) && current.Value.Equals(value, StringComparison.Ordinal))
             {
                 return;
             }
@@ -166,11 +166,10 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
         private bool CheckForOptionalPasswordFields()
         {
-            // The name says required, but this list holds the encrypted fields that are optional.
-            var requiredPasswordFields = ConnectionType.Fields.Where(x => x.IsEncrypted && x.IsOptional).ToList();
+            var optionalPasswordFields = ConnectionType.Fields.Where(x => x.IsEncrypted && x.IsOptional).ToList();
 
             // Don't bother if there are no optional password fields
-            if (!requiredPasswordFields.Any() || requiredPasswordFields.Any(x => _fieldValues.TryGetValue(x.Name, out var value) && value.Value.IsNotNullOrEmpty()))
+            if (!optionalPasswordFields.Any() || optionalPasswordFields.Any(x => _fieldValues.TryGetValue(x.Name, out var value) && value.Value.IsNotNullOrEmpty()))
             {
                 return true;
             }
@@ -243,11 +242,11 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             }
 
             // ToDictionary throws if the module lists the same field name twice.
-            var moduledFieldsByName = moduleConnectionDetails.ConnectionFields.ToDictionary(x => x.Name, x => x);
+            var moduleFieldsByName = moduleConnectionDetails.ConnectionFields.ToDictionary(x => x.Name, x => x);
 
             foreach (var combinedField in discoveredFields)
             {
-                if (moduledFieldsByName.TryGetValue(combinedField.Name, out var moduleField))
+                if (moduleFieldsByName.TryGetValue(combinedField.Name, out var moduleField))
                 {
                     // Module values are added to the field's existing ones, and the module default
                     // replaces the discovered default even when it is empty.

@@ -33,8 +33,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
             AddToRunbook = ReactiveCommand.Create<Point?>(position =>
             {
-                var a = CreateActivity(position);
-                parent.AddActivityToRunbook(a);
+                var activity = CreateActivity(position);
+                parent.AddActivityToRunbook(activity);
             });
             // Activity creation errors are shown to the user rather than left unhandled on the
             // command.

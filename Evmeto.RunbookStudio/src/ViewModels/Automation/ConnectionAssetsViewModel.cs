@@ -33,8 +33,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             Create.ThrownExceptions
                 .Subscribe(ex =>
                 {
-                    var title = $"Failed to upload new connection to {parent.Name}. {ex.Message}";
-                    messageService.ShowError(title);
+                    var message = $"Failed to upload new connection to {parent.Name}. {ex.Message}";
+                    messageService.ShowError(message);
                 });
 
             // Exceptions from this command are not subscribed here, so they go to ReactiveUI's

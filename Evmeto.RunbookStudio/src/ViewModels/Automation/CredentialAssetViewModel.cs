@@ -26,8 +26,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             // unchanged.
             AddToRunbook = ReactiveCommand.Create<Point?>(position =>
             {
-                var a = CreateActivity(position);
-                parent.AddActivityToRunbook(a);
+                var activity = CreateActivity(position);
+                parent.AddActivityToRunbook(activity);
             });
             // Errors from creating or adding the activity are shown to the user instead of
             // surfacing as unhandled command exceptions.

@@ -29,7 +29,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
         private readonly IDocumentManager _documentManager;
         private readonly IViewModelFactory _viewModelFactory;
 
-        private int _selectedGroup;
+        private int _selectedGroupIndex;
 
         public RunbookAssetViewModel(IAutomationAccountViewModel parent, RunbookAsset runbook, IDialogService dialogService, IDocumentManager documentManaer, IMessageService messageService, IViewModelFactory viewModelFactory)
             : base(parent, runbook, messageService)
@@ -87,8 +87,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
 
         public int SelectedGroupIndex
         {
-            get => _selectedGroup;
-            set => this.RaiseAndSetIfChanged(ref _selectedGroup, value);
+            get => _selectedGroupIndex;
+            set => this.RaiseAndSetIfChanged(ref _selectedGroupIndex, value);
         }
 
         public ReactiveCommand<Point?, Unit> AddToRunbook { get; }
@@ -135,9 +135,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
                 OutputTypes = Runbook.OutputTypes.ToList()
             };
 
-            var activity = new InvokeRunbookActivity(activityType, null) { Position = position };
-
-            return activity;
+            return new InvokeRunbookActivity(activityType, null) { Position = position };
         }
 
         /// <summary>

@@ -173,10 +173,10 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
         {
             // Tags are taken as they stand in the cache and then replace the asset's tags
             // wholesale before the upload.
-            var points = _sourceCache.Items.Select(x => x.Value);
+            var tags = _sourceCache.Items.Select(x => x.Value);
 
             _runbookAsset.Tags.Clear();
-            _runbookAsset.Tags.AddRange(points);
+            _runbookAsset.Tags.AddRange(tags);
 
             await _azureService.CreateOrUpdateAutomationResource(_runbookAsset);
 

@@ -78,14 +78,14 @@ public sealed class RunbookTestJobViewModel : DialogWindowBase
         // Suspend is only offered for graphical runbooks, whatever the job status says.
         var canSuspend     = this.WhenAnyValue(x => x.Status).Select(x => testJobService.RunbookType.IsGraphical() && x.HasValue && x.Value.CanSuspend());
         var canResume      = this.WhenAnyValue(x => x.Status).Select(x => x.HasValue && x.Value.CanResume());
-        var canRefreshable = this.WhenAnyValue(x => x.IsRefreshEnabled);
+        var canRefresh = this.WhenAnyValue(x => x.IsRefreshEnabled);
 
         ViewLastTest     = ReactiveCommand.CreateFromTask(OnViewLastTest, canViewTest);
         StartJob         = ReactiveCommand.CreateFromTask(OnStartTestJob, canStart);
         StopJob          = ReactiveCommand.CreateFromTask(OnStopTestJob, canStop);
         SuspendJob       = ReactiveCommand.CreateFromTask(OnSuspendTestJob, canSuspend);
         ResumeJob        = ReactiveCommand.CreateFromTask(OnResumeTestJob, canResume);
-        RefreshStreams   = ReactiveCommand.CreateFromTask(OnRefreshJobStreams, canRefreshable);
+        RefreshStreams   = ReactiveCommand.CreateFromTask(OnRefreshJobStreams, canRefresh);
     }
 
     private void ShowRunbookOutput()

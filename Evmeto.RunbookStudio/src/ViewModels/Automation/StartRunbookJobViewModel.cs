@@ -53,8 +53,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             // but required when calling the azure service
             string runOn = RunOn.Equals("Azure", System.StringComparison.Ordinal) ? string.Empty : RunOn;
 
-            RunbookJob job = await _azureService.StartRunbookJob(Runbook, runOn, this.ParameterValues);
-            Result = job;
+            Result = await _azureService.StartRunbookJob(Runbook, runOn, this.ParameterValues);
 
             return true;
         }

@@ -107,8 +107,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             if (!isPipelineSource)
             {
-                var designer = new UserDefinedOutputPathViewModel(path);
-                return designer;
+                return new UserDefinedOutputPathViewModel(path);
             }
 
             return _viewModelFactory.CreateActivityOutputDataSourcePathViewModel(SelectedActivity, path);

@@ -128,8 +128,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         /// </summary>
         public IEnumerable<SmartOutput> ListOutputs()
         {
-            var module = Model as SmartActivity;
-            return module == null ? Enumerable.Empty<SmartOutput>() : module.Design.Outputs;
+            var smartActivity = Model as SmartActivity;
+            return smartActivity == null ? Enumerable.Empty<SmartOutput>() : smartActivity.Design.Outputs;
         }
 
         public abstract string Name {get;}

@@ -96,14 +96,14 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             // Field view models are created once per field and disposed on removal;
             // transformOnRefresh is off so a refresh does not rebuild them and lose their state.
-            var resultsConnection = _connectionFields
+            var fieldViewModels = _connectionFields
                 .Connect()
                 .Transform(x => viewModelFactory.CreateConnectionFieldViewModel(x, GetFieldValue(x.Name)), transformOnRefresh: false)
                 .DisposeMany()
                 .AsObservableList()
                 .DisposeWith(_cleanUp);
 
-            resultsConnection
+            fieldViewModels
                 .Connect()
                 .ObserveOnMainThread()
                 .Bind(out _connectionFieldViewModels)
@@ -112,7 +112,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             // Edits in a field view model are copied back into _fieldValues; the initial value is
             // skipped because the cache already holds it.
-            resultsConnection
+            fieldViewModels
                 .Connect()
                 .WhenPropertyChanged(x => x.Value, notifyOnInitialValue: false)
                 .Subscribe(x => SetFieldValue(x.Sender.Name, x.Value))
@@ -187,19 +187,19 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         public string GetFieldValue(string name)
         {
             // An unknown field name reads as an empty string rather than failing.
-            return _fieldValues.TryGetValue(name, out var cache) ? cache.Value : string.Empty;
+            return _fieldValues.TryGetValue(name, out var fieldValue) ? fieldValue.Value : string.Empty;
         }
 
         public void SetFieldValue(string name, string value)
         {
-            if (_fieldValues.TryGetValue(name, out var cache))
+            if (_fieldValues.TryGetValue(name, out var fieldValue))
             {
-                cache.Value = value;
+                fieldValue.Value = value;
             }
             else
             {
-                cache = new ConnectionFieldValue(name, value);
-                _fieldValues[name] = cache;
+                fieldValue = new ConnectionFieldValue(name, value);
+                _fieldValues[name] = fieldValue;
             }
 
             // Raised under the field's name so validation registered for that name reruns.
@@ -286,8 +286,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             foreach (var field in ConnectionType.ConnectionFields)
             {
                 var value = GetValue(field);
-                var cache = new ConnectionFieldValue(field.Name, value);
-                _fieldValues[field.Name] = cache;
+                var fieldValue = new ConnectionFieldValue(field.Name, value);
+                _fieldValues[field.Name] = fieldValue;
             }
 
             _connectionFields.Edit(updater =>

@@ -40,7 +40,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             // Only the throttled burst end copies the snapshot text to the parent, so a rapid run
             // of keystrokes causes one write rather than many.
-            IDisposable tmp = Observable.FromEventPattern<TextChangedEventArgs>(
+            IDisposable textChangedSubscription = Observable.FromEventPattern<TextChangedEventArgs>(
                     handler => Code.TextChanged += handler,
                     handler => Code.TextChanged -= handler)
                 .ThrottleUserInput()
@@ -48,7 +48,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             // The menu builder and the text subscription share one lifetime; disposing this view
             // model detaches the TextChanged handler.
-            _cleanUp = new CompositeDisposable(_menuBuilder, tmp);
+            _cleanUp = new CompositeDisposable(_menuBuilder, textChangedSubscription);
         }
 
         public TextDocument Code { get; set; }

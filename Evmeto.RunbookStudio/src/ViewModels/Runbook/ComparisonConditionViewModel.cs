@@ -160,7 +160,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         {
             // Validation runs on the group, not just this condition, so one change can affect the
             // result of its siblings.
-            ValidationResult = ((ISupportsValidation)Group).Validate();
+            ValidationResult = Group.Validate();
             return ValidationResult;
         }
     }

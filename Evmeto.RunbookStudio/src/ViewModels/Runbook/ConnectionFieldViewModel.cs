@@ -83,7 +83,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             Value = value.IsNotNullOrEmpty() ? _values.FirstOrDefault(x => x.Equals(value, System.StringComparison.OrdinalIgnoreCase)) ?? value : string.Empty;
             // Browse runs only when BrowserType is non-zero; a cancelled dialog (null result)
             // leaves Value as it was.
-            Browse = ReactiveCommand.Create(() => { var result = ShowBrowser(); if (result != null){ Value = result; } }, this.WhenAnyValue(x => x.BrowserType).Select(x => x != 0));
+            Browse = ReactiveCommand.Create(() => { var result = ShowBrowser(); if (result != null){ Value = result; } }, this.WhenAnyValue(x => x.BrowserType).Select(x => x != BrowserType.None));
         }
 
         public override bool HasValue => Value.IsNotNullOrEmpty();

@@ -75,17 +75,17 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             // Each field view model starts from the original's value, or an empty string if the
             // original has no value for that field.
-            var all = _connectionFields.Connect()
+            var fieldViewModels = _connectionFields.Connect()
                .Transform(x => viewModelFactory.CreateConnectionFieldViewModel(x, GetFieldValue(x.Name))).AsObservableList().DisposeWith(_cleanUp);
 
-            all.Connect()
+            fieldViewModels.Connect()
                 .ObserveOnMainThread()
                 .Bind(out _connectionFieldViewModels)
                 .Subscribe().DisposeWith(_cleanUp);
 
             // Edits write straight into the copy's Values, so the copy holds the current input
             // before DoSave runs.
-            all.Connect().WhenPropertyChanged(x => x.Value)
+            fieldViewModels.Connect().WhenPropertyChanged(x => x.Value)
                 .Subscribe(x => SetFieldValue(x.Sender.Name, x.Value)).DisposeWith(_cleanUp);
 
             tenantService

@@ -50,7 +50,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             // Only cascading parameters get a property view model; the filter is applied as pairs
             // are added or changed.
             parent.Parameters
-                .Connect(pair => pair.IsCascading)
+                .Connect(parameter => parameter.IsCascading)
                 .Transform(x => viewModelFactory.CreateSmartPropertyViewModel(parent, x))
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Bind(out _smartProperties)

@@ -91,7 +91,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
         public void Dispose()
         {
-            (RetryCondition as IDisposable)?.Dispose();
+            RetryCondition?.Dispose();
         }
 
         /// <summary>

@@ -34,9 +34,9 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             // A junction defaults to pipeline links as soon as any incoming link is a pipeline;
             // otherwise, including when it has no incoming links, it uses a sequence
             // link.
-            var hasVerifiedLink = GetIncomingLinks().Any(link => link.LinkType == LinkType.Pipeline);
+            var hasPipelineLink = GetIncomingLinks().Any(link => link.LinkType == LinkType.Pipeline);
 
-            return hasVerifiedLink ? LinkType.Pipeline : LinkType.Sequence;
+            return hasPipelineLink ? LinkType.Pipeline : LinkType.Sequence;
         }
     }
 }

@@ -33,10 +33,10 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             // -1 in MonthDays marks the last day of the month; it is held by LastDayOfMonth only.
             MonthDays = Schedule.MonthDays.Where(x => x != -1).ToArray();
             LastDayOfMonth = Schedule.MonthDays.Contains(-1);
-            var schedules = Schedule.MonthlyOccurrences.FirstOrDefault();
-            Day = schedules?.Day ?? DayOfWeek.Sunday;
+            var occurrence = Schedule.MonthlyOccurrences.FirstOrDefault();
+            Day = occurrence?.Day ?? DayOfWeek.Sunday;
             // Without a stored occurrence the defaults are Sunday and -1.
-            Occurrence = schedules?.Occurrence ?? -1;
+            Occurrence = occurrence?.Occurrence ?? -1;
 
             // WhenAnyValue emits immediately, so Schedule is rebuilt from the fields once at
             // construction and again on every change to any of the five inputs.

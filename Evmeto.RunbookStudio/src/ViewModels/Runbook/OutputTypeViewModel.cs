@@ -44,7 +44,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 sourceList.Add(new BasicPropertyInfo("Dummy", typeof(string))); // Populate the properties list to show the expander icon initially.
             }
 
-            IDisposable disposable = sourceList.Connect()
+            IDisposable propertiesSubscription = sourceList.Connect()
                                                .Transform(x =>
                                                           {
                                                               BasicTypeInfo propertyType = TypeInfoHelper.GetTypeInformation(x.PropertyType);
@@ -71,7 +71,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                            });
 
             // The IsExpanded subscription is not added here, so it is not disposed with the node.
-            _cleanUp = new CompositeDisposable(sourceList, disposable);
+            _cleanUp = new CompositeDisposable(sourceList, propertiesSubscription);
         }
 
         public OutputTypeViewModel Parent { get; }

@@ -28,7 +28,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             Icon = Glyphs.GearLarge;
             // ToDictionary throws if two parameter sets share a name; names must be unique.
-            _parameterSets = parent.ParameterSets.ToDictionary(x => x.Name, x => viewModelFactory.CreateParameterSetViewModel(((IActivityViewModel)parent).Name, x));
+            _parameterSets = parent.ParameterSets.ToDictionary(x => x.Name, x => viewModelFactory.CreateParameterSetViewModel(parent.Name, x));
 
             // A stored name that is empty or not among the sets leaves nothing selected rather
             // than failing.

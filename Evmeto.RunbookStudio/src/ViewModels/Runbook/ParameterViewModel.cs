@@ -181,16 +181,14 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 return _viewModelFactory.CreateDataSourceViewModel(_parent.Model, Parameter, originalDataSource);
             }
 
-            originalDataSource = CreateDataSource(dataSourceType);
-            return _viewModelFactory.CreateDataSourceViewModel(_parent.Model, Parameter, originalDataSource);
+            return _viewModelFactory.CreateDataSourceViewModel(_parent.Model, Parameter, CreateDataSource(dataSourceType));
         }
 
         private IDataSource CreateDataSource(DataSourceType dataSourceType)
         {
             if (dataSourceType != DataSourceType.ConstantValue)
             {
-                var dataSource = dataSourceType.CreateDataSource();
-                return dataSource;
+                return dataSourceType.CreateDataSource();
             }
 
             var defaultValue = GetDefaultConstantValue();

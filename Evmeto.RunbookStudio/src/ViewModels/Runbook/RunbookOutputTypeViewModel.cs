@@ -40,7 +40,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                  .Subscribe(x =>
                  {
                      model.TypeName = x;
-                     ((IDocumentViewModel)runbook).MarkChanged(true);
+                     runbook.MarkChanged(true);
                  });
         }
 

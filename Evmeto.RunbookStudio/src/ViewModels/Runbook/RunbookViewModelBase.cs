@@ -134,11 +134,11 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             // Each mode command is enabled only when pointer input is on and the other mode is
             // active, so exactly one of them is available at a time.
-            var canPan = this.WhenAnyValue(x => x.IsPointerEnabled, x => x.IsPanning, (x, y) => x && y);
-            EnableSelectMode = ReactiveCommand.Create(() => { IsPanning = false; }, canPan);
+            var canEnableSelectMode = this.WhenAnyValue(x => x.IsPointerEnabled, x => x.IsPanning, (x, y) => x && y);
+            EnableSelectMode = ReactiveCommand.Create(() => { IsPanning = false; }, canEnableSelectMode);
     
-            var canSelect = this.WhenAnyValue(x => x.IsPointerEnabled, x => x.IsPanning, (x, y) => x && !y);
-            EnablePanMode = ReactiveCommand.Create(() => { IsPanning = true; }, canSelect);
+            var canEnablePanMode = this.WhenAnyValue(x => x.IsPointerEnabled, x => x.IsPanning, (x, y) => x && !y);
+            EnablePanMode = ReactiveCommand.Create(() => { IsPanning = true; }, canEnablePanMode);
 
             ZoomIn = ReactiveCommand.Create(OnZoomIn);
             ZoomOut = ReactiveCommand.Create(OnZoomOut);
@@ -597,8 +597,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
         public void ShowTaskScreen()
         {
-            var activity = CreateTaskScreen();
-            _messageService.ActivateTaskScreen(activity);
+            var taskScreen = CreateTaskScreen();
+            _messageService.ActivateTaskScreen(taskScreen);
         }
 
         public abstract ReactiveCommand<Unit, Unit> Copy { get; }

@@ -180,7 +180,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
         public override IRunbookStudioScreen CreateTaskScreen()
         {
-            return ViewModelFactory.CreateTaskViewModel((IScriptedRunbookViewModel)this);
+            return ViewModelFactory.CreateTaskViewModel(this);
         }
 
         #endregion Implementation of IHasTaskScreen
@@ -202,10 +202,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
         protected override ValidationResult GetUploadValidationResult()
         {
-            var validator = new UploadScriptedRunbookValidator(AzureService);
-            var result = validator.Validate(Runbook);
-
-            return result;
+            return new UploadScriptedRunbookValidator(AzureService).Validate(Runbook);
         }
 
         /// <summary>

@@ -101,7 +101,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
         public string ChangedParameterName { get; private set; }
 
-        public override string Name => ((InvocationActivityType)Model.ActivityType).CommandName;
+        public override string Name => Model.ActivityType.CommandName;
 
         public override IRunbookStudioScreen CreateTaskScreen()
         {
@@ -265,7 +265,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
         public override void AddToFavorites()
         {
-            _discoveryService.Favorites.Add(Model.ActivityType.ModuleName, ((InvocationActivityType)Model.ActivityType).CommandName);
+            _discoveryService.Favorites.Add(Model.ActivityType.ModuleName, Model.ActivityType.CommandName);
         }
 
         /// <summary>
@@ -290,7 +290,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                     }
 
                     var moduleName = Model.ActivityType.ModuleName;
-                    var commandName = ((InvocationActivityType)Model.ActivityType).CommandName;
+                    var commandName = Model.ActivityType.CommandName;
 
                     var command = await _discoveryService.GetCommandAsync(moduleName, commandName);
                     result.OutputTypes.AddRange(command.OutputTypes);

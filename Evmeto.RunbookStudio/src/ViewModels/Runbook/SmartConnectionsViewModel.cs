@@ -54,7 +54,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             _cache = dataSource.AsObservableCache();
 
-            var allConnections = _cache
+            var connectionsSubscription = _cache
                 .Connect()
                 .Filter(filter)
                 .Sort(SortExpressionComparer<SmartConnection>.Ascending(x => x.Name))
@@ -94,7 +94,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             // dataSource.Connect() is created here so the published source goes live only after
             // every subscriber above is attached, and disposing it ends the shared subscription.
-            _cleanUp = new CompositeDisposable(_cache, allConnections, _connectionCount, dataSource.Connect(), _autoSelector);
+            _cleanUp = new CompositeDisposable(_cache, connectionsSubscription, _connectionCount, dataSource.Connect(), _autoSelector);
         }
 
         public int ConnectionCount => _connectionCount.Value;

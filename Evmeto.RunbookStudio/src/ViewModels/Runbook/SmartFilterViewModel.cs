@@ -237,7 +237,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
                 // An unresolvable type name falls back to object, which never matches the
                 // string-only empty constant.
-                var filterDesemeneeAssignableFromValue = Type.GetType(SelectedFilter.TypeName) ?? typeof(object);
+                var filterValueType = Type.GetType(SelectedFilter.TypeName) ?? typeof(object);
 
                 switch (dataSourceType)
                 {
@@ -246,12 +246,12 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                     case Helpers.DataSourceType.VariableAsset:
                         return true;
                     case Helpers.DataSourceType.EmptyStringConstantValue:
-                        return filterDesemeneeAssignableFromValue == typeof(string);
+                        return filterValueType == typeof(string);
                     case Helpers.DataSourceType.ActivityOutput:
                         // Activity output is offered only for steps that have a parent activity.
                         return !_parent.IsRoot;
                     case Helpers.DataSourceType.ConstantValue:
-                        return filterDesemeneeAssignableFromValue.IsConstantValueDataSourceSupported();
+                        return filterValueType.IsConstantValueDataSourceSupported();
                     case Helpers.DataSourceType.RunbookParameter:
                         // Runbook parameters are offered only when the runbook declares at least
                         // one parameter.
@@ -270,7 +270,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             if (exactType) { return Value.DataSource; }
 
-            return LookupViewModel();
+            return CreateDefaultDataSource();
         }
 
         private void OnFilterChanged()
@@ -335,7 +335,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             _cleanUp.Add(DataSourceDesigner);
         }
 
-        private IDataSource LookupViewModel()
+        private IDataSource CreateDefaultDataSource()
         {
             return DataSourceType switch
             {

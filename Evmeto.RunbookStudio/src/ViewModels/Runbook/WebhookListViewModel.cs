@@ -51,7 +51,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             // Tiles are sorted by name and bound on the UI thread; the 25 is the reset threshold
             // above which a batch of changes replaces the collection instead of applying item by
             // item.
-            var cleaner = parent.ConnectWebhooks(runbook)
+            var webhooksSubscription = parent.ConnectWebhooks(runbook)
                 .Transform(x => new WebhookTileViewModel(_parent, Runbook, x, messageService))
                 .Sort(SortExpressionComparer<WebhookTileViewModel>.Ascending(x => x.Name))
                 .ObserveOn(RxApp.MainThreadScheduler)
@@ -71,7 +71,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
                 .Select(count => $"Webhooks ({count})")
                 .BindTo(this, x => x.DisplayName);
 
-            _cleanUp = new CompositeDisposable(CreateWebhook, cleaner, _isConnected, _count);
+            _cleanUp = new CompositeDisposable(CreateWebhook, webhooksSubscription, _isConnected, _count);
         }
 
         public bool IsConnected => _isConnected.Value;

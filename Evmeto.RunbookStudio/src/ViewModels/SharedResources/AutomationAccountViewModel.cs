@@ -80,7 +80,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
 
             // The account is marked active while it is the one chosen in the Azure service.
             AzureService.WhenAnyValue(x => x.ActiveAutomationAccount)
-                        .Select(x => x != null && ((CloudResource) x).Id == ((CloudResource) AutomationAccount).Id)
+                        .Select(x => x != null && x.Id == AutomationAccount.Id)
                         .Subscribe(x => IsActive = x)
                         .DisposeWith(_cleanUp);
 
@@ -178,7 +178,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
             Ensure.Any.IsNotNull(asset, nameof(asset));
 
             // Do not copy certificate assets
-            return asset.ParentId != ((CloudResource) AutomationAccount).Id && !(asset is CertificateAsset);
+            return asset.ParentId != AutomationAccount.Id && !(asset is CertificateAsset);
         }
 
         /// <summary>
@@ -300,7 +300,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
             try
             {
                 // Do nothing is the parent account is the same
-                if (credentialAsset.ParentId == ((CloudResource) AutomationAccount).Id)
+                if (credentialAsset.ParentId == AutomationAccount.Id)
                     return;
 
                 // If we are overwriting an asset, prompt the user
@@ -313,7 +313,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
                 }
 
                 // Copy the credential
-                var copiedAsset = new CredentialAsset(credentialAsset) { ParentId = ((CloudResource) AutomationAccount).Id };
+                var copiedAsset = new CredentialAsset(credentialAsset) { ParentId = AutomationAccount.Id };
                 if (existingAsset != null)
                 {
                     // We are overwriting - preserve the existing asset properties as needed
@@ -351,7 +351,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
             try
             {
                 // Do nothing is the parent account is the same
-                if (scheduleAsset.ParentId == ((CloudResource) AutomationAccount).Id)
+                if (scheduleAsset.ParentId == AutomationAccount.Id)
                     return;
 
                 // If we are overwriting an asset, prompt the user
@@ -364,7 +364,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
                 }
 
                 // Copy the schedule
-                var copiedAsset = new ScheduleAsset(scheduleAsset) { ParentId = ((CloudResource) AutomationAccount).Id };
+                var copiedAsset = new ScheduleAsset(scheduleAsset) { ParentId = AutomationAccount.Id };
                 if (existingAsset != null)
                 {
                     // We are overwriting - preserve the existing asset properties as needed
@@ -402,7 +402,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
             Ensure.Any.IsNotNull(variableAsset, nameof(variableAsset));
 
             // Do nothing is the parent account is the same
-            if (variableAsset.ParentId == ((CloudResource) AutomationAccount).Id)
+            if (variableAsset.ParentId == AutomationAccount.Id)
                 return;
 
             try
@@ -417,7 +417,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
                 }
 
                 // Copy the variable
-                var copiedAsset = new VariableAsset(variableAsset) { ParentId = ((CloudResource) AutomationAccount).Id };
+                var copiedAsset = new VariableAsset(variableAsset) { ParentId = AutomationAccount.Id };
                 if (existingAsset != null)
                 {
                     // We are overwriting - preserve the existing asset properties as needed
@@ -637,25 +637,25 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
         /// </summary>
         public IObservable<IChangeSet<TAsset, Guid>> ConnectAssets<TAsset>() where TAsset : CloudResource
         {
-            return AzureService.Connect(x => x is TAsset && x.ParentId == ((CloudResource) AutomationAccount).Id)
+            return AzureService.Connect(x => x is TAsset && x.ParentId == AutomationAccount.Id)
                                .Transform(x => (TAsset) x);
         }
 
         public IObservable<IChangeSet<CertificateAsset, Guid>> ConnectCertificates()
         {
-            return AzureService.Connect(x => x is CertificateAsset && x.ParentId == ((CloudResource) AutomationAccount).Id)
+            return AzureService.Connect(x => x is CertificateAsset && x.ParentId == AutomationAccount.Id)
                                .Transform(x => x as CertificateAsset);
         }
 
         public IObservable<IChangeSet<ConnectionAsset, Guid>> ConnectConnections()
         {
-            return AzureService.Connect(x => x is ConnectionAsset && x.ParentId == ((CloudResource) AutomationAccount).Id)
+            return AzureService.Connect(x => x is ConnectionAsset && x.ParentId == AutomationAccount.Id)
                                .Transform(x => x as ConnectionAsset);
         }
 
         public IObservable<IChangeSet<CredentialAsset, Guid>> ConnectCredentials()
         {
-            return AzureService.Connect(x => x is CredentialAsset && x.ParentId == ((CloudResource) AutomationAccount).Id)
+            return AzureService.Connect(x => x is CredentialAsset && x.ParentId == AutomationAccount.Id)
                                .Transform(x => x as CredentialAsset);
         }
 
@@ -665,26 +665,26 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
 
             // Job schedules are matched by IsOwnedBy rather than by ParentId. They are then
             // narrowed to the given runbook, comparing names without regard to case.
-            return AzureService.Connect(x => x is JobSchedule && x.IsOwnedBy((CloudResource) AutomationAccount))
+            return AzureService.Connect(x => x is JobSchedule && x.IsOwnedBy(AutomationAccount))
                                .Transform(x => x as JobSchedule)
                                .Filter(x => x.RunbookName.EqualsIgnoreCase(runbook.Name), true);
         }
 
         public IObservable<IChangeSet<RunbookAsset, Guid>> ConnectRunbooks()
         {
-            return AzureService.Connect(x => x is RunbookAsset && x.ParentId == ((CloudResource) AutomationAccount).Id)
+            return AzureService.Connect(x => x is RunbookAsset && x.ParentId == AutomationAccount.Id)
                                .Transform(x => x as RunbookAsset);
         }
 
         public IObservable<IChangeSet<ScheduleAsset, Guid>> ConnectSchedules()
         {
-            return AzureService.Connect(x => x is ScheduleAsset && x.ParentId == ((CloudResource) AutomationAccount).Id)
+            return AzureService.Connect(x => x is ScheduleAsset && x.ParentId == AutomationAccount.Id)
                                .Transform(x => x as ScheduleAsset);
         }
 
         public IObservable<IChangeSet<VariableAsset, Guid>> ConnectVariables()
         {
-            return AzureService.Connect(x => x is VariableAsset && x.ParentId == ((CloudResource) AutomationAccount).Id)
+            return AzureService.Connect(x => x is VariableAsset && x.ParentId == AutomationAccount.Id)
                                .Transform(x => x as VariableAsset);
         }
 
@@ -694,7 +694,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
 
             // Webhooks are matched the same way as job schedules: by owner account first, then by
             // runbook name ignoring case.
-            return AzureService.Connect(x => x is Webhook && x.IsOwnedBy((CloudResource) AutomationAccount))
+            return AzureService.Connect(x => x is Webhook && x.IsOwnedBy(AutomationAccount))
                                .Transform(x => x as Webhook)
                                .Filter(x => x.RunbookName.EqualsIgnoreCase(runbook.Name), true);
         }
@@ -849,7 +849,7 @@ namespace Evmeto.RunbookStudio.ViewModels.SharedResources
                 }
 
                 // Clone the runbook
-                var copiedAsset = new RunbookAsset(runbookAsset) { ParentId = ((CloudResource) AutomationAccount).Id };
+                var copiedAsset = new RunbookAsset(runbookAsset) { ParentId = AutomationAccount.Id };
                 // Runbook overwrites keep only OID and Id and set the status to Modified. The
                 // cloud creation and modified times come from the cloned source runbook.
                 if (existingAsset != null)

@@ -39,12 +39,12 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             // Tags are mirrored onto the UI thread so the uniqueness rule reads the same
             // collection a bound view shows; until the first change set arrives, the list may be
             // empty and any name passes.
-            var sub1 = tags.Connect()
+            var tagsSubscription = tags.Connect()
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Bind(out _allTags)
                 .Subscribe();
 
-            _cleanUp = new CompositeDisposable(sub1);
+            _cleanUp = new CompositeDisposable(tagsSubscription);
         }
 
         public ReadOnlyObservableCollection<GitTag> AllTags => _allTags;

@@ -37,14 +37,14 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         {
             _branchService = Ensure.Any.IsNotNull(branchService, nameof(branchService));
             Ensure.Any.IsNotNull(tagService, nameof(tagService));
-            var sub1 = branchService.Connect()
+            var branchesSubscription = branchService.Connect()
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Bind(out _allBranches)
                 .Subscribe();
 
             // Tags are sorted by friendly name before binding so the picker lists them
             // alphabetically.
-            var sub2 = tagService.Connect()
+            var tagsSubscription = tagService.Connect()
                 .Sort(SortExpressionComparer<GitTag>.Ascending(tag => tag.FriendlyName))
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Bind(out _localTags)
@@ -58,8 +58,8 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             }
 
             _cleanUp = new CompositeDisposable(
-                sub2,
-                sub1);
+                tagsSubscription,
+                branchesSubscription);
         }
 
         public string BranchName

@@ -23,7 +23,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
     /// </summary>
     public sealed class AddGitBranchViewModel : SaveDialogWindowBase, IAddGitBranchViewModel
     {
-        private static readonly AddGitBranchValidator MyValidator = new AddGitBranchValidator();
+        private static readonly AddGitBranchValidator Validator = new AddGitBranchValidator();
 
         #region Fields
 
@@ -91,7 +91,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
         protected override async System.Threading.Tasks.Task<ValidationResult> DoValidate()
         {
-            return await MyValidator.ValidateAsync(this);
+            return await Validator.ValidateAsync(this);
         }
 
         protected override void Dispose(bool disposing)

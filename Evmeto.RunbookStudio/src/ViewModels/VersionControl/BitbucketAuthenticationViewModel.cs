@@ -54,11 +54,10 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             IsConnected = profile.Avatar.IsNotNullOrEmpty();
             IsEditing = !IsConnected;
 
-            // Despite its name, this observable is true while connected, so Edit, Cancel and
-            // Disconnect are enabled only in the connected state.
-            var isNotEditing = this.WhenAnyValue(x => x.IsConnected);
-            Edit = ReactiveCommand.Create(OnEdit, isNotEditing);
-            Cancel = ReactiveCommand.Create(OnCancel, isNotEditing);
+            // Edit, Cancel and Disconnect are enabled only in the connected state.
+            var isConnected = this.WhenAnyValue(x => x.IsConnected);
+            Edit = ReactiveCommand.Create(OnEdit, isConnected);
+            Cancel = ReactiveCommand.Create(OnCancel, isConnected);
             // Connect is enabled only while the latest validation result passes, which requires
             // both a user name and a non-empty password.
             var canAuthenticate = this.WhenAnyValue(x => x.ValidationResult).Select(x => x.IsValid);
@@ -66,7 +65,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             // Failures from the asynchronous sign-in are routed to an error dialog; the view model
             // state is left as it was before the attempt.
             Connect.ThrownExceptions.Subscribe(dialogService.ShowError);
-            Disconnect = ReactiveCommand.Create(OnDisconnect, isNotEditing);
+            Disconnect = ReactiveCommand.Create(OnDisconnect, isConnected);
             Disconnect.ThrownExceptions.Subscribe(dialogService.ShowError);
             EnableAllProperties();
         }

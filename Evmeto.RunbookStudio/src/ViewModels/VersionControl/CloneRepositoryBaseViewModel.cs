@@ -129,13 +129,13 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         /// </summary>
         protected string FormatPath()
         {
-            var uri = SourceUri?.LocalPath;
-            if (uri.IsNullOrEmpty() || Destination.IsNullOrEmpty())
+            var localPath = SourceUri?.LocalPath;
+            if (localPath.IsNullOrEmpty() || Destination.IsNullOrEmpty())
             {
                 return string.Empty;
             }
 
-            var directory = Path.GetFileNameWithoutExtension(uri);
+            var directory = Path.GetFileNameWithoutExtension(localPath);
             return directory is null 
                 ? string.Empty 
                 : Path.GetFullPath(Path.Combine(Destination, directory));

@@ -58,11 +58,11 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             // Discard needs a tracked file and a head branch; tracking is read once here and never
             // re-evaluated.
-            IObservable<bool> hasTrackedOrChangedObservable =
+            IObservable<bool> canDiscard =
                 Observable.Return(statusEntry.IsTracked())
                     .CombineLatest(hasBranchObservable, (x, y) => x && y);
 
-            DiscardChanges = ReactiveCommand.CreateFromTask(OnDiscardChanges, hasTrackedOrChangedObservable);
+            DiscardChanges = ReactiveCommand.CreateFromTask(OnDiscardChanges, canDiscard);
             // Exception handlers on each command show the message instead of letting the command's
             // error stream go unobserved.
             DiscardChanges.ThrownExceptions.Subscribe(e =>

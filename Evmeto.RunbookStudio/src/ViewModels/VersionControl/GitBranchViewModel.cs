@@ -156,8 +156,8 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 // AheadBy counts commits on this branch that the head lacks. For example, 3 means
                 // there is something to merge and the Merge item is offered. At 0 the item and its
                 // separator are omitted.
-                var commitsToMerge = _teamService.Branches.CalculateDivergence(_gitBranch, head);
-                if (commitsToMerge.AheadBy > 0)
+                var divergence = _teamService.Branches.CalculateDivergence(_gitBranch, head);
+                if (divergence.AheadBy > 0)
                 {
                     string mergeTitle = $"Merge {Name} into {head}";
                     contextMenu.AddMenuItem(mergeTitle, Merge);
@@ -224,9 +224,9 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
         private void OnDelete()
         {
-            string reason = "Are you sure you want to delete the branch '" + Name + "'?";
+            string question = "Are you sure you want to delete the branch '" + Name + "'?";
             // Only an explicit No aborts. Any other result proceeds with the delete.
-            if (ShowYesOrNo(reason) == MessageBoxResult.No)
+            if (ShowYesOrNo(question) == MessageBoxResult.No)
             {
                 return;
             }
@@ -255,9 +255,9 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
         private async Task OnDiscard()
         {
-            string reason = "Are you sure you want to discard all changes?";
+            string question = "Are you sure you want to discard all changes?";
             // Only an explicit No aborts. Any other result discards every working-tree change.
-            if (ShowYesOrNo(reason) == MessageBoxResult.No)
+            if (ShowYesOrNo(question) == MessageBoxResult.No)
             {
                 return;
             }
@@ -272,9 +272,9 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
         private void OnHardReset()
         {
-            string reason = "Are you sure you want to discard all current file changes?";
+            string question = "Are you sure you want to discard all current file changes?";
             // Only an explicit No aborts the reset.
-            if (ShowYesOrNo(reason) == MessageBoxResult.No)
+            if (ShowYesOrNo(question) == MessageBoxResult.No)
             {
                 return;
             }

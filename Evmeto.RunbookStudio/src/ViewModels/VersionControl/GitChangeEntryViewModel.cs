@@ -63,14 +63,14 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             // Folder existence is checked only once. Observable.Return produces a fixed
             // can-execute value, so OpenLocation stays enabled or disabled for the lifetime of the
             // entry.
-            var observable = Observable.Return(fileService.DirectoryExisits(directory));
-            OpenLocation = ReactiveCommand.Create(() => fileService.OpenFolderLocation(directory), observable);
+            var directoryExists = Observable.Return(fileService.DirectoryExisits(directory));
+            OpenLocation = ReactiveCommand.Create(() => fileService.OpenFolderLocation(directory), directoryExists);
             OpenLocation.ThrownExceptions.Subscribe(dialogService.ShowError);
 
             // Open is likewise enabled or disabled once, based on whether the entry exists, and is
             // not re-evaluated afterwards.
-            var observable2 = Observable.Return(changeEntry.Exists);
-            Open = ReactiveCommand.Create(OpenFile, observable2);
+            var entryExists = Observable.Return(changeEntry.Exists);
+            Open = ReactiveCommand.Create(OpenFile, entryExists);
             Open.ThrownExceptions.Subscribe(dialogService.ShowError);
         }
 

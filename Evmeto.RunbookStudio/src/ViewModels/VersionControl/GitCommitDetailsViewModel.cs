@@ -40,7 +40,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             // Substring throws if the id is shorter than seven characters; a full Git hash is 40
             // hex digits, so "3f9a2c1e..." shows as "3f9a2c1".
-            CommitId      = commit.Id.Substring(0, 7);
+            CommitId      = commit.Id.Substring(0, GitNameExtensions.ShortCommitIdLength);
             CommittedBy   = commit.CommittedBy;
             CommitterEmail = commit.CommitterEmail;
             // The invariant culture keeps the text the same on every machine, for example "Mar 4,

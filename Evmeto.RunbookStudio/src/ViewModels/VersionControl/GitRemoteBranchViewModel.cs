@@ -175,8 +175,8 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 // HEAD is read before merging so the conflict warning names the branch that was
                 // merged into.
                 var currentLocalBranch = _teamService.Branches.Head;
-                var conflict = _teamService.Merge(_gitBranch);
-                if (conflict == GitMergeStatus.Conflicts)
+                var mergeStatus = _teamService.Merge(_gitBranch);
+                if (mergeStatus == GitMergeStatus.Conflicts)
                 {
                     ShowWarning($"There were conflicts merging {Name} into {currentLocalBranch} that must be resolved manually.");
                 }

@@ -48,9 +48,9 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             // Publish shares the stash stream between the count and the children; the Connect at
             // the end of the constructor starts it after both are attached.
-            var refreshObs = teamService.Stashes.Connect().Publish();
+            var stashes = teamService.Stashes.Connect().Publish();
 
-            _count = refreshObs
+            _count = stashes
                 .ForAggregation()
                 .Count()
                 .ToProperty(this, x => x.ChildCount, scheduler: RxApp.MainThreadScheduler)
@@ -58,7 +58,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             // The sort runs before the cast because the comparer needs CanonicalName, which
             // ITreeNodeViewModel does not expose.
-            refreshObs
+            stashes
                 .Transform(viewModelFactory.CreateGitStashViewModel)
                 .Sort(SortExpressionComparer<IGitObjectViewModel>.Ascending(x => x.CanonicalName))
                 .Cast(x => (ITreeNodeViewModel)x)
@@ -81,7 +81,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             // Connect runs after AddStash is built, so every subscriber is in place before the
             // stash list loads.
-            refreshObs.Connect().DisposeWith(_cleanUp);
+            stashes.Connect().DisposeWith(_cleanUp);
         }
         
         public ReactiveCommand<Unit, Unit> AddStash { get; }

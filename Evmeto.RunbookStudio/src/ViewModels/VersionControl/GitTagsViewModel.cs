@@ -39,11 +39,11 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             // Publish shares one upstream subscription between the children pipeline and the count
             // pipeline; nothing flows until Connect is called below.
-            IConnectableObservable<IChangeSet<GitTag, string>> model = teamService.Tags.Connect().Publish();
+            IConnectableObservable<IChangeSet<GitTag, string>> tags = teamService.Tags.Connect().Publish();
 
             // Each tag becomes a node, sorted by name and bound on the UI thread; DisposeMany
             // disposes nodes whose tag is removed.
-            model
+            tags
                 .Transform(x => (ITreeNodeViewModel)viewModelFactory.CreateGitTagViewModel(x))
                 .Sort(SortExpressionComparer<ITreeNodeViewModel>.Ascending(x => x.Name))
                 .ObserveOn(RxApp.MainThreadScheduler)
@@ -52,7 +52,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 .Subscribe()
                 .DisposeWith(_cleanUp);
 
-            model
+            tags
                 .ForAggregation()
                 .Count()
                 .ToProperty(this, x => x.ChildCount, out _count, scheduler: RxApp.MainThreadScheduler)
@@ -60,7 +60,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             // Connecting last ensures both pipelines are subscribed before the first change set
             // arrives, so neither misses the initial tags.
-            model
+            tags
                 .Connect()
                 .DisposeWith(_cleanUp);
         }

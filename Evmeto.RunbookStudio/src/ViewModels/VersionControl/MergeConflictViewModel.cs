@@ -65,15 +65,15 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 
             // The file's existence is checked once, here, so the enabled state of these commands
             // does not follow later deletes or restores.
-            var doFileExistsObservable = DoFileExists();
+            var fileExists = DoFileExists();
 
             CopyPathToClipboard = ReactiveCommand.Create(
                 DoCopyPathToClipboard,
-                doFileExistsObservable);
+                fileExists);
 
             ShowInFolder = ReactiveCommand.Create(
                 DoShowInFolder,
-                doFileExistsObservable);
+                fileExists);
 
             ShowInFolder.ThrownExceptions.Subscribe(_messageService.ShowError);
 
@@ -171,11 +171,11 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             try
             {
                 var blobContent = _teamService.GetBlobContentText(_conflict.Ours.Id);
-                var diskRunbook = await _runbookSerializer.DeserializeFromBlobAsync(blobContent, RelativePath);
+                var blobRunbook = await _runbookSerializer.DeserializeFromBlobAsync(blobContent, RelativePath);
 
-                var runbook = _viewModelFactory.CreateRunbookViewModel(diskRunbook);
+                var runbook = _viewModelFactory.CreateRunbookViewModel(blobRunbook);
 
-                runbook.DisplayName = $"{diskRunbook.Name} (mine)";
+                runbook.DisplayName = $"{blobRunbook.Name} (mine)";
                 var runbookPath = _teamService.ActiveRepository.Path.CombinePaths(_conflict.Ours.Path);
 
                 runbook.FilePath = runbookPath;
@@ -196,11 +196,11 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             try
             {
                 var blobContent = _teamService.GetBlobContentText(_conflict.Theirs.Id);
-                var diskRunbook = await _runbookSerializer.DeserializeFromBlobAsync(blobContent, RelativePath);
+                var blobRunbook = await _runbookSerializer.DeserializeFromBlobAsync(blobContent, RelativePath);
 
-                var runbook = _viewModelFactory.CreateRunbookViewModel(diskRunbook);
+                var runbook = _viewModelFactory.CreateRunbookViewModel(blobRunbook);
 
-                runbook.DisplayName = $"{diskRunbook.Name} (theirs)";
+                runbook.DisplayName = $"{blobRunbook.Name} (theirs)";
                 var runbookPath = _teamService.ActiveRepository.Path.CombinePaths(_conflict.Theirs.Path);
 
                 runbook.FilePath = runbookPath;

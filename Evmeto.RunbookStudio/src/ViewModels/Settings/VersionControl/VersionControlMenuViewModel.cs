@@ -18,7 +18,7 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
             IDisposable
     {
         private readonly CompositeDisposable _cleanUp;
-        private object _options;
+        private object _currentPanel;
 
         public VersionControlMenuViewModel(
             IDialogService dialogService,
@@ -55,8 +55,8 @@ namespace Evmeto.RunbookStudio.ViewModels.AppMenu
 
         public object CurrentPanel
         {
-            get => _options;
-            private set => this.RaiseAndSetIfChanged(ref _options, value);
+            get => _currentPanel;
+            private set => this.RaiseAndSetIfChanged(ref _currentPanel, value);
         }
 
         public void Dispose()
