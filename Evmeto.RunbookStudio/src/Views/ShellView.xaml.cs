@@ -139,7 +139,7 @@ namespace Evmeto.RunbookStudio.Views
             ViewModel.UserOptions.ShellPlacement = WindowPlacement.GetPlacement(this);
             ViewModel.UserOptions.Save();
 
-            ((IGuardClose)ViewModel.DocumentManager).CanClose(canClose =>
+            ViewModel.DocumentManager.CanClose(canClose =>
             {
                 // The window closes only if the callback runs before this handler returns. A
                 // callback that runs later cannot reverse the close decision.

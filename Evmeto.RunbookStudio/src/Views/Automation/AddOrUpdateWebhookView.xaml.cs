@@ -8,7 +8,7 @@ using Evmeto.RunbookStudio.ViewModels.Automation;
 namespace Evmeto.RunbookStudio.Views.Automation
 {
     /// <summary>Manage webhooks</summary>
-    public partial class AddOrUpdateWebhookView : AddOrUpdateWebhookViewModelBase
+    public partial class AddOrUpdateWebhookView : AddOrUpdateWebhookViewBase
     {
         /// <summary>Add or edit a webhook</summary>
         public AddOrUpdateWebhookView()

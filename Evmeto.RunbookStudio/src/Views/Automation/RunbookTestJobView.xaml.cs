@@ -184,7 +184,7 @@ namespace Evmeto.RunbookStudio.Views.Automation
                 }
             };
 
-            RunNode legacyRun = new RunNode()
+            RunNode placeholderRun = new RunNode()
             {
                 Settings = new CharacterSettings()
                 {
@@ -193,7 +193,7 @@ namespace Evmeto.RunbookStudio.Views.Automation
                     FontSettings = new FontSettings() { Ascii = (RichTextFont)"Consolas" }
                 }
             };
-            legacyRun.SetText("Output will be displayed when the job is completed. Click refresh to view current output from the job.");
+            placeholderRun.SetText("Output will be displayed when the job is completed. Click refresh to view current output from the job.");
 
             // The editor may already hold a paragraph after construction; reuse the last one so
             // the placeholder text lands in the visible body instead of a second, empty paragraph.
@@ -205,7 +205,7 @@ namespace Evmeto.RunbookStudio.Views.Automation
                 document.RootNode.Body.ChildNodes.Add(paragraph);
             }
 
-            paragraph.ChildNodes.Add(legacyRun);
+            paragraph.ChildNodes.Add(placeholderRun);
             DefaultOutput.Document = document;
         }
     }

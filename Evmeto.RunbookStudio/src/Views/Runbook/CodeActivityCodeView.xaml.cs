@@ -36,11 +36,11 @@ namespace Evmeto.RunbookStudio.Views.Runbook
         /// </summary>
         private void XamContextMenu_OnOpening(object sender, OpeningEventArgs e)
         {
-            if (sender is XamContextMenu m && !m.HasItems)
+            if (sender is XamContextMenu contextMenu && !contextMenu.HasItems)
             {
                 // ViewModel is dereferenced without a null check, so opening the menu with no view
                 // model attached throws.
-                ViewModel.UpdateContextMenu(m);
+                ViewModel.UpdateContextMenu(contextMenu);
             }
         }
     }

@@ -310,10 +310,10 @@ namespace Evmeto.RunbookStudio.Views.Runbook
 
         private void OnDiagramItemRemoving(object sender, DiagramItemRemovingEventArgs e)
         {
-            if (e.Item.Content is IRunbookElementViewModel activity)
+            if (e.Item.Content is IRunbookElementViewModel element)
             {
                 // let the activity handle the removal
-                activity.Remove.Execute().Subscribe();
+                element.Remove.Execute().Subscribe();
 
                 // don't assume the vm actually removes it (prompts etc.)
                 // but DO need this to keep the diagram in sync

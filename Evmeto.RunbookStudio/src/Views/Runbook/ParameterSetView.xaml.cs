@@ -7,7 +7,7 @@ namespace Evmeto.RunbookStudio.Views.Runbook {
     /// <summary>
     /// ParameterSetView
     /// </summary>
-    public partial class ParameterSetView : ReactiveUI.ReactiveUserControl<Evmeto.RunbookStudio.ViewModels.Runbook.ParameterSetViewModel>, ReactiveUI.IViewFor<Evmeto.RunbookStudio.ViewModels.Runbook.ParameterSetViewModel>, ReactiveUI.IViewFor, ReactiveUI.IActivatableView, System.Windows.Markup.IComponentConnector {
+    public partial class ParameterSetView : ReactiveUserControl<ParameterSetViewModel> {
         public ParameterSetView()
         {
             InitializeComponent();
