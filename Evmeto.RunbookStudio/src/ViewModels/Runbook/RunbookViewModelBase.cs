@@ -307,21 +307,7 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
 
             using (ShowBusyCursor())
             {
-                var runbook = _runbookSerializer.DeserializeFromFile(FilePath);
-                // A file with no stored name takes its name from the file, so "Backup.ps1" gives
-                // "Backup".
-                runbook.Name = runbook.Name.IfNullOrEmpty(Path.GetFileNameWithoutExtension(FilePath));
-
-                Runbook = runbook;
-                RunbookName = runbook.Name;
-                Description = runbook.Description;
-                LogActivityTrace = runbook.LogActivityTrace;
-                LogVerbose = runbook.LogVerbose;
-                LogProgress = runbook.LogProgress;
-
-                OnReload();
-                // AcceptChanges runs last so the freshly loaded state counts as unchanged.
-                AcceptChanges();
+                LoadReloadedRunbook(_runbookSerializer.DeserializeFromFile(FilePath));
             }
         }
         
@@ -329,7 +315,20 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
         {
             if (FilePath.IsNullOrEmpty()) return;
 
-            var runbook = await _runbookSerializer.DeserializeFromFileAsync(FilePath);
+            LoadReloadedRunbook(await _runbookSerializer.DeserializeFromFileAsync(FilePath));
+
+            // An active document re-runs activation so validation is queued and the task screen is
+            // rebuilt for the new model.
+            if (IsActive)
+            {
+                OnActivate();
+            }
+        }
+
+        private void LoadReloadedRunbook(IRunbook runbook)
+        {
+            // A file with no stored name takes its name from the file, so "Backup.ps1" gives
+            // "Backup".
             runbook.Name = runbook.Name.IfNullOrEmpty(Path.GetFileNameWithoutExtension(FilePath));
 
             Runbook = runbook;
@@ -340,14 +339,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Runbook
             LogProgress = runbook.LogProgress;
 
             OnReload();
+            // AcceptChanges runs last so the freshly loaded state counts as unchanged.
             AcceptChanges();
-
-            // An active document re-runs activation so validation is queued and the task screen is
-            // rebuilt for the new model.
-            if (IsActive)
-            {
-                OnActivate();
-            }
         }
 
         private bool OnSave()
