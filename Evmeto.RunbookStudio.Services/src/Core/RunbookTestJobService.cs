@@ -166,16 +166,7 @@ namespace Evmeto.RunbookStudio.Services.Core
             // flight.
             Status = JobStatus.Activating;
             TestJob = await _resourceClient.StartTestJob(runOn, parameterValues);
-            // The previous token source is cancelled before a new one replaces the field, so any
-            // earlier polling loop ends here.
-            _cancellationToken?.Cancel();
-            _cancellationToken = new CancellationTokenSource();
-
-            // Waits three seconds, refreshes, then repeats until the token is cancelled;
-            // RefreshJobStatus cancels it on a Failed, Completed or Stopped status.
-            Observable.Repeat(Observable.Delay(Observable.FromAsync(RefreshJobStatus), RefreshDelay, ThreadPoolScheduler.Instance))
-                .Subscribe(_cancellationToken.Token);
-
+            StartPolling();
         }
 
         public JobStatus? Status
@@ -223,14 +214,23 @@ namespace Evmeto.RunbookStudio.Services.Core
 
             _streams.Clear();
             _refreshCount = 0;
+            // Polls the existing job the same way StartTestJob does.
+            StartPolling();
+
+            return TestJob;
+        }
+
+        private void StartPolling()
+        {
+            // The previous token source is cancelled before a new one replaces the field, so any
+            // earlier polling loop ends here.
             _cancellationToken?.Cancel();
             _cancellationToken = new CancellationTokenSource();
 
-            // Polls the existing job the same way StartTestJob does.
+            // Waits three seconds, refreshes, then repeats until the token is cancelled;
+            // RefreshJobStatus cancels it on a Failed, Completed or Stopped status.
             Observable.Repeat(Observable.Delay(Observable.FromAsync(RefreshJobStatus), RefreshDelay, ThreadPoolScheduler.Instance))
                 .Subscribe(_cancellationToken.Token);
-
-            return TestJob;
         }
 
         private async Task<RunbookTestJob> GetTestJob()
