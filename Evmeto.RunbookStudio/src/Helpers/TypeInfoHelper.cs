@@ -212,13 +212,13 @@ namespace Evmeto.RunbookStudio.Helpers
                 var programFilesDir = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
                 // Only the v4.6.2 reference assemblies folder is searched.
                 var sdkDir = Path.Combine(programFilesDir, @"Reference Assemblies\Microsoft\Framework\.NETFramework\v4.6.2");
+                if (!Directory.Exists(sdkDir))
+                    return null;
 
                 var searchPatterns = ListSearchPatterns(_typeName).ToList();
                 foreach (var searchPattern in searchPatterns)
                 {
-                    var potentialMatches = Directory.Exists(sdkDir) ? Directory.GetFiles(sdkDir, searchPattern) : Array.Empty<string>();
-
-                    foreach (var potentialMatch in potentialMatches)
+                    foreach (var potentialMatch in Directory.GetFiles(sdkDir, searchPattern))
                     {
                         if (TryLoadAssembly(potentialMatch, out Assembly assembly))
                         {
