@@ -85,31 +85,7 @@ namespace Evmeto.RunbookStudio.Services.Core
         {
             Ensure.Any.IsNotNull(dataSource, nameof(dataSource));
 
-            string value = dataSource.Expression.Trim();
-
-            // Single tokens need no grouping and are returned trimmed.
-            if (value.ContainsWhiteSpace())
-            {
-                // Multi-line text is wrapped in an invoked script block so that it yields one
-                // value.
-                if (value.Contains("\n") || value.Contains("\r"))
-                {
-                    return "(&{" + value + "})";
-                }
-                
-                // Text starting with @, such as hashtable or array literals, already forms one
-                // expression and is left unwrapped.
-                if (value.StartsWith("@", StringComparison.Ordinal))
-                {
-                    return value;
-                }
-
-                // Wraps the expression in parentheses so that it stays a single argument when
-                // spliced into a command.
-                return $"({value})";
-            }
-
-            return value;
+            return dataSource.Expression.FormatPowerShellExpression();
         }
 
         public string Visit(VariableAssetDataSource dataSource)
