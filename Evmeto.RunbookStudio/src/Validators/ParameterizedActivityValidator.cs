@@ -116,12 +116,12 @@ namespace Evmeto.RunbookStudio.Validators
             }
 
             /// <summary>
-            /// An unset parameter fails here only when it is a password parameter; other unset ones
-            /// are left to rules such as the required check in InvokeRunbookActivityValidator.
+            /// An unset parameter fails here, under its own Id, only when it is required; unset
+            /// optional ones pass.
             /// </summary>
             public override void Visit(NullDataSource dataSource)
             {
-                if (_parameter.IsPassword)
+                if (_parameter.IsRequired)
                 {
                     AddFailure("You must configure all mandatory parameters.");
                 }

@@ -48,6 +48,20 @@ namespace EvmetoRunbookStudio.Tests.Program.Runbook
         }
 
         [Fact]
+        public void AnUnsetParameterFailsUnderItsOwnIdOnlyWhenItIsRequired()
+        {
+            var set = new ParameterSet("Default") { Parameters = { new Parameter("Name") { IsRequired = true }, new Parameter("Secret") { IsPassword = true } } };
+            var activity = new CommandActivity(new CommandActivityType("Vm", "New-Vm", new[] { set }));
+            activity.Parameters["Name"] = new NullDataSource();
+            activity.Parameters["Secret"] = new NullDataSource();
+
+            var failed = new CommandActivityValidator().Validate(activity).Errors.Select(x => x.PropertyName).ToList();
+
+            Assert.Contains("Name", failed);
+            Assert.DoesNotContain("Secret", failed);
+        }
+
+        [Fact]
         public void RemovingARunbookParameterClearsTheFiltersThatReadIt()
         {
             var runbook = new GraphicalRunbook { Name = "Report" };
