@@ -237,6 +237,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             try
             {
                 _teamService.Revert(Commit);
+                ShowInfo($"Commit {Commit} reverted successfully.");
                 // This call is not awaited, so the menu action returns before the reload ends.
                 _documentManager.ReloadAllTrackedDocumentsAsync(false);
             }

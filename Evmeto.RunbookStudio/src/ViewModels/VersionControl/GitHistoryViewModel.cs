@@ -16,8 +16,8 @@ using GitBranch = Evmeto.RunbookStudio.Models.Team.GitBranch;
 namespace Evmeto.RunbookStudio.ViewModels.VersionControl
 {
     /// <summary>
-    /// Dialog that lists a branch's commits newest first, shows the selected commit's details and
-    /// reverts a commit when its summary asks to.
+    /// Dialog that lists a branch's commits newest first and shows the selected commit's details;
+    /// each commit's summary runs its own commands, Revert included.
     /// </summary>
     public sealed class GitHistoryViewModel : DialogWindowBase
     {
@@ -57,14 +57,6 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                                      .ToCollection()
                                      .Subscribe(x => SelectedCommit = x.FirstOrDefault());
 
-            // Each change to the collection switches to a fresh merge of every summary's Revert,
-            // so only current summaries can trigger a revert and removed ones stop being heard.
-            Commits.ToObservableChangeSet()
-                   .AutoRefreshOnObservable(x => x.Revert)
-                   .Select(_ => WhenAnyReverted())
-                   .Switch()
-                   .Subscribe(commit => Revert(commit.Commit));
-
             // Changing branch reloads the whole commit list; a null branch is ignored.
             this.WhenAnyValue(x => x.SelectedBranch).WhereNotNull().Subscribe(_ => RefreshCommits());
 
@@ -74,7 +66,7 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 .Select(x => viewModelFactory.CreateGitCommitDetailsViewModel(x.Commit))
                 .BindTo(this, x => x.CommitDetails);
 
-            // The revert and details subscriptions are not held here, so only the source list,
+            // The details subscription is not held here, so only the source list,
             // branch and commit pipelines are disposed.
             _cleanUp = new CompositeDisposable(_allCommits, branches, commits);
         }
@@ -138,28 +130,6 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 updater.Clear();
                 updater.AddRange(commits);
             });
-        }
-
-        /// <summary>
-        /// Success or failure is only reported; the commit list is not reloaded here.
-        /// </summary>
-        private void Revert(GitCommit commit)
-        {
-            try
-            {
-                _teamService.Revert(commit);
-                ShowInfo($"Commit {commit} reverted successfully.");
-            }
-            catch (VersionControlException ex)
-            {
-                ShowError($"Failed to revert {commit}. {ex.Message}");
-            }
-        }
-
-        private IObservable<IGitCommitSummaryViewModel> WhenAnyReverted()
-        {
-            return Commits.Select(x => x.Revert.Select(_ => x))
-                          .Merge();
         }
     }
 }
