@@ -66,9 +66,9 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 .Skip(1)
                 .BindTo(_teamService, x => x.ActiveProfile);
 
-            // Both inputs are throttled, so FullPath can briefly lag the typed text.
-            var repositoryName = this.WhenAnyValue(x => x.RepositoryName).ThrottleUserInput();
-            var destination = this.WhenAnyValue(x => x.Destination).ThrottleUserInput();
+            // Neither input is throttled, so a save right after typing uses the typed path.
+            var repositoryName = this.WhenAnyValue(x => x.RepositoryName);
+            var destination = this.WhenAnyValue(x => x.Destination);
             _fullPath = destination.CombineLatest(repositoryName, SafeBuildPath).ToProperty(this, x => x.FullPath, false, RxApp.MainThreadScheduler);
         }
 
@@ -112,8 +112,8 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
         }
 
         /// <summary>
-        /// Returns empty until both parts are given; otherwise a rooted path, e.g. "C:\work" and
-        /// "ops" give "C:\work\ops".
+        /// Returns empty until both parts are given or when they hold characters a path cannot
+        /// take; otherwise a rooted path, e.g. "C:\work" and "ops" give "C:\work\ops".
         /// </summary>
         private static string SafeBuildPath(string folder, string name)
         {
@@ -122,7 +122,14 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 return string.Empty;
             }
 
-            return Path.GetFullPath(Path.Combine(folder, name));
+            try
+            {
+                return Path.GetFullPath(Path.Combine(folder, name));
+            }
+            catch (Exception e) when (e is ArgumentException || e is NotSupportedException)
+            {
+                return string.Empty;
+            }
         }
 
         /// <summary>
