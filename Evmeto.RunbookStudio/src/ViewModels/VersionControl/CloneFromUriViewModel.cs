@@ -31,11 +31,10 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
             IMessageService messageService,
             ITeamService teamService) : base(dialogService, fileService, messageService, teamService)
         {
-            // Source is throttled before parsing, so SourceUri and FullPath are not recomputed on
-            // every keystroke. Text that is not an absolute URI sets SourceUri to null, and that
-            // leaves FullPath empty.
+            // Source is parsed unthrottled, so a clone right after typing uses the typed address;
+            // FullPath is still throttled by the base. Text that is not an absolute URI sets
+            // SourceUri to null, and that leaves FullPath empty.
             this.WhenAnyValue(x => x.Source)
-                .ThrottleUserInput()
                 .Select(x =>
                         Uri.TryCreate(x, UriKind.Absolute, out var uri)
                             ? uri
@@ -58,8 +57,6 @@ namespace Evmeto.RunbookStudio.ViewModels.VersionControl
                 RuleFor(x => x.Destination)
                     .NotEmpty()
                     .WithMessage("You must specify a location to clone the repository into.");
-                // This rule parses Source itself instead of reading SourceUri, so it still holds
-                // when the throttled SourceUri has not caught up with the latest text.
                 RuleFor(x => x.Source)
                     .Must(x => Uri.TryCreate(x, UriKind.Absolute, out var _))
                     .WithMessage("You must specify a valid URI from which to clone the repository.");
