@@ -8,11 +8,6 @@ using Evmeto.RunbookStudio.ViewModels.Runbook;
 namespace Evmeto.RunbookStudio.Views.Runbook
 {
     /// <summary>
-    /// Non-generic base so the XAML root element can name a closed ReactiveUserControl type.
-    /// </summary>
-    public class ActivityLinkConditionViewBase : ReactiveUserControl<ActivityLinkConditionViewModel> { }
-
-    /// <summary>
     /// Interaction logic for ActivityLinkConditionView.xaml
     /// </summary>
     public partial class ActivityLinkConditionView

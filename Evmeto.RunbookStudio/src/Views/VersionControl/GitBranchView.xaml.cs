@@ -8,14 +8,6 @@ using ReactiveUI;
 namespace Evmeto.RunbookStudio.Views.VersionControl
 {
     /// <summary>
-    /// Non-generic base for the XAML root; GitBranchView.xaml names this class as its root element,
-    /// and the partial class below derives from it through that markup.
-    /// </summary>
-    public class GitBranchViewBase : ReactiveUserControl<GitBranchViewModel>
-    {
-    }
-
-    /// <summary>
     /// Interaction logic for GitBranchView.xaml
     /// </summary>
     public partial class GitBranchView

@@ -4,7 +4,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows.Controls;
 
-using Evmeto.RunbookStudio.Core;
 using Evmeto.RunbookStudio.Converters;
 using Evmeto.RunbookStudio.ViewModels.VersionControl;
 using Evmeto.RunbookStudio.VersionControl;
