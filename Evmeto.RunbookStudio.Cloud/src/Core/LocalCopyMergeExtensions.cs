@@ -653,8 +653,7 @@ namespace Evmeto.RunbookStudio.Cloud.Core
                         Day = x.Day.ConvertToLocal(),
                         Occurrence = x.Occurrence
                     }));
-            // Monthly occurrences are recorded under the OneTime schedule type; the remaining
-            // steps follow that mapping as it stands.
+            // Monthly occurrences of week days are the DaysOfWeek kind of monthly schedule.
             local.ScheduleType = AdvancedScheduleType.DaysOfWeek;
 
             return local;

@@ -147,8 +147,8 @@ namespace Evmeto.RunbookStudio.Serialization
         {
             switch (runbookType)
             {
-                // All graphical variants are written as GraphPowerShellWorkflow; only
-                // PowerShellModule maps to PowerShellWorkflow.
+                // GraphPowerShell is written as itself; the other graphical variants as
+                // GraphPowerShellWorkflow.
                 case RunbookStudio.Models.RunbookType.GraphPowerShellWorkflow:
                 case RunbookStudio.Models.RunbookType.Graph:
                 case RunbookStudio.Models.RunbookType.PowerShell:

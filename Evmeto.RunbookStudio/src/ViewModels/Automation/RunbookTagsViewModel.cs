@@ -58,8 +58,8 @@ namespace Evmeto.RunbookStudio.ViewModels.Automation
             // key 0.
             _sourceCache.AddOrUpdate(runbookAsset.Tags.Select(x => new KeyValuePair<int, KeyValuePair<string, string>>(index++, x)));
 
-            // Existing view models are updated in place when a key is re-added (for example by
-            // UpdateTag), so row bindings and selection survive an edit.
+            // With no update action, a re-added key (for example by UpdateTag) keeps its view
+            // model, which already shows the edit, so row bindings and selection survive it.
             _transformedCache =
                 DynamicDataEx.TransformWithInlineUpdate(
                         _sourceCache.Connect(),
